@@ -1,0 +1,20 @@
+using ProtoBuf;
+
+namespace proto
+{
+
+    [ProtoContract(Name = @"m_1102_toc")]
+    [System.Serializable]
+    public partial class m_1102_toc: IExtensible
+    {
+        private IExtension extensionObject;
+
+        public m_1102_toc() {}
+
+        IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+        {
+            return Extensible.GetExtensionObject(ref extensionObject, createIfMissing);
+        }
+    }
+
+}

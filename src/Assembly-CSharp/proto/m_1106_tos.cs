@@ -1,0 +1,20 @@
+using ProtoBuf;
+
+namespace proto
+{
+
+    [ProtoContract(Name = @"m_1106_tos")]
+    [System.Serializable]
+    public partial class m_1106_tos: IExtensible
+    {
+        private IExtension extensionObject;
+
+        public m_1106_tos() {}
+
+        IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+        {
+            return Extensible.GetExtensionObject(ref extensionObject, createIfMissing);
+        }
+    }
+
+}

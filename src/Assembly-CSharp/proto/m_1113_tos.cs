@@ -1,0 +1,29 @@
+using ProtoBuf;
+
+namespace proto
+{
+
+    [ProtoContract(Name = @"m_1113_tos")]
+    [System.Serializable]
+    public partial class m_1113_tos: IExtensible
+    {
+        private uint _id;
+
+        private IExtension extensionObject;
+
+        public m_1113_tos() {}
+
+        [ProtoMember(1, IsRequired = true, Name = @"id", DataFormat = DataFormat.TwosComplement)]
+        public uint id
+        {
+            get { return _id;}
+            set {_id = value;}
+        }
+
+        IExtension IExtensible.GetExtensionObject(bool createIfMissing)
+        {
+            return Extensible.GetExtensionObject(ref extensionObject, createIfMissing);
+        }
+    }
+
+}

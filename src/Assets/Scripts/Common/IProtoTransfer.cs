@@ -1,0 +1,7 @@
+namespace common
+{
+	public interface IProtoTransfer
+	{
+		object translate(int cmd, byte[] bytes);
+	}
+}

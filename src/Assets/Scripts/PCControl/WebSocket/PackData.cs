@@ -1,0 +1,5 @@
+public class PackData
+{
+    public object data;
+    public int cmd;
+}

@@ -1,0 +1,6 @@
+using UnityEngine.EventSystems;
+
+namespace component
+{
+    public delegate void OnPointerEventHandler(PointerEventData eventData);
+}

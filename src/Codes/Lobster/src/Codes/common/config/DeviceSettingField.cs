@@ -1,0 +1,17 @@
+using UnityEngine;
+using common.db;
+using common.util;
+
+namespace lo
+{
+	/// <summary>
+	/// 设备设置字段
+	/// </summary>
+	public enum DeviceSettingField
+	{
+		/// <summary>
+		///默认自增id 
+		/// </summary>
+		id = 0
+	 }
+}

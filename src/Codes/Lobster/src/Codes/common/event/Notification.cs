@@ -1,0 +1,4 @@
+namespace common
+{
+	public delegate void NotificationCallback(Notification notification);
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+using com.calnevio.server.web.vo;
+using System.Collections;
+using component;
+using System.Collections.Generic;
+using SimpleFramework.Game;
+using com.calnevio.server.protocols;
+
+/// <summary>
+/// SceneTip优先级高的提示先show
+/// <summary>
+public class SceneTipCompare : IComparer<SceneTipParams>
+{
+    int IComparer<SceneTipParams>.Compare(SceneTipParams a, SceneTipParams b)
+    {
+        if (a.priority > b.priority)
+        {
+            return 1;
+        }
+        else if (a.priority < b.priority)
+        {
+            return -1;
+        }
+
+        return 0;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LocalDataTest : MonoBehaviour {
+    private void Start() {
+        LocalDataUtil.Init();
+    }
+}
