@@ -17,7 +17,7 @@ public class GameIconCache
     {
         get
         {
-            lo.PortConfig portConfig = CommonModel.getInstance().ReadSerialPortConfig();
+            PortConfig portConfig = CommonModel.getInstance().ReadSerialPortConfig();
             if (string.IsNullOrEmpty(portConfig.GameRes))
             {
                 return "D:/GameRes";

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Newtonsoft.Json;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using SimpleFramework.Game;
 /*
  *
  * 统一处理外部射线、投影仪、大屏的点击

@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using com.calnevio.server.web.vo;
 using System.Collections;
 using component;
 using System.Collections.Generic;
-using SimpleFramework.Game;
-using com.calnevio.server.protocols;
 
 /// <summary>
 /// SceneTip优先级高的提示先show

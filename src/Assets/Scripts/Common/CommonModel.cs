@@ -1066,7 +1066,7 @@ public class CommonModel : ModelBase
     /// 读取游戏设置
     /// </summary>
     /// <returns></returns>
-    public GameSetting ReadGameSettingConfig()
+    public GameRoundSetting ReadGameSettingConfig()
     {
         FileInfo myFile = new FileInfo(Config.GAME_SETTING_PATH);
         try
@@ -1075,7 +1075,7 @@ public class CommonModel : ModelBase
             {
                 JsonTextReader reader = new JsonTextReader(File.OpenText(Config.GAME_SETTING_PATH));
                 JsonSerializer serializer = new JsonSerializer();
-                GameSetting game = serializer.Deserialize<GameSetting>(reader);
+                GameRoundSetting game = serializer.Deserialize<GameRoundSetting>(reader);
                 reader.Close();
                 reader.Close();
                 return game;
@@ -1085,14 +1085,14 @@ public class CommonModel : ModelBase
         {
             AndroidInterface.ShowTip("读取出错:" + e.Message);
         }
-        return new GameSetting();
+        return new GameRoundSetting();
     }
 
     /// <summary>
     /// 保存游戏设置
     /// </summary>
     /// <param name="data"></param>
-    public void SaveGameSettingConfig(GameSetting data)
+    public void SaveGameSettingConfig(GameRoundSetting data)
     {
         FileInfo myFile = new FileInfo(Config.GAME_SETTING_PATH);
         if (!myFile.Directory.Exists)
@@ -1120,13 +1120,13 @@ public class CommonModel : ModelBase
     /// 设置游戏获取的设置调整值
     /// </summary>
     /// <value></value>
-    public GameSetting GameSettingAdjustValue { get; private set; }
+    public GameRoundSetting GameSettingAdjustValue { get; private set; }
 
     /// <summary>
     /// 游戏设置调整的值更新
     /// </summary>
     /// <param name="data"></param>
-    public void GameSettingAdjustUpdate(GameSetting data)
+    public void GameSettingAdjustUpdate(GameRoundSetting data)
     {
         GameSettingAdjustValue = data;
         UpdateModel(EventName.GAME_SETTING_ADJUST_UPDATE);
@@ -1332,7 +1332,7 @@ public class CommonModel : ModelBase
 /// <summary>
 /// 游戏设置信息
 /// </summary>
-public class GameSetting
+public class GameRoundSetting
 {
 
     /// <summary>

@@ -8,7 +8,6 @@ using common;
 using common.constant;
 using DG.Tweening;
 using lo;
-using model;
 using module.serialport;
 using ui.game;
 using UnityEngine;

@@ -1,6 +1,3 @@
-using common.util;
-using common.db;
-using LitJson;
 using UnityEngine;
 
 namespace lo

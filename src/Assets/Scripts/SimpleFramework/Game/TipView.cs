@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleFramework.Game;
-using SimpleFramework;
 
 /// <summary>
 /// 重要提示，该元素显示最上层时，请关闭3d摄像机。因为该元素与3D元素不存在遮挡关系，实际非最上层了。

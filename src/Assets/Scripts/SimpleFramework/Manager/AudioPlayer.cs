@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleFramework;
-using SimpleFramework.Game;
 public class AudioPlayer : MonoBehaviour
 {
 

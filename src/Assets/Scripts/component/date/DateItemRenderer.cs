@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleFramework.Game;
 
 namespace component {
 	public class DateItemRenderer : MonoBehaviour, IDateItemRenderer

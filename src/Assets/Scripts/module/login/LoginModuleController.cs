@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 
 using common;
-using model.entity;
 using module.login;
 namespace module.login {
 	public class LoginModuleCammand{

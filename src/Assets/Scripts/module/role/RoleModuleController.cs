@@ -1,4 +1,3 @@
-using model.entity;
 using common;
 using DG.Tweening;
 

@@ -1,7 +1,6 @@
 using common;
 using cnComm;
 using UnityEngine;
-using LitJson;
 
 namespace module.serialport
 {

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using hanzi;
 
 public class BrocastView : ModelMessageCarer {
     private float brocastWidth { get { return (transform as RectTransform).rect.width; } }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using common;
-using hanzi;
 
 public class CanvasScalerFitter : ModelMessageCarer {
     private UnityEngine.UI.CanvasScaler canvasScaler;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using common.db;
-using common.util;
 
 namespace lo
 {

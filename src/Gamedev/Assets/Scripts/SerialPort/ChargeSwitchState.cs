@@ -1,0 +1,9 @@
+/// <summary>
+/// 充电继电器开关状态
+/// </summary>
+public enum ChargeSwitchState
+{
+    none,
+    open,
+    closed
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// 设备设置(lo.DeviceSetting)
+/// </summary>
+public class DeviceSettingFilter : LocalDataFilter<lo.DeviceSetting> {
+}
