@@ -1,19 +1,24 @@
 // The host's part (stands in for the Unity player): where the program's data lives and the scene it loads.
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public static class Host
 {
-    /// <summary>The project's Assets folder, found from the running program.</summary>
-    public static string AssetsPath()
+    /// <summary>The project's Assets folder, found above the running program, else above this source file.</summary>
+    public static string AssetsPath([CallerFilePath] string source = "")
     {
-        string dir = AppContext.BaseDirectory;
+        return FindAssets(AppContext.BaseDirectory) ?? FindAssets(source);
+    }
+
+    static string FindAssets(string dir)
+    {
         while (dir != null && !Directory.Exists(Path.Combine(dir, "src", "Assets")))
         {
             dir = Path.GetDirectoryName(dir);
         }
-        return Path.Combine(dir, "src", "Assets");
+        return dir == null ? null : Path.Combine(dir, "src", "Assets");
     }
 
     public static void Setup(string dataRoot)

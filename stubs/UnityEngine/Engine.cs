@@ -69,11 +69,6 @@ namespace UnityEngine
             return m;
         }
 
-        internal static bool HasMessage(Component c, string name)
-        {
-            return c is MonoBehaviour && FindMessage(c.GetType(), name) != null;
-        }
-
         internal static void Send(Component c, string name)
         {
             if (!(c is MonoBehaviour)) return;
@@ -190,12 +185,12 @@ namespace UnityEngine
                 if (c.awoken && !c.destroyed) { c.awoken = false; Send(c, "OnDestroy"); }
             }
             if (top) go.transform.Detach();
-            go.destroyed = true;
             foreach (Component c in go.components)
             {
+                live.RemoveAll(x => ReferenceEquals(x, c));
                 c.destroyed = true;
-                live.Remove(c);
             }
+            go.destroyed = true;
         }
 
         private static void DestroyComponent(Component c)
@@ -206,9 +201,9 @@ namespace UnityEngine
                 Disable(c);
             }
             if (c.awoken) Send(c, "OnDestroy");
+            c.gameObject.components.RemoveAll(x => ReferenceEquals(x, c));
+            live.RemoveAll(x => ReferenceEquals(x, c));
             c.destroyed = true;
-            c.gameObject.components.Remove(c);
-            live.Remove(c);
         }
 
         // ---- scenes and quitting ----
@@ -304,6 +299,13 @@ namespace UnityEngine
         /// <summary>Forgets the whole scene and all engine state (the host's Reset).</summary>
         internal static void Clear()
         {
+            foreach (Component c in live) c.destroyed = true;
+            foreach (GameObject r in roots)
+            {
+                List<GameObject> all = new List<GameObject>();
+                GameObject.Collect(r.transform, true, all);
+                foreach (GameObject g in all) g.destroyed = true;
+            }
             roots.Clear();
             live.Clear();
             pendingDestroy.Clear();

@@ -93,6 +93,7 @@ namespace UnityEngine
                 return transform;
             }
             if (NeedsRect(type) && !(transform is RectTransform)) transform.ReplaceWithRect();
+            if (type == typeof(CanvasRenderer) && !(GetComponent<CanvasRenderer>() is null)) return GetComponent<CanvasRenderer>();
             Component c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);

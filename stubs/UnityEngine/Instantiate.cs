@@ -109,8 +109,7 @@ namespace UnityEngine
             foreach (Component c in src.components)
             {
                 if (c.destroyed) continue;
-                Component existing = c is CanvasRenderer ? go.GetComponent<CanvasRenderer>() : null;
-                Component copy = existing is null || map.ContainsValue(existing) ? go.AddComponentQuiet(c.GetType()) : existing;
+                Component copy = go.AddComponentQuiet(c.GetType());
                 map[c] = copy;
             }
             foreach (Transform child in src.transform.children)

@@ -176,7 +176,25 @@ namespace UnityEngine
         {
             if (bundleFiles != null) return bundleFiles.TryGetValue(file, out byte[] b) ? b : null;
             string full = Path.Combine(Root, file);
-            return File.Exists(full) ? File.ReadAllBytes(full) : null;
+            if (File.Exists(full)) return File.ReadAllBytes(full);
+            full = FindIgnoringCase(file);
+            return full == null ? null : File.ReadAllBytes(full);
+        }
+
+        /// <summary>Unity's asset names ignore case (as Windows does); so does this folder lookup.</summary>
+        private string FindIgnoringCase(string file)
+        {
+            string cur = Root;
+            foreach (string part in file.Split('/'))
+            {
+                if (!Directory.Exists(cur)) return null;
+                string next = null;
+                foreach (string entry in Directory.EnumerateFileSystemEntries(cur))
+                    if (string.Equals(Path.GetFileName(entry), part, StringComparison.OrdinalIgnoreCase)) { next = entry; break; }
+                if (next == null) return null;
+                cur = next;
+            }
+            return File.Exists(cur) ? cur : null;
         }
 
         internal Object Load(string path, Type type) { return Load(path, type, true); }
@@ -300,29 +318,55 @@ namespace UnityEngine
             lock (types)
             {
                 if (types.TryGetValue(name, out Type cached)) return cached;
-                Type found = null;
-                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    Type t = a.GetType(name, false);
-                    if (t != null && typeof(Component).IsAssignableFrom(t)) { found = t; break; }
-                }
-                if (found == null)
-                {
-                    foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-                    {
-                        Type[] all;
-                        try { all = a.GetTypes(); }
-                        catch (ReflectionTypeLoadException e) { all = Array.FindAll(e.Types, x => x != null); }
-                        foreach (Type t in all)
-                        {
-                            if (t.Name != name || !typeof(Component).IsAssignableFrom(t)) continue;
-                            if (found == null || t.Assembly == typeof(Object).Assembly) found = t;
-                        }
-                    }
-                }
+                Type found = Search(name);
+                if (found == null && LoadReferencedAssemblies()) found = Search(name);
                 if (found != null) types[name] = found;
                 return found;
             }
+        }
+
+        private static Type Search(string name)
+        {
+            Type found = null;
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.GetType(name, false);
+                if (t != null && typeof(Component).IsAssignableFrom(t)) { found = t; break; }
+            }
+            if (found == null)
+            {
+                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    Type[] all;
+                    try { all = a.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { all = Array.FindAll(e.Types, x => x != null); }
+                    foreach (Type t in all)
+                    {
+                        if (t.Name != name || !typeof(Component).IsAssignableFrom(t)) continue;
+                        if (found == null || t.Assembly == typeof(Object).Assembly) found = t;
+                    }
+                }
+            }
+            return found;
+        }
+
+        /// <summary>Loads the assemblies the loaded ones reference (a script assembly may not be loaded yet); true when any was new.</summary>
+        private static bool LoadReferencedAssemblies()
+        {
+            bool any = false;
+            HashSet<string> seen = new HashSet<string>();
+            Queue<Assembly> queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            foreach (Assembly a in queue) seen.Add(a.GetName().Name);
+            while (queue.Count > 0)
+            {
+                foreach (AssemblyName r in queue.Dequeue().GetReferencedAssemblies())
+                {
+                    if (!seen.Add(r.Name)) continue;
+                    try { queue.Enqueue(Assembly.Load(r)); any = true; }
+                    catch (Exception) { }
+                }
+            }
+            return any;
         }
 
         private static void SetMember(object target, string key, JToken value, GameObject root, AssetStore assets)

@@ -128,6 +128,7 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
+            if (!(parent is null) && ReferenceEquals(parent, parentTransform)) return;
             if (parent is null && parentTransform is null && gameObject.inScene && Engine.IsRoot(gameObject)) return;
             for (Transform p = parent; !(p is null); p = p.parentTransform)
                 if (ReferenceEquals(p, this)) { Debug.LogError("SetParent: a transform cannot become its own descendant"); return; }

@@ -17,6 +17,11 @@ namespace common
         {
         }
 
+        private void Update()
+        {
+            NotificationManager.getInstance().update();
+        }
+
         private void FixedUpdate()
         {
             TimerUtils.getInstance().fixedUpdate();
