@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 public static class Host
@@ -29,16 +30,44 @@ public static class Host
         StandInHost.ProductName = "GameCenter";
         StandInHost.Version = "1.0.9";
         StandInHost.SceneBuilder = BuildScene;
+        InstallGames(dataRoot);
+        standin_reset();
+        standin_add_window(StandInHost.ProductName, 0);
         BuildScene(0);
+    }
+
+    // The player's own window, in the user32 stand-in's window table (stubs/user32).
+    [DllImport("user32.dll")] static extern IntPtr standin_add_window(string title, int pid);
+    [DllImport("user32.dll")] static extern void standin_reset();
+
+    /// <summary>
+    /// Lays out the seat's disk in the working folder as a deployment would: the game resources
+    /// under D:/GameRes and, for each installed game of the table, the stand-in game at its exe path.
+    /// </summary>
+    static void InstallGames(string folder)
+    {
+        string repo = Path.GetDirectoryName(Path.GetDirectoryName(AssetsPath()));
+        string res = Path.Combine(folder, "D:", "GameRes");
+        Directory.CreateDirectory(res);
+        foreach (string file in Directory.GetFiles(Path.Combine(AssetsPath(), "StreamingAssets", "GameRes")))
+        {
+            File.Copy(file, Path.Combine(res, Path.GetFileName(file)), true);
+        }
+        LocalDataUtil.Init();
+        foreach (lo.GameSetting game in LocalDataUtil.GetAllGameSetting())
+        {
+            string exe = Path.Combine(folder, game.exe);
+            if (game.status != GameStatus.add && !File.Exists(exe))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(exe));
+                File.Copy(Path.Combine(repo, "stubs", "Game", "game.exe"), exe);
+            }
+        }
     }
 
     /// <summary>Builds scene i as Unity would load it.</summary>
     public static void BuildScene(int index)
     {
-        if (index == 0 && UnityEngine.Object.FindObjectOfType<common.CommonController>() == null)
-        {
-            new GameObject("CommonController", typeof(common.CommonController));
-        }
-        new GameObject("Main Camera", typeof(Camera));
+        GameCenterScene.Build();
     }
 }

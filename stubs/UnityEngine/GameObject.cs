@@ -77,7 +77,7 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        internal Component AddComponent(Type type)
+        public Component AddComponent(Type type)
         {
             Component c = AddComponentQuiet(type);
             if (activeInHierarchy) Engine.AwakeAndEnable(c);

@@ -204,6 +204,10 @@ namespace UnityEngine.UI
 
         [SerializeField] private bool m_IsOn;
         [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
+        [SerializeField] private ToggleGroup m_Group;
+
+        /// <summary>A toggle turned on turns the others of its group off first.</summary>
+        public ToggleGroup group { get { return m_Group; } set { m_Group = value; } }
 
         public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -213,16 +217,33 @@ namespace UnityEngine.UI
             get { return m_IsOn; }
             set
             {
-                if (m_IsOn == value) return;
+                if (m_IsOn == value || (!value && m_Group != null)) return;
                 m_IsOn = value;
+                if (value && m_Group != null)
+                {
+                    foreach (Toggle other in m_Group.transform.GetComponentsInChildren<Toggle>(true))
+                        if (other != this && other.m_Group == m_Group) other.SetOff();
+                }
                 m_OnValueChanged.Invoke(value);
             }
+        }
+
+        private void SetOff()
+        {
+            if (!m_IsOn) return;
+            m_IsOn = false;
+            m_OnValueChanged.Invoke(false);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (isActiveAndEnabled && interactable) isOn = !isOn;
         }
+    }
+
+    /// <summary>Keeps one toggle of its children on (switching off is not allowed).</summary>
+    public class ToggleGroup : UIBehaviour
+    {
     }
 
     public class Scrollbar : Selectable

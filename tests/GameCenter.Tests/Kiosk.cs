@@ -13,6 +13,7 @@ public class Kiosk : IDisposable
     {
         Folder = Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Folder);
+        Directory.SetCurrentDirectory(Folder);
         Host.Setup(Folder);
     }
 

@@ -8,6 +8,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1101_toc: IExtensible
     {
+        public const int CMD = 1101;
         private readonly List<p_assets> _list = new List<p_assets>();
 
         private IExtension extensionObject;

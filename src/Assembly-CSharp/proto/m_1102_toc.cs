@@ -7,6 +7,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1102_toc: IExtensible
     {
+        public const int CMD = 1102;
         private IExtension extensionObject;
 
         public m_1102_toc() {}

@@ -7,6 +7,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1103_toc: IExtensible
     {
+        public const int CMD = 1103;
         private uint _fish_id;
         private uint _diamond;
 

@@ -8,6 +8,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1104_toc: IExtensible
     {
+        public const int CMD = 1104;
         private readonly List<p_fish_info> _info = new List<p_fish_info>();
 
         private IExtension extensionObject;

@@ -7,6 +7,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1105_toc: IExtensible
     {
+        public const int CMD = 1105;
         private string _info;
 
         private IExtension extensionObject;

@@ -8,6 +8,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1106_toc: IExtensible
     {
+        public const int CMD = 1106;
         private readonly List<m_buy_fish> _list = new List<m_buy_fish>();
 
         private IExtension extensionObject;

@@ -8,6 +8,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1107_toc: IExtensible
     {
+        public const int CMD = 1107;
         private readonly List<p_reward_log> _list = new List<p_reward_log>();
 
         private IExtension extensionObject;

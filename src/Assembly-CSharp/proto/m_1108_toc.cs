@@ -8,6 +8,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1108_toc: IExtensible
     {
+        public const int CMD = 1108;
         private readonly List<p_exchange_log> _list = new List<p_exchange_log>();
 
         private IExtension extensionObject;

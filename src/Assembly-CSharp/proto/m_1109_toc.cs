@@ -8,6 +8,7 @@ namespace proto
     [System.Serializable]
     public partial class m_1109_toc: IExtensible
     {
+        public const int CMD = 1109;
         private readonly List<m_gift> _list = new List<m_gift>();
 
         private IExtension extensionObject;

@@ -11,8 +11,9 @@ public class ErrorCodeUtil{
 	 * 错误回调
 	 * */
 	public static void errorCall(int cmd,int errorCode){
-		if (getErrorDesc (errorCode) == "") {
+		if (getErrorDesc (errorCode) != "") {
 			string message = "返回错误：" + getErrorDesc (errorCode) + " errorCode:" + errorCode.ToString () + " ,cmd:" + cmd.ToString ();
+			TipView.open (message, 2f);
 		}
 	}
 

@@ -15,11 +15,21 @@ namespace common
 
         private void onLaunch()
         {
+            LayerManager.getInstance().init(Screen.width, Screen.height);
+            ProtoMeditor.init(new VoTransfer());
+            ErrorCodeUtil.init();
+            IHitTestInput hitTestInput = new TcpCameraHitTestInput();
+            hitTestInput.OnHitTestInput = gameObject.AddComponent<RayHitTest>().TcpHitTestInput;
+            hitTestInput.Open();
+            ModuleInitor.init();
+            module.serialport.SerialPortModuleController.getInstance();
+            module.serialport.SerialPortUtils.getInstance().Open("COM" + CommonModel.getInstance().ReadSerialPortConfig().Port);
         }
 
         private void Update()
         {
             NotificationManager.getInstance().update();
+            TcpHitTestConnection.getInstance().update();
         }
 
         private void FixedUpdate()

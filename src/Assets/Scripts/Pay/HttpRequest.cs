@@ -19,8 +19,8 @@ public class HttpRequest : MonoBehaviour
     {
         Instance = this;
 
-        pw = Encoding.UTF8.GetString(StringUtils.hexStringToBytes("YOUR_FTP_PASSWORD_HEX"));
-        secret = Encoding.UTF8.GetString(StringUtils.hexStringToBytes("YOUR_SIGN_SECRET_HEX"));
+        pw = Encoding.UTF8.GetString(StringUtils.hexStringToBytes("7374616e64696e2d667470"));
+        secret = Encoding.UTF8.GetString(StringUtils.hexStringToBytes("7374616e64696e2d7369676e2d736563726574"));
     }
 
     private void Update()
@@ -96,7 +96,7 @@ public class HttpRequest : MonoBehaviour
         return string.Join("", arr);
     }
 
-    private string un = "YOUR_FTP_USER";
+    private string un = "standin";
     private string pw = "";
     private string secret = "";
 

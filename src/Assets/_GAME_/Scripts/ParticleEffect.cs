@@ -2,6 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+public delegate void ParticleEffectCompleteHandler(ParticleEffect effect);
+public delegate void ParticleEffectKeyFrameHandler(ParticleEffect effect, object param);
+
 public class ParticleEffect : MonoBehaviour, IComparer<ParticleEffectKeyFrame>
 {
     private List<ParticleEffectKeyFrame> KeyFrames = new List<ParticleEffectKeyFrame>();

@@ -2,6 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+public delegate void SpriteEffectCompleteHandler(SpriteEffectWithCallback effect);
+public delegate void SpriteEffectKeyFrameHandler(SpriteEffectWithCallback effect, object param);
+
 public class SpriteEffectWithCallback : MonoBehaviour, IComparer<SpriteEffectKeyFrame>
 {
     private List<SpriteEffectKeyFrame> KeyFrames = new List<SpriteEffectKeyFrame>();

@@ -164,7 +164,7 @@ public class PanelEffectUtil
     }
 
     public bool isEffectPanelClosing(string prefabName) {
-        if (currentHandler != null && currentHandler.option.prefab == prefabName &&
+        if (currentHandler != null && currentHandler.option != null && currentHandler.option.prefab == prefabName &&
             currentHandler.effectOperation == PanelEffectOperation.close) {
             return true;
         }
@@ -172,7 +172,7 @@ public class PanelEffectUtil
     }
 
     public bool isEffectPanelOpenning(string prefabName, bool includeWaiting = false) {
-        if (currentHandler != null && currentHandler.option.prefab == prefabName) {
+        if (currentHandler != null && currentHandler.option != null && currentHandler.option.prefab == prefabName) {
             return currentHandler.effectOperation == PanelEffectOperation.open;
         } else if (includeWaiting && handlers.Count > 0) {
             int i = 0;

@@ -7,6 +7,7 @@ namespace proto
     [Serializable]
     public class m_1004_toc : IExtensible
     {
+        public const int CMD = 1004;
         private p_role_info _info;
 
         private uint _id;

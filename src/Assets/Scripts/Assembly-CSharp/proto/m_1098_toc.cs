@@ -7,6 +7,7 @@ namespace proto
     [Serializable]
     public class m_1098_toc : IExtensible
     {
+        public const int CMD = 1098;
         private IExtension extensionObject;
 
         IExtension IExtensible.GetExtensionObject(bool createIfMissing)

@@ -7,6 +7,7 @@ namespace proto
     [Serializable]
     public class m_1099_toc : IExtensible
     {
+        public const int CMD = 1099;
         private uint _error_code;
 
         private IExtension extensionObject;

@@ -8,6 +8,7 @@ namespace proto
     [Serializable]
     public class m_9001_toc : IExtensible
     {
+        public const int CMD = 9001;
         private uint _result;
 
         private byte[] _error_info;

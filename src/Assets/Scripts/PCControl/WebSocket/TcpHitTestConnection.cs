@@ -150,7 +150,8 @@ public class TcpHitTestConnection
 
     private void receiveHeaderCallback(IAsyncResult asyncResult)
     {
-        int readByte = this.socket.EndReceive(asyncResult);
+        int readByte;
+        try { readByte = this.socket.EndReceive(asyncResult); } catch (Exception) { return; } // close()后的回调
         this.buffSize += readByte;
 
         // 判断连接是否断开
@@ -183,9 +184,9 @@ public class TcpHitTestConnection
                     if (this.bodySize > this.maxBodySize)
                     {
                         int size = bytes.Length * 2;
-                        while(size < (bodySize + HEADER_SIZE) &&  size < 65535)
+                        while(size < (bodySize + HEADER_SIZE) &&  size < 65535 + HEADER_SIZE)
                         {
-                            size = Mathf.Min(65535, size * 2);
+                            size = Mathf.Min(65535 + HEADER_SIZE, size * 2);
                         }
                         byte[] newBytes = new byte[size];
                         bytes.CopyTo(newBytes,0);
@@ -219,7 +220,8 @@ public class TcpHitTestConnection
 
     private void receiveBodyCallback(IAsyncResult asyncResult)
     {
-        int readByte = this.socket.EndReceive(asyncResult);
+        int readByte;
+        try { readByte = this.socket.EndReceive(asyncResult); } catch (Exception) { return; } // close()后的回调
 
         // 判断连接是否断开
         if (readByte == 0)

@@ -119,12 +119,12 @@ public class TipView : ModelMessageCarer
 		text_tip.text = tip;
 
 		// 显示时间
-		if (duration < 0.5f)
+		if (duration > 0 && duration < 0.5f)
 		{
 			duration = 0.5f;
 		}
 		this.DURATION = duration;
-		this.delayFrame = (int)Mathf.Max(Mathf.Ceil(DURATION / Time.fixedDeltaTime), 1);
+		this.delayFrame = duration > 0 ? (int)Mathf.Max(Mathf.Ceil(DURATION / Time.fixedDeltaTime), 1) : -1;
 
 		if (this.currentState == State.hiding)
 		{

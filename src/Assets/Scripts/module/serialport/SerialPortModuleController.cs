@@ -96,7 +96,7 @@ namespace module.serialport
                 }
                 else if(!appIdWrited)
                 {
-                    Log.Instance.Info("数据解密失败,尝试写入appId:" + appIdWirteBytes);
+                    Log.Instance.Info("数据解密失败,尝试写入appId:" + StringUtils.bytesToHexString(appIdWirteBytes, " "));
                     SerialPortUtils.getInstance().SendData(appIdWirteBytes);
                 }
             }
@@ -949,7 +949,7 @@ namespace module.serialport
                 if ((value & k) == k)
                 {
                     int num = 8 - i - 1 + (second ? 8 : 0);
-                    model.serialport.SerialPortModel.getInstance().KeyDown(num);
+                    handlerInput(new byte[] { (byte)(num + 1) });
                 }
             }
         }

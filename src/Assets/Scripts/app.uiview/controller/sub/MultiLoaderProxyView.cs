@@ -30,7 +30,7 @@ public class MultiLoaderProxyView : MonoBehaviour, IMultiLoaderProxy {
     public static MultiLoaderProxyView getInstance() {
         MultiLoaderProxyView view = LayerManager.getInstance().getChildByPrefab<MultiLoaderProxyView>("MultiLoaderProxyView");
         if (view == null) {
-            view = LayerManager.getInstance().addChildWithPrefab<MultiLoaderProxyView>(new PanelOpenOption("MultiLoaderProxyView"),null,LayerType.LAYER_MODAL);
+            view = LayerManager.getInstance().addChildWithPrefab<MultiLoaderProxyView>(new PanelOpenOption("MultiLoaderProxyView", null, false),null,LayerType.LAYER_MODAL);
             LayerManager.getInstance().removeChildWithPrefab("MultiLoaderProxyView",false);
         }
         return view;

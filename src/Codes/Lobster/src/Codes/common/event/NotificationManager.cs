@@ -71,10 +71,19 @@ namespace common
         }
 
         /// <summary>
+        /// 经游戏服连接发送协议,tos为null时只发协议号;clientData随该协议的返回通知带回
+        /// </summary>
+        public void send<T>(int cmd, T tos, object clientData = null)
+        {
+            SocketConnector.getInstance().send(cmd, ProtoMeditor.encode(tos), clientData);
+        }
+
+        /// <summary>
         /// 主线程每帧调用,分发投递的通知
         /// </summary>
         public void update()
         {
+            SocketConnector.getInstance().update();
             Notification notification;
             while (notifications.TryDequeue(out notification))
             {
