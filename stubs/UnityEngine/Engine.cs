@@ -299,6 +299,9 @@ namespace UnityEngine
         /// <summary>Forgets the whole scene and all engine state (the host's Reset).</summary>
         internal static void Clear()
         {
+            // the player closing: OnApplicationQuit, then the scene is destroyed (OnDisable, OnDestroy)
+            if (!StandInHost.QuitRequested) SendQuit();
+            foreach (GameObject r in roots.ToArray()) DestroyNow(r);
             foreach (Component c in live) c.destroyed = true;
             foreach (GameObject r in roots)
             {

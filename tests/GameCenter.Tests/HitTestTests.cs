@@ -13,14 +13,14 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The stand-in detector and printer (stubs/HitDetector) as a process: commands in, event lines out.</summary>
-sealed class Devices : IDisposable
+sealed class HitDetectorProcess : IDisposable
 {
     public const int PrinterPort = 19100;
     public static readonly string Folder = FindFolder();
     readonly Process process;
     public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
 
-    public Devices()
+    public HitDetectorProcess()
     {
         process = Process.Start(new ProcessStartInfo(Path.Combine(Folder, "HitDetector"), "6666 " + PrinterPort)
         { RedirectStandardInput = true, RedirectStandardOutput = true });
@@ -82,7 +82,7 @@ public class HitTestTests
     [Fact]
     public void StartLogsInToTheDetectorAndItsHitsReachRayHitTest()
     {
-        using var devices = new Devices();
+        using var devices = new HitDetectorProcess();
         ForgetEarlierKiosks();
         using var kiosk = new Kiosk();
         string name = StringUtils.MD5Encrypt("admin@<password>");
@@ -105,7 +105,7 @@ public class HitTestTests
     [Fact]
     public void DetectorFaults_LargestFrameIsReadAndSilenceClosesAndReconnects()
     {
-        using var devices = new Devices();
+        using var devices = new HitDetectorProcess();
         ForgetEarlierKiosks();
         using var kiosk = new Kiosk();
         Assert.True(Pump(() => devices.Count("resolution") > 0));
@@ -208,7 +208,7 @@ public class HitTestTests
     static HitTestTests()
     {
         DllImportResolver fromStandIns = (name, assembly, path) =>
-            name.StartsWith("wunhe") ? NativeLibrary.Load(Path.Combine(Devices.Folder, "lib" + name + ".so")) : IntPtr.Zero;
+            name.StartsWith("wunhe") ? NativeLibrary.Load(Path.Combine(HitDetectorProcess.Folder, "lib" + name + ".so")) : IntPtr.Zero;
         NativeLibrary.SetDllImportResolver(typeof(ExternalCall).Assembly, fromStandIns);
         NativeLibrary.SetDllImportResolver(typeof(HitTestTests).Assembly, fromStandIns);
     }
@@ -242,13 +242,13 @@ public class HitTestTests
     [Fact]
     public void PrinterGetsEscPosBytesAndReportsItsStatus()
     {
-        using var devices = new Devices();
+        using var devices = new HitDetectorProcess();
         var printer = new PrinterSocketConnection();
         int connects = 0;
         var status = new List<int>();
         printer.onConnecting = () => connects++;
         printer.onReceive = (sender, cmd) => { Assert.Same(printer, sender); status.Add(cmd); };
-        printer.connect("127.0.0.1", Devices.PrinterPort);
+        printer.connect("127.0.0.1", HitDetectorProcess.PrinterPort);
         Assert.True(SpinWait.SpinUntil(() => { printer.update(); return connects == 1; }, 5000));
 
         PrinterCommand cmds = PrinterCommand.getInstance();

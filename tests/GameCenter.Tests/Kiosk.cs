@@ -1,24 +1,52 @@
 using System;
 using System.IO;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Starts the program as the example does, in a fresh folder of its own.</summary>
+/// <summary>
+/// Starts the program as the example does, in a fresh working folder of its own. The previous
+/// kiosk is closed first and the program's singletons are dropped, as a new process would have them.
+/// </summary>
 public class Kiosk : IDisposable
 {
     public string Folder { get; }
 
     public Kiosk()
     {
+        StandInHost.Reset();
+        ResetSingletons();
         Folder = Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Folder);
         Directory.SetCurrentDirectory(Folder);
         Host.Setup(Folder);
     }
 
+    /// <summary>Singletons made when their class loads, not on first use.</summary>
+    static readonly Type[] Eager = { typeof(LayerManager), typeof(common.AssetLoaderUtils), typeof(common.PopupUtils), typeof(common.AudioUtils) };
+
+    static void ResetSingletons()
+    {
+        foreach (Type type in typeof(CommonModel).Assembly.GetTypes())
+        {
+            if (type.IsGenericTypeDefinition || typeof(Component).IsAssignableFrom(type))
+            {
+                continue;
+            }
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.FieldType == type && !field.IsInitOnly && !field.IsLiteral)
+                {
+                    field.SetValue(null, Array.IndexOf(Eager, type) >= 0 ? Activator.CreateInstance(type) : null);
+                }
+            }
+        }
+    }
+
     public void Dispose()
     {
-        UnityEngine.StandInHost.Reset();
+        StandInHost.Reset();
     }
 }

@@ -88,22 +88,8 @@ public class UiFrameworkTests
 {
     const string Panel = "uitest/Panel", Modal = "uitest/Modal", Sub = "uitest/Sub";
 
-    /// <summary>The UI framework's singletons live for the whole process, as in Unity: a fresh start gets fresh ones.</summary>
-    internal static void ResetStatics()
-    {
-        void Set(Type t, object value) { t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value); }
-        Set(typeof(LayerManager), new LayerManager());
-        Set(typeof(PanelEffectUtil), null);
-        Set(typeof(AssetLoaderUtils), new AssetLoaderUtils());
-        Set(typeof(MultiLoaderUtils), null);
-        Set(typeof(PopupUtils), new PopupUtils());
-        Set(typeof(TimerUtils), null);
-        Assert.Empty(StandInHost.Exceptions);
-    }
-
     static Kiosk Start()
     {
-        ResetStatics();
         return new Kiosk();
     }
 
