@@ -1,6 +1,6 @@
 // Stands in for the seat's serial devices, each on a socat pty linked as COM<n> in the kiosk's
 // working folder: the WeChat payment box (微码器: AA…AB frames, DES with the kiosk's key) and the
-// charging relay (echoes each 4-byte command). Also puts the shutdown.exe stand-in into that folder.
+// charging relay (echoes each 4-byte command).
 //   dotnet Devices.dll [--dir DIR] [--box COM1] [--relay COM2] [--name SIM10001]
 // Commands on stdin (numbers in hex where marked):
 //   status [0|1]       box reports its network state (0 = online)
@@ -42,8 +42,6 @@ static class Devices
                 case "--name": name = args[i + 1]; break;
             }
         }
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "shutdown.exe"), Path.Combine(dir, "shutdown.exe"), true);
-        File.SetUnixFileMode(Path.Combine(dir, "shutdown.exe"), (UnixFileMode)0x1ED);
         if (boxPort != "-") { box = Link(boxPort); new Thread(() => Read(box, 1, BoxFrames)) { IsBackground = true }.Start(); }
         if (relayPort != "-") { relay = Link(relayPort); new Thread(() => Read(relay, 4, RelayCommands)) { IsBackground = true }.Start(); }
         Print("ready");

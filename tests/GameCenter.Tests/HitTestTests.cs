@@ -60,19 +60,6 @@ public class HitTestTests
         return condition();
     }
 
-    /// <summary>The connection is a process-wide singleton: forget the handlers earlier kiosks joined to it.</summary>
-    static void ForgetEarlierKiosks()
-    {
-        TcpHitTestConnection c = TcpHitTestConnection.getInstance();
-        c.close();
-        c.clear();
-        c.socketConnectedHandler = null;
-        c.socketExceptionHandler = null;
-        c.onHitTest = null;
-        c.onLogin = null;
-        c.onMsgCall = null;
-    }
-
     static Vector3? NextHit()
     {
         StandInHost.Step(0.02f);
@@ -83,7 +70,6 @@ public class HitTestTests
     public void StartLogsInToTheDetectorAndItsHitsReachRayHitTest()
     {
         using var devices = new HitDetectorProcess();
-        ForgetEarlierKiosks();
         using var kiosk = new Kiosk();
         string name = StringUtils.MD5Encrypt("admin@<password>");
         Assert.True(Pump(() => devices.Count("resolution") > 0));
@@ -106,7 +92,6 @@ public class HitTestTests
     public void DetectorFaults_LargestFrameIsReadAndSilenceClosesAndReconnects()
     {
         using var devices = new HitDetectorProcess();
-        ForgetEarlierKiosks();
         using var kiosk = new Kiosk();
         Assert.True(Pump(() => devices.Count("resolution") > 0));
 

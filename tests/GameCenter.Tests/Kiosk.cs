@@ -14,11 +14,19 @@ public class Kiosk : IDisposable
 {
     public string Folder { get; }
 
-    public Kiosk()
+    static Kiosk()
+    {
+        // the Windows programs the kiosk runs lie beside the program (example's output), which
+        // under the test host is not the running executable's folder
+        Environment.SetEnvironmentVariable("PATH", AppContext.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+    }
+
+    /// <param name="folder">a previous kiosk's folder, to start again on its data</param>
+    public Kiosk(string folder = null)
     {
         StandInHost.Reset();
         ResetSingletons();
-        Folder = Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
+        Folder = folder ?? Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Folder);
         Directory.SetCurrentDirectory(Folder);
         Host.Setup(Folder);

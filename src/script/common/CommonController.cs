@@ -15,6 +15,7 @@ namespace common
 
         private void onLaunch()
         {
+            LocalDataUtil.Init();
             LayerManager.getInstance().init(Screen.width, Screen.height);
             ProtoMeditor.init(new VoTransfer());
             ErrorCodeUtil.init();
