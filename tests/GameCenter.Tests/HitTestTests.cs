@@ -190,13 +190,6 @@ public class HitTestTests
         Assert.Equal(new[] { "top_img:-", "low_img:low_img" }, ButtonRaycaster.asked);
     }
 
-    static HitTestTests()
-    {
-        DllImportResolver fromStandIns = (name, assembly, path) =>
-            name.StartsWith("wunhe") ? NativeLibrary.Load(Path.Combine(HitDetectorProcess.Folder, "lib" + name + ".so")) : IntPtr.Zero;
-        NativeLibrary.SetDllImportResolver(typeof(ExternalCall).Assembly, fromStandIns);
-        NativeLibrary.SetDllImportResolver(typeof(HitTestTests).Assembly, fromStandIns);
-    }
 
     [DllImport("wunhe_radar")] static extern int standin_detect(int index, int[] x, int[] y, int length);
 
