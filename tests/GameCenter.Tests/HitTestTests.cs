@@ -16,7 +16,7 @@ using Xunit;
 sealed class HitDetectorProcess : IDisposable
 {
     public const int PrinterPort = 19100;
-    public static readonly string Folder = FindFolder();
+    public static readonly string Folder = AppContext.BaseDirectory; // the tests reference stubs/HitDetector
     readonly Process process;
     public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
 
@@ -34,16 +34,6 @@ sealed class HitDetectorProcess : IDisposable
     public int Count(string prefix) { return Lines.Count(l => l.StartsWith(prefix)); }
 
     public void Dispose() { process.Kill(); process.WaitForExit(); }
-
-    /// <summary>The stand-ins' build output: beside the tests' in an artifacts folder, else in stubs/HitDetector/bin.</summary>
-    static string FindFolder()
-    {
-        string dir = AppContext.BaseDirectory.Replace("GameCenter.Tests", "HitDetector");
-        if (File.Exists(Path.Combine(dir, "HitDetector.dll"))) return dir;
-        string root = Path.GetDirectoryName(Path.GetDirectoryName(Host.AssetsPath()));
-        return Directory.GetFiles(Path.Combine(root, "stubs", "HitDetector", "bin"), "HitDetector.dll", SearchOption.AllDirectories)
-            .Select(Path.GetDirectoryName).First();
-    }
 }
 
 public class HitTestTests

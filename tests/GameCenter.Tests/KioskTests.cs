@@ -27,6 +27,26 @@ public class KioskTests
         CommonModel.getInstance().User = new UserInfo { openid = "o-test", nickname = "测试玩家", saveTime = seconds, headimgurl = "http://www.gamehall.example/head/o-test.jpg" };
     }
 
+    /// <summary>The stand-in game the kiosk started last (stubs/Game records its pid), or null once it has ended.</summary>
+    static Process Game(Kiosk kiosk, int id = 1001)
+    {
+        string started = Path.Combine(kiosk.Folder, "D:", "Games", id.ToString(), "started.txt");
+        if (!File.Exists(started))
+        {
+            return null;
+        }
+        int pid = int.Parse(File.ReadAllLines(started).Last().Split(' ')[0]);
+        try
+        {
+            Process game = Process.GetProcessById(pid);
+            return game.HasExited ? null : game;
+        }
+        catch (ArgumentException)
+        {
+            return null;
+        }
+    }
+
     /// <summary>The launch after the device check (PlayGame returns on an invalid device): as the check passed.</summary>
     static void OpenGameBehindDeviceCheck()
     {
@@ -116,15 +136,15 @@ public class KioskTests
         Assert.True(screen.GameLoading.activeSelf);
         Assert.False(screen.GameInfo.activeSelf);
         Assert.True(StandInHost.RunUntil(() => File.Exists(started), 5));
-        Assert.EndsWith(Path.Combine("D:", "Games", "1001"), File.ReadAllText(started).Trim());
+        Assert.True(StandInHost.RunUntil(() => Game(kiosk) != null, 5));
+        Assert.EndsWith(Path.Combine("D:", "Games", "1001"), File.ReadAllText(started).Trim()); // 工作目录为游戏所在目录
 
         IntPtr hall = FindWindowW(null, Application.productName);
         StandInHost.RunSeconds(8.5f, 0.05f); // 游戏的加载时间
         Assert.False(screen.GameLoading.activeSelf);
         Assert.Equal(0, standin_is_visible(hall));
 
-        Process game = Process.GetProcessesByName("SpeedRacer.exe").Single();
-        game.Kill();
+        Game(kiosk).Kill();
         Assert.True(StandInHost.RunUntil(() => standin_is_visible(hall) == 1, 5));
         Assert.Null(CommonModel.getInstance().SelectGameData);
         Assert.Empty(StandInHost.Exceptions);
@@ -138,21 +158,20 @@ public class KioskTests
         Login(600);
         CommonModel.getInstance().SelectGame(Items[0].Data);
         OpenGameBehindDeviceCheck();
-        StandInHost.RunSeconds(1f, 0.05f);
-        Assert.Single(Process.GetProcessesByName("SpeedRacer.exe"));
+        Assert.True(StandInHost.RunUntil(() => Game(kiosk) != null, 5));
 
         CommonModel.getInstance().UpdateModel(MessageTag.CLOSE_GAME);
         StandInHost.RunSeconds(1f, 0.05f);
         Assert.False(Screen.GameLoading.activeSelf);
-        Assert.True(StandInHost.RunUntil(() => Process.GetProcessesByName("SpeedRacer.exe").Length == 0, 3));
+        Assert.True(StandInHost.RunUntil(() => Game(kiosk) == null, 3));
 
         CommonModel.getInstance().User = new UserInfo { openid = "o-other", nickname = "另一个玩家", saveTime = 3, headimgurl = "http://www.gamehall.example/head/o-other.jpg" };
         CommonModel.getInstance().SelectGame(Items[0].Data);
         OpenGameBehindDeviceCheck();
         StandInHost.RunSeconds(9f, 0.05f); // 加载完成后才开始计时
-        Assert.Single(Process.GetProcessesByName("SpeedRacer.exe"));
+        Assert.NotNull(Game(kiosk));
         StandInHost.RunSeconds(3f, 0.05f); // 时间用完时关闭游戏
-        Assert.True(StandInHost.RunUntil(() => Process.GetProcessesByName("SpeedRacer.exe").Length == 0, 3));
+        Assert.True(StandInHost.RunUntil(() => Game(kiosk) == null, 3));
     }
 
     [Fact]
@@ -242,6 +261,7 @@ public class KioskTests
         string log = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "guard.log"));
         Assert.Contains("cmd=1 pid=" + kiosk.Id, log);
         Assert.Contains("TextVersion \"v1.0.9\"", output); // 退出时打印的画面
-        Assert.True(System.Threading.SpinWait.SpinUntil(() => Process.GetProcessesByName("GameCenterGuard").Length == 0, 3000));
+        int guard = int.Parse(System.Text.RegularExpressions.Regex.Match(output, "启动进程守卫,Pid:(\\d+)").Groups[1].Value);
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => !Process.GetProcesses().Any(p => p.Id == guard && !p.HasExited), 3000));
     }
 }

@@ -181,9 +181,7 @@ public class SerialDeviceTests
             {
                 CommonModel.getInstance().ReadSerialPortConfig().ChargePort = 2; // ChargeSerialPort.Start读取
             }
-            string dll = new[] { AppContext.BaseDirectory.Replace("GameCenter.Tests", "Devices"),
-                Path.Combine(Host.AssetsPath(), "..", "..", "stubs", "Devices", "bin", "Debug", "net10.0") }
-                .Select(d => Path.Combine(d, "Devices.dll")).First(File.Exists);
+            string dll = Path.Combine(AppContext.BaseDirectory, "Devices.dll"); // the tests reference stubs/Devices
             var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
             foreach (string a in new[] { dll, "--dir", folder, "--relay", relay ? "COM2" : "-" }) info.ArgumentList.Add(a);
             process = Process.Start(info);
