@@ -106,6 +106,15 @@ public class KioskTests
         StandInHost.RunFrames(2);
         // 0 -> 8 -> 6: 隐藏的恐怖游戏页被跳过
         Assert.Equal("6", UnityEngine.Object.FindObjectsOfType<Toggle>().Single(t => t.isOn).name);
+
+        // 新游戏下载完成后出现在它的页里,带NEW标记
+        PlayerRefUtils.AddDownloadedGame(1005);
+        CommonModel.getInstance().UpdateModel(MessageTag.ADD_GAME);
+        StandInHost.PressKey(KeyCode.Joystick1Button4);
+        StandInHost.RunFrames(2);
+        GameItem fresh = Items.Single();
+        Assert.Equal("格斗之王", fresh.Data.name);
+        Assert.True(fresh.transform.Find("NewFlag(Clone)").gameObject.activeSelf);
         Assert.Empty(StandInHost.Exceptions);
     }
 
