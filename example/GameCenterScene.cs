@@ -131,9 +131,7 @@ public static class GameCenterScene
         info.TextTime = Label("TextTime", t, new Vector2(0, 160));
         info.TextKeyHelp = Label("TextKeyHelp", t, new Vector2(0, -100));
         info.TextKeyDesc = Label("TextKeyDesc", t, new Vector2(0, -140));
-        Keys(t, k => info.TextLT = k, k => info.TextLB = k, k => info.TextRT = k, k => info.TextRB = k, k => info.TextY = k,
-             k => info.TextB = k, k => info.TextA = k, k => info.TextX = k, k => info.TextStart = k,
-             k => info.TextAxis1 = k, k => info.TextAxis2 = k, k => info.TextAxis3 = k);
+        Keys(t, info);
         go.SetActive(false);
         return go;
     }
@@ -152,9 +150,7 @@ public static class GameCenterScene
         Transform keys = help.goKeyDesc.transform;
         help.TextKeyHelp = Label("TextKeyHelp", keys, new Vector2(0, -100));
         help.TextKeyDesc = Label("TextKeyDesc", keys, new Vector2(0, -140));
-        Keys(keys, k => help.TextLT = k, k => help.TextLB = k, k => help.TextRT = k, k => help.TextRB = k, k => help.TextY = k,
-             k => help.TextB = k, k => help.TextA = k, k => help.TextX = k, k => help.TextStart = k,
-             k => help.TextAxis1 = k, k => help.TextAxis2 = k, k => help.TextAxis3 = k);
+        Keys(keys, help);
         go.SetActive(false);
         return go;
     }
@@ -170,12 +166,13 @@ public static class GameCenterScene
         idle.TextDeviceId = Label("TextDeviceId", go.transform, new Vector2(-860, 510));
     }
 
-    static void Keys(Transform parent, params Action<Text>[] fields)
+    /// <summary>The key legend texts (fields TextLT ... TextAxis3 of the details and help views).</summary>
+    static void Keys(Transform parent, MonoBehaviour view)
     {
         string[] names = { "LT", "LB", "RT", "RB", "Y", "B", "A", "X", "Start", "Axis1", "Axis2", "Axis3" };
-        for (int i = 0; i < fields.Length; i++)
+        for (int i = 0; i < names.Length; i++)
         {
-            fields[i](Label("Text" + names[i], parent, new Vector2(-600 + i * 100, -300)));
+            view.GetType().GetField("Text" + names[i]).SetValue(view, Label("Text" + names[i], parent, new Vector2(-600 + i * 100, -300)));
         }
     }
 
