@@ -56,6 +56,8 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
+        /// <summary>The object that took the press (its down handler, else its click handler).</summary>
+        public GameObject pointerPress { get; set; }
     }
 
     public struct RaycastResult
@@ -150,6 +152,7 @@ namespace UnityEngine.EventSystems
 
             GameObject pressed = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             if (pressed is null) pressed = GetHandler<IPointerClickHandler>(target);
+            data.pointerPress = pressed;
             if (!(pressed is null))
             {
                 Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));

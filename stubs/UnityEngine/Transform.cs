@@ -260,6 +260,19 @@ namespace UnityEngine
             else m_SizeDelta.y = size - ps.y * (m_AnchorMax.y - m_AnchorMin.y);
         }
 
+        private Vector2 seenSize;
+        private bool seen;
+
+        /// <summary>Whether the size differs from the one seen by the last layout pass (false the first time).</summary>
+        internal bool SizeChanged()
+        {
+            Vector2 size = Size();
+            bool changed = seen && !size.Equals(seenSize);
+            seenSize = size;
+            seen = true;
+            return changed;
+        }
+
         internal Vector2 Size()
         {
             if (IsRootCanvas(out float k)) return new Vector2(Screen.width / k, Screen.height / k);

@@ -378,7 +378,8 @@ namespace UnityEngine.UI
     {
     }
 
-    /// <summary>Runs the layout pass after LateUpdate (and before the host raycasts).</summary>
+    /// <summary>Runs the layout pass after LateUpdate (and before the host raycasts); a rect whose size changed
+    /// since the last pass gets OnRectTransformDimensionsChange.</summary>
     internal static class Layout
     {
         internal static void Run(IEnumerable<GameObject> roots)
@@ -389,6 +390,8 @@ namespace UnityEngine.UI
         private static void Visit(Transform t)
         {
             if (!t.gameObject.activeInHierarchy) return;
+            if (t is RectTransform rt && rt.SizeChanged())
+                foreach (Component c in t.gameObject.components.ToArray()) Engine.Send(c, "OnRectTransformDimensionsChange");
             GridLayoutGroup grid = t.gameObject.GetComponent<GridLayoutGroup>();
             if (!(grid is null) && grid.enabled)
             {

@@ -106,6 +106,8 @@ namespace component
 			// 初始化日期项
 			Vector3 lineYHeight = new Vector3(0, date1.rect.height, 0);
 			Vector3 lineXWidth = new Vector3(date1.rect.width, 0, 0);
+			dateTexts.Add(item);
+			createClickEventTrigger(date1);
 			while(dateTexts.Count < FIELD_NUM) {
 				RectTransform ctl = Instantiate (date1);
 				IDateItemRenderer gp = ctl.GetComponent<IDateItemRenderer>();
@@ -136,10 +138,10 @@ namespace component
 		public OnDateSelectChanged onDateSelectChanged;
 		public OnDateScroll onDateScroll;
 
-		private void itemClickHandler(BaseEventData eventData) 
+		private void itemClickHandler(PointerEventData eventData) 
 		{
-			if(eventData.selectedObject == null) { return; }
-			IDateItemRenderer cell = eventData.selectedObject.GetComponent<IDateItemRenderer>();
+			if(eventData.pointerPress == null) { return; }
+			IDateItemRenderer cell = eventData.pointerPress.GetComponent<IDateItemRenderer>();
 			if(cell == null || cell.enable == false) {
 				return;
 			}

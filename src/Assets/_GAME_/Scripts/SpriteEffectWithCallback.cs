@@ -104,7 +104,7 @@ public class SpriteEffectWithCallback : MonoBehaviour, IComparer<SpriteEffectKey
             for (int i = 0; i < KeyFrames.Count; i++)
             {
                 SpriteEffectKeyFrame keyFrame = KeyFrames[i];
-                if (keyFrame.time != 0 && (stateInfo.normalizedTime >= keyFrame.time || stateInfo.normalizedTime + Time.deltaTime < keyFrame.time))
+                if (keyFrame.time != 0 && (stateInfo.normalizedTime >= keyFrame.time || stateInfo.normalizedTime + Time.deltaTime / stateInfo.length < keyFrame.time))
                 {
                     break;
                 }
