@@ -144,6 +144,7 @@ public static class GameCenterScene
         help.TextTime = Label("TextTime", t, new Vector2(0, 400));
         help.goShutdown = Node("goShutdown", t);
         help.TextShutdown = Label("TextShutdown", help.goShutdown.transform, new Vector2(0, 0));
+        help.goShutdown.SetActive(false);
         help.goQrcode = Node("goQrcode", t);
         help.QRCode = Node("QRCode", help.goQrcode.transform, typeof(RawImage), typeof(QRCodeGenerator)).GetComponent<QRCodeGenerator>();
         help.goKeyDesc = Node("goKeyDesc", t);

@@ -31,6 +31,13 @@ public static class Host
         StandInHost.Version = "1.0.9";
         StandInHost.SceneBuilder = BuildScene;
         InstallGames(dataRoot);
+        // Windows' regedit, which the code runs by its full Windows path: on Linux that path is one
+        // file name, found beside the program like the other Windows programs (stubs/Windows)
+        string regedit = Path.Combine(AppContext.BaseDirectory, @"C:\Windows\SysWOW64\regedit.exe");
+        if (!File.Exists(regedit))
+        {
+            File.CreateSymbolicLink(regedit, "regedit.exe");
+        }
         standin_reset();
         standin_add_window(StandInHost.ProductName, 0);
         BuildScene(0);

@@ -33,6 +33,9 @@ namespace UnityEngine
         {
             Application.dataRoot = System.IO.Path.GetFullPath(path);
             PlayerPrefs.Forget();
+            // as the player does at its start, the last run's log becomes Player-prev.log
+            if (System.IO.File.Exists(Application.consoleLogPath))
+                System.IO.File.Move(Application.consoleLogPath, System.IO.Path.Combine(Application.dataRoot, "Player-prev.log"), true);
         }
 
         /// <summary>Application.dataPath (the project's Assets folder by default).</summary>

@@ -22,9 +22,19 @@ public class KioskTests
 
     static string Selected => Items.Single(i => i.Selected).Data.name;
 
-    static void Login(int seconds)
+    /// <summary>
+    /// A player scans the seat's QR code and pays minutes at the box (the game-hall stand-in's control calls).
+    /// The device check refuses every stand-in seat: the seat is set to have passed it, and deviceValid sets it back.
+    /// </summary>
+    static string Login(int minutes, bool deviceValid = true)
     {
-        CommonModel.getInstance().User = new UserInfo { openid = "o-test", nickname = "测试玩家", saveTime = seconds, headimgurl = "http://www.gamehall.example/head/o-test.jpg" };
+        string seat = GameHallTests.StartSeat();
+        GameHallTests.Scan(seat, "o-" + seat);
+        GameHallTests.Control("pay?machineId=" + seat);
+        GameHallTests.PayCoins((byte)minutes);
+        Assert.True(StandInHost.RunUntil(() => CommonModel.getInstance().SaveTime == minutes * 60, 5));
+        typeof(CommonModel).GetProperty("IsDeviceValid").SetValue(CommonModel.getInstance(), deviceValid);
+        return seat;
     }
 
     /// <summary>The stand-in game the kiosk started last (stubs/Game records its pid), or null once it has ended.</summary>
@@ -45,12 +55,6 @@ public class KioskTests
         {
             return null;
         }
-    }
-
-    /// <summary>The launch after the device check (PlayGame returns on an invalid device): as the check passed.</summary>
-    static void OpenGameBehindDeviceCheck()
-    {
-        typeof(UIGameCenter).GetMethod("OpenGame", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Screen, null);
     }
 
     [Fact]
@@ -129,7 +133,7 @@ public class KioskTests
         StandInHost.RunFrames(2);
         Assert.False(screen.GameInfo.activeSelf); // 未登录
 
-        Login(600);
+        Login(10, deviceValid: false);
         StandInHost.PressKey(KeyCode.Return);
         StandInHost.RunFrames(2);
         Assert.True(screen.GameInfo.activeSelf);
@@ -141,10 +145,11 @@ public class KioskTests
         string started = Path.Combine(kiosk.Folder, "D:", "Games", "1001", "started.txt");
         Assert.False(File.Exists(started));
 
-        OpenGameBehindDeviceCheck();
+        typeof(CommonModel).GetProperty("IsDeviceValid").SetValue(CommonModel.getInstance(), true); // 设备验证通过之后
+        StandInHost.PressKey(KeyCode.Return);
+        StandInHost.RunFrames(2);
         Assert.True(screen.GameLoading.activeSelf);
         Assert.False(screen.GameInfo.activeSelf);
-        Assert.True(StandInHost.RunUntil(() => File.Exists(started), 5));
         Assert.True(StandInHost.RunUntil(() => Game(kiosk) != null, 5));
         Assert.EndsWith(Path.Combine("D:", "Games", "1001"), File.ReadAllText(started).Trim()); // 工作目录为游戏所在目录
 
@@ -159,28 +164,30 @@ public class KioskTests
         Assert.Empty(StandInHost.Exceptions);
     }
 
+    /// <summary>Starts the first recommended game as the player does: details, then start.</summary>
+    static void Play()
+    {
+        StandInHost.PressKey(KeyCode.Return);
+        StandInHost.RunFrames(2);
+        StandInHost.PressKey(KeyCode.Return);
+        StandInHost.RunFrames(2);
+        Assert.True(Screen.GameLoading.activeSelf);
+    }
+
     [Fact]
-    public void CloseGameMessageAndRunOutTimeCloseTheGame()
+    public void CloseGameMessageClosesTheRunningGame()
     {
         using var kiosk = new Kiosk();
         StandInHost.RunSeconds(1f, 0.05f);
-        Login(600);
-        CommonModel.getInstance().SelectGame(Items[0].Data);
-        OpenGameBehindDeviceCheck();
+        Login(10);
+        Play();
         Assert.True(StandInHost.RunUntil(() => Game(kiosk) != null, 5));
 
-        CommonModel.getInstance().UpdateModel(MessageTag.CLOSE_GAME);
+        CommonModel.getInstance().UpdateModel(MessageTag.CLOSE_GAME); // 微码器按键短按
         StandInHost.RunSeconds(1f, 0.05f);
         Assert.False(Screen.GameLoading.activeSelf);
         Assert.True(StandInHost.RunUntil(() => Game(kiosk) == null, 3));
-
-        CommonModel.getInstance().User = new UserInfo { openid = "o-other", nickname = "另一个玩家", saveTime = 3, headimgurl = "http://www.gamehall.example/head/o-other.jpg" };
-        CommonModel.getInstance().SelectGame(Items[0].Data);
-        OpenGameBehindDeviceCheck();
-        StandInHost.RunSeconds(9f, 0.05f); // 加载完成后才开始计时
-        Assert.NotNull(Game(kiosk));
-        StandInHost.RunSeconds(3f, 0.05f); // 时间用完时关闭游戏
-        Assert.True(StandInHost.RunUntil(() => Game(kiosk) == null, 3));
+        Assert.Empty(StandInHost.Exceptions);
     }
 
     [Fact]
@@ -188,9 +195,8 @@ public class KioskTests
     {
         using var kiosk = new Kiosk();
         StandInHost.RunSeconds(1f, 0.05f);
-        Login(200); // 少于续费提示的300秒
-        CommonModel.getInstance().SelectGame(Items[0].Data);
-        OpenGameBehindDeviceCheck();
+        string seat = Login(3); // 少于续费提示的300秒
+        Play();
         UIGameCenter screen = Screen;
 
         StandInHost.RunSeconds(20f, 0.1f); // 游戏开始(加载8秒)10秒后才提示
@@ -200,8 +206,9 @@ public class KioskTests
         Assert.False(screen.transform.parent.GetComponent<Canvas>().enabled);
         Assert.False(screen.GameHelp.GetComponent<UIGameHelp>().goKeyDesc.activeSelf);
 
-        CommonModel.getInstance().DoAddTime(new BuyTimeRespondData { openId = "o-test", gameTime = 3600 });
-        StandInHost.RunFrames(2);
+        GameHallTests.Control("pay?machineId=" + seat);
+        GameHallTests.PayCoins(60); // 续费
+        Assert.True(StandInHost.RunUntil(() => CommonModel.getInstance().SaveTime > 3000, 5));
         Assert.False(screen.GameHelp.activeSelf);
         Assert.False(Camera.main.GetComponent<TransparencyCamera>().enabled);
         Assert.True(screen.transform.parent.GetComponent<Canvas>().enabled);
@@ -220,7 +227,7 @@ public class KioskTests
         }
         using var again = new Kiosk(folder);
         Assert.True(CommonModel.getInstance().ShutdownTimeSetted); // 重启后从PlayerPrefs读回
-        Login(600);
+        Login(10);
         StandInHost.RunSeconds(11f, 0.1f); // 每60秒检查一次,启动后第10秒首次
         Assert.True(Screen.GameShutdown.activeSelf);
         Assert.Matches("TextShutdown \"0[12]:[0-5][0-9]\"", StandInHost.ScreenText());

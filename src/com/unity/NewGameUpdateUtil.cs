@@ -169,9 +169,9 @@ public class NewGameUpdateUtil
                         InvokeUpdateState(UpdateState.update);
                         break;
                     case UnzipState.finish:
+                        UnzipFinish();
                         InvokeUpdateState(UpdateState.complete);
                         RemoveTimer();
-                        UnzipFinish();
                         break;
                 }
                 break;
@@ -330,7 +330,7 @@ public class NewGameUpdateUtil
     private static void DoExcuteReg()
     {
         var regPath = Path.Combine(GetDownloadLocalSaveDirectory(), GameId.ToString() + ".reg");
-        regPath = regPath.Replace("/", "\\");
+        regPath = regPath.Replace('/', Path.DirectorySeparatorChar);
         if (File.Exists(regPath))
         {
             var param = new System.Diagnostics.ProcessStartInfo
@@ -454,7 +454,7 @@ public class NewGameUpdateUtil
             CreateNoWindow = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pYOUR_ARCHIVE_PASSWORD", zipFilePath, outputFile)
+            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFile)
         };
         zipProcess = new System.Diagnostics.Process();
         zipProcess.StartInfo = param;

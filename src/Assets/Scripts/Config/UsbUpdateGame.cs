@@ -233,7 +233,7 @@ public class UsbUpdateGame : MonoBehaviour
     void DoExcuteReg()
     {
         var folder = GetGamePackFolder(GameId);
-        var reg = Path.Combine(folder, GameId.ToString() + ".reg").Replace("/", "\\");
+        var reg = Path.Combine(folder, GameId.ToString() + ".reg").Replace('/', Path.DirectorySeparatorChar);
         if (File.Exists(reg))
         {
             var info = new ProcessStartInfo()
@@ -335,7 +335,7 @@ public class UsbUpdateGame : MonoBehaviour
             CreateNoWindow = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pARCHIVE_PASSWORD", zipFilePath, outputFile)
+            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFile)
         };
 
         zipProcess = new Process();

@@ -21,6 +21,7 @@ public class HttpRequest : MonoBehaviour
 
         pw = Encoding.UTF8.GetString(StringUtils.hexStringToBytes("7374616e64696e2d667470"));
         secret = Encoding.UTF8.GetString(StringUtils.hexStringToBytes("7374616e64696e2d7369676e2d736563726574"));
+        RequestUploadLogVersion();
     }
 
     private void Update()
@@ -735,7 +736,7 @@ public class HttpRequest : MonoBehaviour
         if (string.IsNullOrEmpty(deviceId))
             yield break;
 
-        yield return 1;
+        yield return DoRequestMakeDir("LogVersion/" + UpdateUtil.CurrentVersion);
 
         FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri((Path.Combine(UploadLogVersionBaseUrl, UpdateUtil.CurrentVersion, deviceId))));
         request.UseBinary = true;
@@ -1068,7 +1069,7 @@ public class HttpRequest : MonoBehaviour
         {
             Log.Instance.Info("创建目录失败:" + relativePath);
             Log.Instance.Info(ex.Message);
-            if (ex.Message.IndexOf("550 ") > -1)
+            if (ex.Message.IndexOf("550") > -1)
             {
                 action?.Invoke(true);
                 yield break;

@@ -36,7 +36,7 @@ public class CheckUpdate : MonoBehaviour {
 
     private string SpecifyDomain;
 
-    private Regex DomainReg = new Regex(@"://([\w.]+)");
+    private Regex DomainReg = new Regex(@"://([\w.-]+)");
 
     public string BaseHttpUrl
     {

@@ -46,7 +46,7 @@ public class QRCodeGenerator : MonoBehaviour
         texture = new Texture2D(width, height);
         texture.SetPixels32(pixels);
         texture.Apply();
-        img.texture = texture;
+        GetComponent<RawImage>().texture = texture; // 帮助层首次显示时先于本组件的Awake调用
     }
 
 }

@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Self-update, new-game download, deleting and hiding games, and USB install, against the file hosts of the game-hall stand-in.</summary>
+public class UpdateTests
+{
+    const string Password = "gamecenter-standin"; // the archive password this build's code holds (NewGameUpdateUtil, UsbUpdateGame)
+
+    /// <summary>The data folder of the game-hall stand-in that GameHallTests starts for the whole run (its ports are fixed).</summary>
+    static string Hall => GameHallTests.hall.Value.data;
+
+    /// <summary>Puts a file on the file hosts; it is removed when the test is done (other tests' kiosks read the same hosts).</summary>
+    static void Serve(List<string> served, string path, object content)
+    {
+        string file = Path.Combine(Hall, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        if (content is byte[] bytes) File.WriteAllBytes(file, bytes); else File.WriteAllText(file, (string)content);
+        served.Add(file);
+    }
+
+    static void Unserve(List<string> served) => served.ForEach(File.Delete);
+
+    static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>A program the kiosk runs, placed in the seat's folder under the name the code looks for.</summary>
+    static void Place(string folder, string name, string program = null) =>
+        File.CreateSymbolicLink(Path.Combine(folder, name), Path.Combine(AppContext.BaseDirectory, program ?? name));
+
+    static byte[] SevenZip(string folder, string archive, string volume, params string[] entries)
+    {
+        var info = new ProcessStartInfo("7z") { WorkingDirectory = folder, RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (string a in new[] { "a", "-p" + Password, archive }.Concat(volume == null ? new string[0] : new[] { "-v" + volume }).Concat(entries)) info.ArgumentList.Add(a);
+        using Process p = Process.Start(info);
+        p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        return File.ReadAllBytes(Path.Combine(folder, volume == null ? archive : archive + ".001"));
+    }
+
+    /// <summary>The kiosk as its own process (the program of the test output, beside its Windows programs), in a seat's folder.</summary>
+    static (Process process, BlockingCollection<string> lines) Start(string folder)
+    {
+        var info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "GameCenter"))
+        {
+            WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
+        };
+        info.Environment["HOME"] = folder; // 更新下载缓存在"我的文档"下
+        var lines = new BlockingCollection<string>();
+        Process process = Process.Start(info);
+        process.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
+        process.BeginOutputReadLine();
+        return (process, lines);
+    }
+
+    static bool WaitFor(BlockingCollection<string> lines, string text, int seconds)
+    {
+        var timeout = new CancellationTokenSource(seconds * 1000);
+        try { while (!lines.Take(timeout.Token).Contains(text)) { } return true; }
+        catch (OperationCanceledException) { return false; }
+    }
+
+    [Fact]
+    public void SelfUpdateDownloadsAndUnzipsChangedFilesHandsThemToTheUpdaterAndStartsAgain()
+    {
+        string folder = NewFolder(), pack = NewFolder();
+        // 座位的安装目录即工作目录:GameCenter.exe 和外部更新程序在其中
+        Place(folder, "GameCenter.exe", "GameCenter");
+        Place(folder, "GameCenterUpdate.exe");
+        File.WriteAllText(Path.Combine(pack, "notice.txt"), "v1.0.10");
+        ZipFile.CreateFromDirectory(pack, pack + ".zip");
+        byte[] zip = File.ReadAllBytes(pack + ".zip");
+        JArray hash = JArray.Parse(File.ReadAllText(Path.Combine(Host.AssetsPath(), "StreamingAssets", "hash.json")));
+        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "Data/notice.txt", hash = "n1", size = zip.Length, zip = true }));
+        var served = new List<string>();
+        Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.10\",\"force\":true}");
+        Serve(served, "UpdateVersion/1.0.10/hash.json", hash.ToString());
+        Serve(served, "UpdateVersion/1.0.10/Update/Data/notice.txt.zip", zip);
+        var (kiosk, lines) = Start(folder);
+        try
+        {
+            Assert.True(WaitFor(lines, "Update state:download", 15));
+            Assert.True(WaitFor(lines, "Update state:unzip", 10));
+            Assert.True(WaitFor(lines, "启动外部更新程序", 10));
+            Assert.True(kiosk.WaitForExit(10000)); // 更新程序结束了大厅
+            Unserve(served);
+            Assert.True(WaitFor(lines, "启动进程守卫", 15)); // 再次启动的大厅
+            Assert.Equal("v1.0.10", File.ReadAllText(Path.Combine(folder, "Data", "notice.txt")));
+            Assert.False(File.Exists(Path.Combine(folder, "7z.exe"))); // 未变化的文件不更新
+        }
+        finally
+        {
+            Unserve(served);
+            kiosk.StandardInput.WriteLine("quit");
+            kiosk.StandardInput.Flush();
+            Assert.True(WaitFor(lines, "TextVersion", 10)); // 再次启动的大厅退出时打印的画面
+        }
+    }
+
+    static UIGameCenter Screen => UnityEngine.Object.FindObjectOfType<UIGameCenter>();
+
+    static string[] Grid => Screen.GetComponentsInChildren<GameItem>(false).Select(i => i.Data.name).ToArray();
+
+    static string Seat(string path) => Path.Combine(Directory.GetCurrentDirectory(), path);
+
+    [Fact]
+    public void NewGameIsDownloadedUnpackedRegisteredAndShownAndListedDeletesAreDeleted()
+    {
+        using var kiosk = new Kiosk();
+        // 座位的安装目录即工作目录:GameCenter.exe 和 7z.exe 在代码查找的位置
+        File.WriteAllText(Seat("GameCenter.exe"), "");
+        Place(kiosk.Folder, "7z.exe");
+        string pack = NewFolder();
+        Directory.CreateDirectory(Path.Combine(pack, "1005"));
+        File.WriteAllText(Path.Combine(pack, "1005", "FightKing.exe"), "fight");
+        byte[] game = SevenZip(pack, "game.7z", null, "1005");
+        var files = new Dictionary<string, byte[]> { ["game/game.7z"] = game, ["1005.reg"] = Encoding.UTF8.GetBytes("[HKEY_CURRENT_USER\\Software\\FightKing]"), ["res/1005.jpg"] = new byte[] { 0xFF, 0xD8, 1 } };
+        var served = new List<string>();
+        foreach (var f in files) Serve(served, "NewGame/1005/" + f.Key, f.Value);
+        Serve(served, "NewGame/1005/files.json", JsonConvert.SerializeObject(new { files = files.Select(f => new FileItem { relativePath = f.Key, size = f.Value.Length }) }));
+        var deletes = new List<int> { 1002 };
+        Serve(served, "NewGame/games.json", JsonConvert.SerializeObject(new
+        {
+            enable = true, hash = StringUtils.MD5Encrypt(1005 * 99 + "" + game.Length * 9 + true), games = new[] { new { id = 1005, enable = true, size = game.Length } },
+            deletes, hashDelete = StringUtils.MD5Encrypt("@" + 1002 * 999 + "$1"),
+        }));
+        try
+        {
+            StandInHost.RunSeconds(7.5f, 0.1f);
+            Assert.False(NewGameUpdateUtil.Updating);
+            Assert.True(StandInHost.RunUntil(() => NewGameUpdateUtil.Updating, 2));
+            Assert.True(StandInHost.RunUntil(() => !NewGameUpdateUtil.Updating, 20));
+        }
+        finally { Unserve(served); }
+        StandInHost.RunSeconds(2f, 0.1f);
+
+        Assert.Equal("fight", File.ReadAllText(Seat("D:/Games/1005/FightKing.exe")));
+        Assert.Equal(files["res/1005.jpg"], File.ReadAllBytes(Seat("D:/GameRes/1005.jpg")));
+        Assert.Contains("[HKEY_CURRENT_USER\\Software\\FightKing]", File.ReadAllText(Seat("regedit.log")));
+        Assert.False(Directory.Exists(Seat("D:/Cache/1005")));
+        Assert.Contains(1005, PlayerRefUtils.GetDownloadedGames());
+        Assert.False(NewGameUpdateUtil.GetDownloadProgress(out int id, out float progress));
+        Assert.Equal((1005, 1f), (id, progress));
+        Assert.Equal("download game finish", Screen.TextStatus.text);
+        Assert.False(Directory.Exists(Seat("D:/Games/1002"))); // deletes
+        Screen.ToggleRecomment.transform.parent.Find("5").GetComponent<UnityEngine.UI.Toggle>().isOn = true; // 格斗游戏
+        StandInHost.RunFrames(2);
+        Assert.Contains("格斗之王", Grid);
+        Assert.Empty(StandInHost.Exceptions);
+    }
+
+    [Fact]
+    public void DeletedGamesLoseTheirFilesAndLeaveTheGridAndHiddenGamesAreStored()
+    {
+        using var kiosk = new Kiosk();
+        StandInHost.RunSeconds(1f, 0.1f);
+        Directory.CreateDirectory(Seat("D:/Cache/1002"));
+        CommonModel.getInstance().DeleteGames(new List<int> { 1002 });
+        Assert.Equal(new[] { "极速狂飙", "勇者传说", "开心消消乐" }, Grid);
+        StandInHost.RunSeconds(3f, 0.1f);
+        foreach (string path in new[] { "D:/GameRes/1002.jpg", "D:/GameRes/1002.mp4", "D:/Games/1002", "D:/Cache/1002" })
+        {
+            Assert.False(Path.Exists(Seat(path)), path);
+        }
+        Assert.True(File.Exists(Seat("D:/Games/1001/SpeedRacer.exe")));
+        Assert.Empty(PlayerRefUtils.GetInvalidGames()); // 没有删除失败、待重试的游戏
+
+        CommonModel.getInstance().HideGames(new List<int> { 1003 });
+        Assert.Equal(new[] { 1003 }, PlayerRefUtils.GetHideGames());
+        Assert.DoesNotContain("勇者传说", Grid);
+        Assert.Empty(StandInHost.Exceptions);
+    }
+
+    [Fact]
+    public void UsbDriveWithTheFlagFileInstallsTheTablesNewGamesFromItsCache()
+    {
+        string folder = NewFolder(), usb = NewFolder(), drive = NewFolder(), pack = NewFolder();
+        string cache = Path.Combine(usb, "Cache", "1005");
+        Directory.CreateDirectory(Path.Combine(cache, "game"));
+        Directory.CreateDirectory(Path.Combine(cache, "res"));
+        Directory.CreateDirectory(Path.Combine(pack, "1005"));
+        File.WriteAllText(Path.Combine(pack, "1005", "FightKing.exe"), "fight");
+        File.WriteAllBytes(Path.Combine(cache, "game", "game.7z.001"), SevenZip(pack, "game.7z", "1m", "1005"));
+        File.WriteAllText(Path.Combine(cache, "1005.reg"), "[HKEY_CURRENT_USER\\Software\\FightKing]");
+        File.WriteAllBytes(Path.Combine(cache, "res", "1005.jpg"), new byte[] { 0xFF, 0xD8, 2 });
+        File.WriteAllText(Path.Combine(usb, "raltedorgameupdate"), "");
+        // U盘:把文件夹挂载为一个驱动器(Directory.GetLogicalDrives 列出的挂载点)
+        Assert.Equal(0, Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000) ? 0 : 1);
+        var (kiosk, lines) = Start(folder);
+        try
+        {
+            Assert.True(WaitFor(lines, "全部游戏已更新完成", 40));
+            Assert.Equal("fight", File.ReadAllText(Path.Combine(folder, "D:/Games/1005/FightKing.exe")));
+            Assert.Equal("1005", File.ReadAllText(Path.Combine(folder, "D:/Games/1005/updated_flag")));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 2 }, File.ReadAllBytes(Path.Combine(folder, "D:/GameRes/1005.jpg")));
+            Assert.Contains("FightKing", File.ReadAllText(Path.Combine(folder, "regedit.log")));
+        }
+        finally
+        {
+            kiosk.StandardInput.WriteLine("quit");
+            kiosk.StandardInput.Flush();
+            kiosk.WaitForExit(10000);
+            Process.Start("umount", new[] { drive }).WaitForExit();
+        }
+    }
+
+    [Fact]
+    public void RemoteQueryOnAnotherDomainReplacesTheWholeHostAndFindsNoNewerVersion()
+    {
+        using var kiosk = new Kiosk();
+        var served = new List<string>();
+        Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.9\",\"enableUsbDetect\":false}");
+        try
+        {
+            CheckUpdate.Instance.CheckAndUpdateVersion(UpdateMode.checkOnly, "127.0.0.1");
+            Assert.Equal("http://127.0.0.1/", CheckUpdate.Instance.BaseHttpUrl);
+            Assert.Equal("ftp://127.0.0.1/", CheckUpdate.Instance.BaseFtpUrl);
+            Assert.True(StandInHost.RunUntil(() => CheckUpdate.Instance.NewVersion != null, 5));
+        }
+        finally { Unserve(served); }
+        Assert.Equal("1.0.9", CheckUpdate.Instance.NewVersion);
+        Assert.Equal(0, CheckUpdate.Instance.NewVersionSize);
+        Assert.False(CheckUpdate.Instance.EnableUsbDetect);
+        Assert.False(UpdateUtil.Updating);
+    }
+}
