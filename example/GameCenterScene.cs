@@ -23,6 +23,7 @@ public static class GameCenterScene
         camera.tag = "MainCamera";
         camera.GetComponent<TransparencyCamera>().enabled = false;
         Root("EventSystem", typeof(EventSystem));
+        Root("ScreenSizeInit", typeof(ui.game.ScreenSizeInit));
         Root("Log", typeof(Log));
         Root("GameVideoPlayer", typeof(VideoPlayer), typeof(GameVideoPlayer));
         AudioPlayer audio = Root("AudioPlayer", typeof(AudioPlayer)).GetComponent<AudioPlayer>();

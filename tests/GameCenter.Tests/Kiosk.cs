@@ -37,6 +37,7 @@ public class Kiosk : IDisposable
 
     static void ResetSingletons()
     {
+        ui.game.ScreenSizeInit.Inited = false;
         foreach (Type type in typeof(CommonModel).Assembly.GetTypes())
         {
             if (type.IsGenericTypeDefinition || typeof(Component).IsAssignableFrom(type))

@@ -15,6 +15,7 @@ public class KioskTests
 {
     [DllImport("user32.dll", CharSet = CharSet.Unicode)] static extern IntPtr FindWindowW(string className, string title);
     [DllImport("user32.dll")] static extern int standin_is_visible(IntPtr window);
+    [DllImport("user32.dll")] static extern int standin_is_topmost(IntPtr window);
 
     static UIGameCenter Screen => UnityEngine.Object.FindObjectOfType<UIGameCenter>();
 
@@ -76,6 +77,7 @@ public class KioskTests
         Assert.Equal(new[] { "极速狂飙", "双人足球", "勇者传说", "开心消消乐" }, Items.Select(i => i.Data.name));
         Assert.Equal("极速狂飙", Selected);
         Assert.NotNull(Items[0].RawimgIcon.texture);
+        Assert.Equal(1, standin_is_topmost(FindWindowW(null, Application.productName))); // 屏幕初始化后大厅置顶
         Assert.Empty(StandInHost.Exceptions);
     }
 
