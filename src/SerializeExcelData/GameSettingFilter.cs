@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 /// <summary>
@@ -10,7 +11,7 @@ public class GameSettingFilter : LocalDataFilter<lo.GameSetting> {
     private List<lo.GameSetting> idleVideoGameList;
 
     /// <summary>
-    /// 可显示的游戏,按 sort 排序:去掉失效(待删除)、隐藏、下架和还没下载的新游戏
+    /// 可显示的游戏,按 sort 排序:去掉失效(待删除)、隐藏、下架和没有安装(exe不在)的游戏
     /// </summary>
     public List<lo.GameSetting> ValidGameList {
         get {
@@ -68,11 +69,10 @@ public class GameSettingFilter : LocalDataFilter<lo.GameSetting> {
     public void RefreshValidGames() {
         HashSet<int> invalidIds = new HashSet<int>(PlayerRefUtils.GetInvalidGames());
         HashSet<int> hideIds = new HashSet<int>(PlayerRefUtils.GetHideGames());
-        HashSet<int> downloadedIds = new HashSet<int>(PlayerRefUtils.GetDownloadedGames());
         validGameList = GetAll()
             .Where(x => !invalidIds.Contains(x.id) && !hideIds.Contains(x.id))
             .Where(x => x.status != GameStatus.delete)
-            .Where(x => x.status != GameStatus.add || downloadedIds.Contains(x.id))
+            .Where(x => File.Exists(x.exe)) // 已安装:新游戏下载或U盘安装后才有exe,删除的游戏没有了
             .OrderBy(x => x.sort)
             .ThenBy(x => x.id)
             .ToList();

@@ -113,8 +113,9 @@ public class KioskTests
         // 0 -> 8 -> 6: 隐藏的恐怖游戏页被跳过
         Assert.Equal("6", UnityEngine.Object.FindObjectsOfType<Toggle>().Single(t => t.isOn).name);
 
-        // 新游戏下载完成后出现在它的页里,带NEW标记
-        PlayerRefUtils.AddDownloadedGame(1005);
+        // 新游戏安装后出现在它的页里,带NEW标记
+        Directory.CreateDirectory(Path.Combine(kiosk.Folder, "D:", "Games", "1005"));
+        File.WriteAllText(Path.Combine(kiosk.Folder, "D:", "Games", "1005", "FightKing.exe"), "");
         CommonModel.getInstance().UpdateModel(MessageTag.ADD_GAME);
         StandInHost.PressKey(KeyCode.Joystick1Button4);
         StandInHost.RunFrames(2);

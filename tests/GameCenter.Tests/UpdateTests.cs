@@ -183,6 +183,7 @@ public class UpdateTests
         CommonModel.getInstance().HideGames(new List<int> { 1003 });
         Assert.Equal(new[] { 1003 }, PlayerRefUtils.GetHideGames());
         Assert.DoesNotContain("勇者传说", Grid);
+        Assert.DoesNotContain("双人足球", Grid); // 删除后不在失效列表,但已没有安装
         Assert.Empty(StandInHost.Exceptions);
     }
 
@@ -209,6 +210,9 @@ public class UpdateTests
             Assert.Equal("1005", File.ReadAllText(Path.Combine(folder, "D:/Games/1005/updated_flag")));
             Assert.Equal(new byte[] { 0xFF, 0xD8, 2 }, File.ReadAllBytes(Path.Combine(folder, "D:/GameRes/1005.jpg")));
             Assert.Contains("FightKing", File.ReadAllText(Path.Combine(folder, "regedit.log")));
+            kiosk.StandardInput.Write("key Joystick1Button4\nwait 0.2\nkey Joystick1Button4\nwait 0.2\nkey Joystick1Button4\nwait 0.2\nscreen\n");
+            kiosk.StandardInput.Flush();
+            Assert.True(WaitFor(lines, "TextName \"格斗之王\"", 5)); // 装好的游戏出现在格斗游戏页
         }
         finally
         {
