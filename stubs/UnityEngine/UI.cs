@@ -126,9 +126,19 @@ namespace UnityEngine.UI
     {
         [SerializeField] private string m_Text = "";
         [SerializeField] private FontStyle m_FontStyle = FontStyle.Normal;
+        [SerializeField] private int m_FontSize = 14;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
+        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
+
+        /// <summary>The string's width on one line: fontSize per full-width character, half that per ASCII one.</summary>
+        internal float PreferredWidth()
+        {
+            float width = 0f;
+            foreach (char ch in m_Text) width += ch < 128 ? m_FontSize / 2f : m_FontSize;
+            return width;
+        }
     }
 
     public class Image : Graphic
@@ -373,9 +383,19 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Sizes its rect to the preferred height of the layout group on the same object.</summary>
+    /// <summary>Sizes its rect to the preferred height of the layout group on the same object, and with
+    /// horizontalFit PreferredSize to the preferred width of the Text on it.</summary>
     public class ContentSizeFitter : UIBehaviour
     {
+        public enum FitMode
+        {
+            Unconstrained = 0,
+            PreferredSize = 2
+        }
+
+        [SerializeField] private FitMode m_HorizontalFit = FitMode.Unconstrained;
+
+        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
     }
 
     /// <summary>Runs the layout pass after LateUpdate (and before the host raycasts); a rect whose size changed
@@ -390,8 +410,20 @@ namespace UnityEngine.UI
         private static void Visit(Transform t)
         {
             if (!t.gameObject.activeInHierarchy) return;
-            if (t is RectTransform rt && rt.SizeChanged())
-                foreach (Component c in t.gameObject.components.ToArray()) Engine.Send(c, "OnRectTransformDimensionsChange");
+            if (t is RectTransform rt)
+            {
+                bool changed = rt.SizeChanged();
+                ContentSizeFitter fitter = t.gameObject.GetComponent<ContentSizeFitter>();
+                Text text = t.gameObject.GetComponent<Text>();
+                if (!(fitter is null) && fitter.enabled && fitter.horizontalFit == ContentSizeFitter.FitMode.PreferredSize && !(text is null))
+                {
+                    // fitted before the pass ends, as Unity does before drawing: a change raises the message now
+                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, text.PreferredWidth());
+                    changed |= rt.SizeChanged();
+                }
+                if (changed)
+                    foreach (Component c in t.gameObject.components.ToArray()) Engine.Send(c, "OnRectTransformDimensionsChange");
+            }
             GridLayoutGroup grid = t.gameObject.GetComponent<GridLayoutGroup>();
             if (!(grid is null) && grid.enabled)
             {

@@ -516,16 +516,27 @@ public class UiFrameworkTests
     }
 
     [Fact]
-    public void BrocastShowsMessagesOnTheTipLayer()
+    public void BrocastScrollsMessagesByPriorityOnTheTipLayer()
     {
         using var kiosk = Start();
         BrocastView.open(new BrocastOption("欢迎光临"));
         BrocastView view = UnityEngine.Object.FindObjectOfType<BrocastView>();
         Assert.Same(Layer(LayerType.LAYER_TIP), view.transform.parent);
-        StandInHost.RunFrames(2);
-        Assert.Contains(view.GetComponentsInChildren<Text>(), t => t.text == "欢迎光临");
-        BrocastView.close();
-        Assert.False(view.gameObject.activeSelf);
+        BrocastView.open(new BrocastOption("low", 1));      // both wait behind the first, the higher priority goes next
+        BrocastView.open(new BrocastOption("高优先级", 5));
+        Text Shown(string msg) => view.GetComponentsInChildren<Text>().FirstOrDefault(t => t.text == msg);
+        StandInHost.RunFrames(1);
+        Text first = Shown("欢迎光临");
+        Assert.Equal(120f, first.rectTransform.rect.width);                  // 4 full-width chars at fontSize 30
+        Assert.Equal(600f + 60f + 50f, first.transform.localPosition.x);     // enters from the right of the 1200-wide bar
+        StandInHost.RunSeconds(1f);
+        Assert.InRange(first.transform.localPosition.x, 0f, 700f);
+        Assert.Null(Shown("高优先级"));
+        Assert.True(StandInHost.RunUntil(() => Shown("高优先级") != null, 10f));
+        Assert.True(first.transform.localPosition.x + 100f + 60f < 600f);   // the first has moved its distance in
+        Assert.Null(Shown("low"));
+        Assert.True(StandInHost.RunUntil(() => Shown("low") != null, 10f));
+        Assert.True(StandInHost.RunUntil(() => !view.gameObject.activeSelf, 60f));
         Assert.Empty(StandInHost.Exceptions);
     }
 
