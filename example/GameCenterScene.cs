@@ -15,6 +15,7 @@ public static class GameCenterScene
     public static void Build()
     {
         roots.Clear();
+        Root("Log", typeof(Log)); // wakes first: every part writes to Log.Instance from its Awake or constructor (script execution order)
         if (UnityEngine.Object.FindObjectOfType<CommonController>() == null)
         {
             Root("CommonController", typeof(CommonController));
@@ -24,7 +25,6 @@ public static class GameCenterScene
         camera.GetComponent<TransparencyCamera>().enabled = false;
         Root("EventSystem", typeof(EventSystem));
         Root("ScreenSizeInit", typeof(ui.game.ScreenSizeInit));
-        Root("Log", typeof(Log));
         Root("GameVideoPlayer", typeof(VideoPlayer), typeof(GameVideoPlayer));
         AudioPlayer audio = Root("AudioPlayer", typeof(AudioPlayer)).GetComponent<AudioPlayer>();
         audio.Audios = new[] { Resources.Load<AudioClip>("Audio/hint") };

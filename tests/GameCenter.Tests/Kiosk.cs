@@ -40,7 +40,7 @@ public class Kiosk : IDisposable
         ui.game.ScreenSizeInit.Inited = false;
         foreach (Type type in typeof(CommonModel).Assembly.GetTypes())
         {
-            if (type.IsGenericTypeDefinition || typeof(Component).IsAssignableFrom(type))
+            if (type.IsGenericTypeDefinition)
             {
                 continue;
             }

@@ -141,6 +141,36 @@ public class SerialDeviceTests
     }
 
     [Fact]
+    public void RelayPluggedInAfterTheStartIsReachedOnceItsPortAppears()
+    {
+        using var kiosk = new Kiosk();
+        CommonModel.getInstance().ReadSerialPortConfig().ChargePort = 2;
+        StandInHost.RunSeconds(1f); // COM2 is not there yet
+        ChargeSerialPort.Instance.CloseSwitch();
+        StandInHost.RunSeconds(3f);
+        using var dev = new Devices(kiosk, relay: true);
+        dev.Expect("relay< A0 01 00 A1", 15);
+        Assert.True(dev.Pump(() => Logged("充电口关闭成功")));
+    }
+
+    [Fact]
+    public void RestartWithASavedShutdownTimeStillHearsTheBox()
+    {
+        string folder;
+        using (var kiosk = new Kiosk())
+        {
+            folder = kiosk.Folder;
+            DateTime soon = DateTime.Now.AddMinutes(3);
+            CommonModel.getInstance().SetAutoShutdownTime(soon.Hour, soon.Minute);
+        }
+        using var again = new Kiosk(folder);
+        using var dev = new Devices(again);
+        dev.Send("qr");
+        Assert.True(dev.Pump(() => CommonModel.getInstance().DeviceId == "SIM10001"));
+        Assert.Empty(StandInHost.Exceptions);
+    }
+
+    [Fact]
     public void SerialKeysPressAndReleaseThroughTheModel()
     {
         using var kiosk = new Kiosk();

@@ -40,6 +40,10 @@ namespace cnComm
 
         public void send(byte[] buff)
         {
+            if (!port.IsOpen)
+            {
+                return; // 端口未打开:不发送,由调用方计为无应答
+            }
             port.Write(buff, 0, buff.Length);
         }
 
