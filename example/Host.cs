@@ -24,13 +24,21 @@ public static class Host
 
     public static void Setup(string dataRoot)
     {
+        // the player's data folder beside the program (Resources, StreamingAssets, the version), which an update replaces
+        string data = Path.Combine(AppContext.BaseDirectory, "GameCenter_Data");
+        bool fresh = !Directory.Exists(Path.Combine(dataRoot, "data"));
         StandInHost.Reset();
-        StandInHost.DataPath = AssetsPath();
+        StandInHost.DataPath = data;
         StandInHost.SetDataRoot(Path.Combine(dataRoot, "data"));
         StandInHost.ProductName = "GameCenter";
-        StandInHost.Version = "1.0.9";
+        StandInHost.Version = File.ReadAllText(Path.Combine(data, "version.txt")).Trim();
         StandInHost.SceneBuilder = BuildScene;
-        InstallGames(dataRoot);
+        // the seat's My Documents (the update cache), which a Windows user always has
+        Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
+        if (fresh)
+        {
+            InstallGames(dataRoot);
+        }
         // Windows' regedit, which the code runs by its full Windows path: on Linux that path is one
         // file name, found beside the program like the other Windows programs (stubs/Windows)
         string regedit = Path.Combine(AppContext.BaseDirectory, @"C:\Windows\SysWOW64\regedit.exe");
@@ -48,7 +56,7 @@ public static class Host
     [DllImport("user32.dll")] static extern void standin_reset();
 
     /// <summary>
-    /// Lays out the seat's disk in the working folder as a deployment would: the game resources
+    /// Lays out the seat's disk in a new working folder as a deployment would: the game resources
     /// under D:/GameRes and, for each installed game of the table, the stand-in game at its exe path.
     /// </summary>
     static void InstallGames(string folder)

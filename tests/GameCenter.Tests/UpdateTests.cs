@@ -53,10 +53,29 @@ public class UpdateTests
         return File.ReadAllBytes(Path.Combine(folder, volume == null ? archive : archive + ".001"));
     }
 
-    /// <summary>The kiosk as its own process (the program of the test output, beside its Windows programs), in a seat's folder.</summary>
-    static (Process process, BlockingCollection<string> lines) Start(string folder)
+    /// <summary>
+    /// Installs the program in a seat's folder as its own program folder: the program (GameCenter.*) and its data
+    /// folder's version copied (the host finds its folder from them, an update replaces them), the rest linked from the test output.
+    /// </summary>
+    static void Install(string folder)
     {
-        var info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "GameCenter"))
+        string program = AppContext.BaseDirectory, data = Path.Combine(folder, "GameCenter_Data");
+        foreach (string entry in Directory.GetFileSystemEntries(program).Where(e => Path.GetFileName(e) != "GameCenter_Data"))
+        {
+            string name = Path.GetFileName(entry), target = Path.Combine(folder, name);
+            if (name == "GameCenter" || name.StartsWith("GameCenter.")) File.Copy(entry, target);
+            else if (File.Exists(entry)) File.CreateSymbolicLink(target, entry);
+            else Directory.CreateSymbolicLink(target, entry);
+        }
+        Directory.CreateDirectory(data);
+        foreach (string dir in new[] { "Resources", "StreamingAssets" }) Directory.CreateSymbolicLink(Path.Combine(data, dir), Path.Combine(program, "GameCenter_Data", dir));
+        File.Copy(Path.Combine(program, "GameCenter_Data", "version.txt"), Path.Combine(data, "version.txt"));
+    }
+
+    /// <summary>The kiosk as its own process (the program of the test output, beside its Windows programs, unless given), in a seat's folder.</summary>
+    static (Process process, BlockingCollection<string> lines) Start(string folder, string program = null)
+    {
+        var info = new ProcessStartInfo(program ?? Path.Combine(AppContext.BaseDirectory, "GameCenter"))
         {
             WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
         };
@@ -78,37 +97,38 @@ public class UpdateTests
     [Fact]
     public void SelfUpdateDownloadsAndUnzipsChangedFilesHandsThemToTheUpdaterAndStartsAgain()
     {
-        string folder = NewFolder(), pack = NewFolder();
-        // 座位的安装目录即工作目录:GameCenter.exe 和外部更新程序在其中
-        Place(folder, "GameCenter.exe", "GameCenter");
-        Place(folder, "GameCenterUpdate.exe");
+        string folder = NewFolder(), program = NewFolder(), pack = NewFolder();
+        Install(program); // 程序、数据目录和外部更新程序所在的安装目录,不是工作目录
         File.WriteAllText(Path.Combine(pack, "notice.txt"), "v1.0.10");
         ZipFile.CreateFromDirectory(pack, pack + ".zip");
         byte[] zip = File.ReadAllBytes(pack + ".zip");
         JArray hash = JArray.Parse(File.ReadAllText(Path.Combine(Host.AssetsPath(), "StreamingAssets", "hash.json")));
         hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "Data/notice.txt", hash = "n1", size = zip.Length, zip = true }));
+        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "GameCenter_Data/version.txt", hash = "v10", size = 7, zip = false }));
         var served = new List<string>();
         Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.10\",\"force\":true}");
         Serve(served, "UpdateVersion/1.0.10/hash.json", hash.ToString());
         Serve(served, "UpdateVersion/1.0.10/Update/Data/notice.txt.zip", zip);
-        var (kiosk, lines) = Start(folder);
+        Serve(served, "UpdateVersion/1.0.10/Update/GameCenter_Data/version.txt", "1.0.10\n");
+        var (kiosk, lines) = Start(folder, Path.Combine(program, "GameCenter"));
         try
         {
             Assert.True(WaitFor(lines, "Update state:download", 15));
             Assert.True(WaitFor(lines, "Update state:unzip", 10));
             Assert.True(WaitFor(lines, "启动外部更新程序", 10));
             Assert.True(kiosk.WaitForExit(10000)); // 更新程序结束了大厅
-            Unserve(served);
-            Assert.True(WaitFor(lines, "启动进程守卫", 15)); // 再次启动的大厅
-            Assert.Equal("v1.0.10", File.ReadAllText(Path.Combine(folder, "Data", "notice.txt")));
-            Assert.False(File.Exists(Path.Combine(folder, "7z.exe"))); // 未变化的文件不更新
+            Assert.True(WaitFor(lines, "检查版本:已经是最新版本v1.0.10", 20)); // 再次启动的大厅是新版本
+            Assert.Equal("v1.0.10", File.ReadAllText(Path.Combine(program, "Data", "notice.txt")));
+            string cache = Path.Combine(folder, "Documents", "GameCenterUpdate", "1.0.10"); // "我的文档"下的更新缓存
+            Assert.True(File.Exists(Path.Combine(cache, "Data", "notice.txt")));
+            Assert.False(File.Exists(Path.Combine(cache, "7z.exe"))); // 未变化的文件不下载
         }
         finally
         {
             Unserve(served);
             kiosk.StandardInput.WriteLine("quit");
             kiosk.StandardInput.Flush();
-            Assert.True(WaitFor(lines, "TextVersion", 10)); // 再次启动的大厅退出时打印的画面
+            Assert.True(WaitFor(lines, "TextVersion \"v1.0.10\"", 10)); // 再次启动的大厅退出时打印的画面
         }
     }
 
@@ -185,6 +205,11 @@ public class UpdateTests
         Assert.DoesNotContain("勇者传说", Grid);
         Assert.DoesNotContain("双人足球", Grid); // 删除后不在失效列表,但已没有安装
         Assert.Empty(StandInHost.Exceptions);
+
+        using var again = new Kiosk(kiosk.Folder); // 重启后删除的游戏不再回来
+        StandInHost.RunSeconds(1f, 0.1f);
+        Assert.False(Path.Exists(Seat("D:/Games/1002")));
+        Assert.Equal(new[] { "极速狂飙", "开心消消乐" }, Grid);
     }
 
     [Fact]
