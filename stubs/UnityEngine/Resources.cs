@@ -129,7 +129,7 @@ namespace UnityEngine
             foreach (Type t in new[] { typeof(GameObject), typeof(Texture2D), typeof(Sprite), typeof(AudioClip) })
             {
                 if (!type.IsAssignableFrom(t) && !t.IsAssignableFrom(type)) continue;
-                Object o = assets.Load(path, t, false);
+                Object o = assets.Load(path, t);
                 if (!(o is null) && type.IsInstanceOfType(o)) list.Add(o);
             }
             return list.ToArray();
@@ -197,9 +197,7 @@ namespace UnityEngine
             return File.Exists(cur) ? cur : null;
         }
 
-        internal Object Load(string path, Type type) { return Load(path, type, true); }
-
-        internal Object Load(string path, Type type, bool placeholder)
+        internal Object Load(string path, Type type)
         {
             if (string.IsNullOrEmpty(path)) return null;
             path = path.Replace('\\', '/');
@@ -227,7 +225,7 @@ namespace UnityEngine
                         t.LoadImage(data);
                         return t;
                     }
-                    return placeholder && image ? new Texture2D(100, 100) { name = Path.GetFileName(path) } : null;
+                    return null;
                 }) as Texture2D;
                 if (!(tex is null))
                     return type == typeof(Sprite) ? Cached(path + "|sprite", () => new Sprite(tex)) : tex;
@@ -241,7 +239,7 @@ namespace UnityEngine
                         byte[] data = Read(path + ext);
                         if (data != null) return AudioClip.FromFile(Path.GetFileName(path), data);
                     }
-                    return placeholder && !any ? new AudioClip(Path.GetFileName(path), 1f) : null;
+                    return null;
                 });
             }
             return null;

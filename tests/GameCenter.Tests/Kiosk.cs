@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -35,8 +36,12 @@ public class Kiosk : IDisposable
     /// <summary>Singletons made when their class loads, not on first use.</summary>
     static readonly Type[] Eager = { typeof(LayerManager), typeof(common.AssetLoaderUtils), typeof(common.PopupUtils), typeof(common.AudioUtils) };
 
+    /// <summary>ResourceUtils' open dynamics bundle, which a new process opens anew.</summary>
+    static readonly FieldInfo Bundle = typeof(ResourceUtils).GetField("assets", BindingFlags.Static | BindingFlags.NonPublic);
+
     static void ResetSingletons()
     {
+        Bundle.SetValue(null, null);
         ui.game.ScreenSizeInit.Inited = false;
         foreach (Type type in typeof(CommonModel).Assembly.GetTypes())
         {
@@ -52,6 +57,21 @@ public class Kiosk : IDisposable
                 }
             }
         }
+    }
+
+    /// <summary>ResourceUtils reads the shipped dynamics bundle with the tests' own files (TestAssets/dynamics.assetbundle) added.</summary>
+    public void UseTestBundle()
+    {
+        string from = Path.Combine(AppContext.BaseDirectory, "TestAssets", "dynamics.assetbundle"), bundle = Path.Combine(Folder, "dynamics.assetbundle");
+        File.Copy(ResourceUtils.assetbundlePath, bundle);
+        using (ZipArchive zip = ZipFile.Open(bundle, ZipArchiveMode.Update))
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                zip.CreateEntryFromFile(file, Path.GetRelativePath(from, file));
+            }
+        }
+        Bundle.SetValue(null, AssetBundle.LoadFromFile(bundle));
     }
 
     public void Dispose()

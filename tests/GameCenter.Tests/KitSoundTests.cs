@@ -12,6 +12,7 @@ public class KitSoundTests
     public void BackgroundMusicFadesInAndOutAndSoundsPlayFromTheBundle()
     {
         using var kiosk = new Kiosk();
+        kiosk.UseTestBundle();
         StandInHost.RunFrames(2); // AudioPlayer's Start sets every source to its music volume
         AudioUtils audio = AudioUtils.getInstance();
         audio.playBackgroundMusic(string.Format(ResourceUtils.AUDIO_BG_PATH, ResourceUtils.BG_MUSIC_HALL));

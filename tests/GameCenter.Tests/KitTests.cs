@@ -68,6 +68,16 @@ public class KitTests
         return UnityEngine.Object.Instantiate(template);
     }
 
+    /// <summary>Art of the test's own (TestAssets/Resources).</summary>
+    static Sprite Art(string path)
+    {
+        string old = StandInHost.DataPath;
+        StandInHost.DataPath = Path.Combine(AppContext.BaseDirectory, "TestAssets");
+        Sprite sprite = Resources.Load<Sprite>(path);
+        StandInHost.DataPath = old;
+        return sprite;
+    }
+
     static readonly List<string> messages = new List<string>();
 
     static ModelMessageObserver Observe(params string[] types)
@@ -253,7 +263,7 @@ public class KitTests
     public void SpriteSheetLaysOutDigitsAndScoreFloatsAway()
     {
         using var kiosk = new Kiosk();
-        Sprite[] digits = Enumerable.Range(0, 12).Select(i => Resources.Load<Sprite>("kit/digit" + i)).ToArray(); // 1 unit wide placeholders
+        Sprite[] digits = Enumerable.Range(0, 12).Select(i => Art("kit/digit" + i)).ToArray(); // 1 unit wide
         GameObject go = new GameObject("score");
         go.SetActive(false);
         SpriteRenderer first = new GameObject("digit", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
@@ -392,7 +402,7 @@ public class KitTests
         GameObject sky = Root("Sky", canvas, 1000, 600);
         HorizontalMoveCloud cloud = sky.AddComponent<HorizontalMoveCloud>();
         cloud.InitCloud = Node("Cloud", sky.transform, 0, 0, 200, 100, typeof(Image)).transform;
-        cloud.CloudSprites = new[] { Resources.Load<Sprite>("kit/cloud") };
+        cloud.CloudSprites = new[] { Art("kit/cloud") };
         sky.SetActive(true);
         StandInHost.RunFrames(2);
         Transform[] clouds = sky.GetComponentsInChildren<RectTransform>(false).Where(r => r.name.StartsWith("Cloud")).ToArray();

@@ -351,6 +351,9 @@ public class UiFrameworkTests
         StandInHost.RunSeconds(0.1f);
         Assert.NotNull(error);
         Assert.Equal(new[] { "show", "hide" }, proxy.events);
+        loader.loadImage("ui/missing", (o, a) => { }, null, (o, e) => error = e);
+        StandInHost.RunSeconds(0.1f);
+        Assert.Equal("资源不存在：ui/missing", error);
 
         proxy.events.Clear();
         object slow = null;
@@ -498,6 +501,7 @@ public class UiFrameworkTests
     public void SceneTipsPlayByPriority()
     {
         using var kiosk = Start();
+        kiosk.UseTestBundle();
         SceneTip.open(new SceneTipParams("Assets/resource/dynamics/scenetip/first.png", 1, 0.5f));
         SceneTip view = UnityEngine.Object.FindObjectOfType<SceneTip>();
         Assert.Same(Layer(LayerType.LAYER_SECOND), view.transform.parent);
