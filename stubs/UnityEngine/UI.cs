@@ -261,7 +261,9 @@ namespace UnityEngine.UI
         public enum Direction
         {
             LeftToRight = 0,
-            RightToLeft = 1
+            RightToLeft = 1,
+            BottomToTop = 2,
+            TopToBottom = 3
         }
 
         [System.Serializable]

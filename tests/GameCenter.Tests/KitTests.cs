@@ -171,6 +171,19 @@ public class KitTests
         view.scrollToIndex(3);
         Assert.Equal(new[] { "item 3", "item 4", "item 5", "item 6", "item 7", "item 8" }, Shown());
         Assert.Equal(20f, content.GetComponentsInChildren<Text>()[0].transform.position.x - list.transform.position.x, 3);
+        list = Root("Column", canvas, 40, 200); // the same list, vertical
+        content = Node("Content", Node("Viewport", list.transform, 0, 0, 40, 200).transform, 0, 0, 40, 200).transform;
+        for (int i = 0; i < 2; i++)
+        {
+            Node("item" + i, content, 0, -20 - 40 * i, 40, 40, typeof(Text), typeof(MenuListItemRenderer));
+        }
+        Node("Scrollbar", list.transform, 30, 0, 10, 200, typeof(Scrollbar)).GetComponent<Scrollbar>().direction = Scrollbar.Direction.BottomToTop;
+        view = Activate<ScrollListView>(list);
+        view.setData(Enumerable.Range(0, 10).Select(i => new MenuListOption("", "item " + i)).ToList());
+        Assert.Equal(new[] { "item 0", "item 1", "item 2", "item 3", "item 4", "item 5" }, Shown());
+        view.scrollToIndex(3);
+        Assert.Equal(new[] { "item 3", "item 4", "item 5", "item 6", "item 7", "item 8" }, Shown());
+        Assert.Equal(-20f, content.GetComponentsInChildren<Text>()[0].transform.position.y - list.transform.position.y, 3);
         Assert.Equal(new[] { "第1页", "第2页" }, ObjectUtils.getMenuOptionsFromList(new List<int> { 1, 2 }, "第{0}页").Select(o => o.text));
 
         GameObject pager = Root("Pager", canvas, 400, 40);
