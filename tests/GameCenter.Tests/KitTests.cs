@@ -61,21 +61,20 @@ public class KitTests
         Directory.CreateDirectory(Path.Combine(assets, "Resources"));
         string name = "p" + Guid.NewGuid().ToString("N");
         File.WriteAllText(Path.Combine(assets, "Resources", name + ".prefab.json"), json);
-        string old = StandInHost.DataPath;
-        StandInHost.DataPath = assets;
-        GameObject template = Resources.Load<GameObject>(name);
-        StandInHost.DataPath = old;
-        return UnityEngine.Object.Instantiate(template);
+        return UnityEngine.Object.Instantiate(Load<GameObject>(assets, name));
     }
 
     /// <summary>Art of the test's own (TestAssets/Resources).</summary>
-    static Sprite Art(string path)
+    static Sprite Art(string path) => Load<Sprite>(Path.Combine(AppContext.BaseDirectory, "TestAssets"), path);
+
+    /// <summary>A resource from the Resources folder under assets, the program's own Assets set back after.</summary>
+    static T Load<T>(string assets, string path) where T : UnityEngine.Object
     {
         string old = StandInHost.DataPath;
-        StandInHost.DataPath = Path.Combine(AppContext.BaseDirectory, "TestAssets");
-        Sprite sprite = Resources.Load<Sprite>(path);
+        StandInHost.DataPath = assets;
+        T loaded = Resources.Load<T>(path);
         StandInHost.DataPath = old;
-        return sprite;
+        return loaded;
     }
 
     static readonly List<string> messages = new List<string>();
