@@ -47,9 +47,9 @@ public static class Program
         while ((line = Console.ReadLine()) != null)
         {
             string[] parts = line.Trim().Split(' ', 2);
-            if (parts[0] == "wait" && parts.Length == 2)
+            if (parts[0] == "wait" && parts.Length == 2 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
             {
-                Thread.Sleep((int)(float.Parse(parts[1], CultureInfo.InvariantCulture) * 1000));
+                Thread.Sleep((int)(seconds * 1000));
                 continue;
             }
             commands.Add(line);
@@ -64,15 +64,28 @@ public static class Program
         switch (parts[0])
         {
             case "key":
-                StandInHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1]));
+                if (parts.Length < 2 || !Enum.TryParse(parts[1], out KeyCode key))
+                {
+                    goto default;
+                }
+                StandInHost.PressKey(key);
                 break;
             case "axis":
-                StandInHost.SetAxis(parts[1], float.Parse(parts[2], CultureInfo.InvariantCulture));
+                if (parts.Length < 3 || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+                {
+                    goto default;
+                }
+                StandInHost.SetAxis(parts[1], value);
                 break;
             case "click":
-                if (parts.Length == 3 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x))
+                if (parts.Length == 1)
                 {
-                    StandInHost.ClickAt(new Vector2(x, float.Parse(parts[2], CultureInfo.InvariantCulture)));
+                    goto default;
+                }
+                if (parts.Length == 3 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                    && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+                {
+                    StandInHost.ClickAt(new Vector2(x, y));
                 }
                 else
                 {
