@@ -137,6 +137,13 @@ public class KioskTests
         Assert.False(screen.GameInfo.activeSelf); // 未登录
 
         Login(10, deviceValid: false);
+        Toggle[] tabs = UnityEngine.Object.FindObjectsOfType<Toggle>();
+        tabs.Single(t => t.name == "5").isOn = true; // 格斗游戏页还没有游戏
+        StandInHost.PressKey(KeyCode.Return);
+        StandInHost.RunFrames(2);
+        Assert.False(screen.GameInfo.activeSelf);
+        Assert.Empty(StandInHost.Exceptions);
+        tabs.Single(t => t.name == "0").isOn = true;
         StandInHost.PressKey(KeyCode.Return);
         StandInHost.RunFrames(2);
         Assert.True(screen.GameInfo.activeSelf);

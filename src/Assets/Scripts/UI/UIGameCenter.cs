@@ -931,6 +931,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler {
             PlayHintSound();
             return;
         }
+        //当前Tab内没有游戏
+        if (gameIndex < 0) {
+            return;
+        }
         CommonModel.getInstance().SelectGame(CurrentGames[gameIndex]);
         GameInfo.SetActive(true);
     }
