@@ -1176,6 +1176,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler {
         GameVideoPlayer.Instance.Resume();
         if (GameProcess != null && !GameProcess.HasExited) {
             GameProcess.Kill();
+        }
+        if (GameProcess != null) {
             GameProcess.Close();
         }
         GameProcess = null;
