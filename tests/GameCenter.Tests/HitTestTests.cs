@@ -165,7 +165,7 @@ public class HitTestTests
         using var kiosk = new Kiosk();
         ButtonRaycaster.asked.Clear();
         Layer("low", 0, new Vector2(400, 400));
-        Layer("top", 5, new Vector2(100, 100));
+        ButtonRaycaster top = Layer("top", 5, new Vector2(100, 100));
         new GameObject("system").AddComponent<CanvasRaycastSystem>().UseOnlyGamePlaying = false;
         StandInHost.Step(0.02f);
         Assert.Empty(ButtonRaycaster.asked);
@@ -176,6 +176,16 @@ public class HitTestTests
 
         ButtonRaycaster.asked.Clear();
         StandInHost.SetMouse(new Vector2(1100, 540), true);
+        StandInHost.Step(0.02f);
+        Assert.Equal(new[] { "top_img:-", "low_img:low_img" }, ButtonRaycaster.asked);
+
+        // 忽略透明像素:全透明的图不挡住下层
+        Sprite clear = KitTests.Art("kit/cloud");
+        clear.texture.SetPixels32(new Color32[clear.texture.width * clear.texture.height]);
+        top.GetComponent<Image>().sprite = clear;
+        top.IgnoreImageTransparentPixels = true;
+        ButtonRaycaster.asked.Clear();
+        StandInHost.SetMouse(new Vector2(960, 540), true);
         StandInHost.Step(0.02f);
         Assert.Equal(new[] { "top_img:-", "low_img:low_img" }, ButtonRaycaster.asked);
     }

@@ -65,7 +65,7 @@ public class KitTests
     }
 
     /// <summary>Art of the test's own (TestAssets/Resources).</summary>
-    static Sprite Art(string path) => Load<Sprite>(Path.Combine(AppContext.BaseDirectory, "TestAssets"), path);
+    internal static Sprite Art(string path) => Load<Sprite>(Path.Combine(AppContext.BaseDirectory, "TestAssets"), path);
 
     /// <summary>A resource from the Resources folder under assets, the program's own Assets set back after.</summary>
     static T Load<T>(string assets, string path) where T : UnityEngine.Object

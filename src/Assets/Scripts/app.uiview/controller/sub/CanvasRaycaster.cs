@@ -69,9 +69,10 @@ public class CanvasRaycaster : ModelMessageCarer {
         graphicRaycaster.Raycast(raycastEventData, raycastResults);
         if (raycastResults.Count > 0) {
             RaycastResult raycastResult;
-            if (IgnoreImageTransparentPixels && filterImageTransparentPixel(position, raycastResults, out raycastResult)) {
+            if (IgnoreImageTransparentPixels) {
+                bool hit = filterImageTransparentPixel(position, raycastResults, out raycastResult);
                 result = raycastResult.gameObject;
-                return true;
+                return hit;
             }
             result = raycastResults[0].gameObject;
         } else {
