@@ -134,7 +134,7 @@ public class KitTests
         Assert.Equal(new[] { new DateTime(2024, 2, 11) }, chooser.selectedDates);
 
         chooser.disabledDays = new[] { 0 };
-        chooser.disabledRanges = new[] { new DateRange(DateTime.MinValue, new DateTime(2024, 2, 22), new DateTime(2024, 2, 20)) };
+        chooser.disabledRanges = new[] { new DateRange(DateTime.MinValue, new DateTime(2024, 2, 22), new DateTime(2024, 2, 20)), new DateRange(new DateTime(2024, 3, 1), DateTime.MinValue, DateTime.MinValue) };
         StandInHost.RunFrames(2, 0.02f);
         Assert.Equal(new[] { 4, 11, 18, 20, 21, 22, 25 }, cells.Skip(4).Take(29).Where(c => !c.enable).Select(c => c.date));
         Click(cells[7].gameObject); // Sunday the 4th
@@ -148,6 +148,9 @@ public class KitTests
         Click(t.Find("btn_next_month").gameObject);
         StandInHost.RunFrames(2, 0.02f);
         Assert.Equal((1, 3, "2024年3月"), (scrolled, chooser.displayedMonth, display.text));
+        chooser.disabledRanges = new[] { new DateRange(DateTime.MinValue, DateTime.MinValue, new DateTime(2024, 3, 1)) }; // 截止到3月1日
+        StandInHost.RunFrames(2, 0.02f);
+        Assert.Equal(new[] { 1, 3, 10, 17, 24, 31 }, cells.Skip(4).Take(31).Where(c => !c.enable).Select(c => c.date));
         Assert.Empty(StandInHost.Exceptions);
     }
 

@@ -525,7 +525,7 @@ namespace component
 			foreach(DateRange range in disabledRanges) {
 				if(range.date != DateTime.MinValue) {
 					DateTime date2 = range.date;
-					if(date2.Ticks >= monthFirstTicks && date2.Ticks <= monthLastTicks) {
+					if(date2.Ticks >= monthFirstTicks && date2.Ticks < monthLastTicks) {
 						disabledDates.Add(date2.Day);
 					}
 				}
@@ -536,7 +536,7 @@ namespace component
 				}
 				long dateStart = monthFirstTicks;
 				if(rangeStart == DateTime.MinValue) {
-					if(rangeEnd.Ticks > monthFirstTicks) {
+					if(rangeEnd.Ticks >= monthFirstTicks) {
 						if(rangeEnd.Ticks < monthLastTicks) {
 							end = rangeEnd.Day;
 						} else {
