@@ -298,13 +298,13 @@ namespace component
 		public DateTime selectedDate {
 			get { return _selectedDate; } 
 			set { 
-				_selectedDate = value;
 				if(value == DateTime.MinValue) {
 					this.selectedDates = new List<DateTime>();
 				} else {
 					this.selectedDates = new List<DateTime>(); 
 					this.selectedDates.Add(value);
 				}
+				_selectedDate = value;
 			}
 		}
 		private bool _allowMultipleSelection;
@@ -314,6 +314,7 @@ namespace component
 			get { return _selectedDates; }
 			set {
 				_selectedDates = value;
+				_selectedDate = DateTime.MinValue;
 				if(value == null) {
 					_selectedDates = new List<DateTime>();
 				} else if(value.Count > 0) {
