@@ -163,21 +163,15 @@ namespace UnityEngine
         public AnimationEvent() { }
     }
 
-    /// <summary>A clip of a given length; its events call the named methods on the animated object.</summary>
+    /// <summary>A state's clip: its events call the named methods on the animated object.</summary>
     public sealed class AnimationClip : Object
     {
-        internal readonly float length;
-        internal readonly bool loop;
-        internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+        private readonly List<AnimationEvent> added = new List<AnimationEvent>();
 
-        internal AnimationClip(string name, float length, bool loop)
-        {
-            this.name = name;
-            this.length = length;
-            this.loop = loop;
-        }
+        /// <summary>A copy of the clip's events, as Unity gives.</summary>
+        public AnimationEvent[] events { get { return added.ToArray(); } }
 
-        public void AddEvent(AnimationEvent evt) { if (evt != null) events.Add(evt); }
+        public void AddEvent(AnimationEvent evt) { if (evt != null) added.Add(evt); }
     }
 
     public struct AnimatorClipInfo
@@ -218,9 +212,10 @@ namespace UnityEngine
             [SerializeField] internal string name = "State";
             [SerializeField] internal float length = 1f;
             [SerializeField] internal bool loop;
-            [NonSerialized] internal AnimationClip clip;
+            /// <summary>Made with the state and shared by the copies of its prefab, as Unity's clips are assets.</summary>
+            [SerializeField] internal AnimationClip clip = new AnimationClip();
 
-            internal AnimationClip Clip { get { return clip ?? (clip = new AnimationClip(name, length, loop)); } }
+            internal AnimationClip Clip { get { clip.name = name; return clip; } }
         }
 
         [SerializeField] private List<State> m_States = new List<State>();
@@ -267,7 +262,7 @@ namespace UnityEngine
             seconds += dt;
             State s = current;
             AnimationClip clip = s.Clip;
-            foreach (AnimationEvent e in clip.events.ToArray())
+            foreach (AnimationEvent e in clip.events)
             {
                 if (Passed(e.time, before, seconds, s)) Fire(e.functionName);
                 if (!ReferenceEquals(current, s) || destroyed) return;
