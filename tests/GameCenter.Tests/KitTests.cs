@@ -361,6 +361,7 @@ public class KitTests
 
         GameObject sprite = Prefab("{ \"name\": \"fx\", \"components\": [ { \"type\": \"Animator\", \"m_States\": [ { \"name\": \"Explode\", \"length\": 2 } ] }, { \"type\": \"SpriteEffectWithCallback\", \"AutoDisable\": true } ] }");
         SpriteEffectWithCallback se = sprite.GetComponent<SpriteEffectWithCallback>();
+        UnityEngine.Object.Instantiate(sprite); // 另一个特效用同一个动画片段
         calls.Clear();
         start = Time.time;
         se.AddKeyFrame(0.5f, (e, p) => calls.Add(p + "@" + (Time.time - start).ToString("0.0")), "half");
@@ -373,6 +374,7 @@ public class KitTests
         Assert.False(sprite.activeSelf);
 
         GameObject plain = Prefab("{ \"name\": \"fx2\", \"components\": [ { \"type\": \"Animator\", \"m_States\": [ { \"name\": \"Hit\", \"length\": 1 } ] }, { \"type\": \"SpriteEffect\", \"AutoDestroy\": true }, { \"type\": \"AnimationEventState\" } ] }");
+        UnityEngine.Object.Instantiate(plain);
         AnimationEventState state = plain.GetComponent<AnimationEventState>();
         AnimationClip clip = plain.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0)[0].clip;
         clip.AddEvent(new AnimationEvent { time = 0.4f, functionName = "PlayEvent" });

@@ -29,7 +29,11 @@ public class SpriteEffectWithCallback : MonoBehaviour, IComparer<SpriteEffectKey
         AnimationEvent _event = new AnimationEvent();
         _event.time = stateInfo.length;
         _event.functionName = "AnimationEnd";
-        info.clip.AddEvent(_event);
+        //动画片段是共用的，只加一次结束事件
+        if (!System.Array.Exists(info.clip.events, e => e.functionName == _event.functionName))
+        {
+            info.clip.AddEvent(_event);
+        }
     }
 
     void AnimationEnd()
