@@ -173,6 +173,9 @@ public class KitTests
         view.scrollToIndex(3);
         Assert.Equal(new[] { "item 3", "item 4", "item 5", "item 6", "item 7", "item 8" }, Shown());
         Assert.Equal(20f, content.GetComponentsInChildren<Text>()[0].transform.position.x - list.transform.position.x, 3);
+        view.scrollToIndex(8); // 最后几项:滚到末尾
+        Assert.Equal(new[] { "item 5", "item 6", "item 7", "item 8", "item 9" }, Shown());
+        Assert.Equal(1f, list.transform.Find("Scrollbar").GetComponent<Scrollbar>().value, 3);
         list = Root("Column", canvas, 40, 200); // the same list, vertical
         content = Node("Content", Node("Viewport", list.transform, 0, 0, 40, 200).transform, 0, 0, 40, 200).transform;
         for (int i = 0; i < 2; i++)

@@ -277,16 +277,16 @@ namespace component
             float targetValue = index * itemSize + padding;
             if (targetValue > contentSize - viewportSize)
             {
-                return;
+                targetValue = contentSize - viewportSize;
             }
             if (direction == RectTransform.Axis.Vertical)
             {
-                value = 1 - (index * itemSize + padding) / (contentSize - viewportSize);
+                value = 1 - targetValue / (contentSize - viewportSize);
                 container.localPosition = new Vector3(container.localPosition.x, targetValue);
             }
             else
             {
-                value = (index * itemSize - padding) / (contentSize - viewportSize);
+                value = targetValue / (contentSize - viewportSize);
                 container.localPosition = new Vector3(-targetValue, container.localPosition.y);
             }
             scrollbar.value = value;
