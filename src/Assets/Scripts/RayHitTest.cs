@@ -337,7 +337,7 @@ public class RayHitTest : MonoBehaviour
         return false;
     }
     
-    private void FixedUpdate()
+    private void Update()
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
