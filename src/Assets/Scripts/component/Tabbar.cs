@@ -74,7 +74,7 @@ namespace component
                 if (toggle.isOn)
                 {
                     selectedIndex = i;
-                    if (onSelectedChanged != null)
+                    if (onSelectedChanged != null && selectedIndex != lastIndex)
                     {
                         onSelectedChanged(selectedIndex, lastIndex);
                     }
@@ -155,7 +155,7 @@ namespace component
                 Text firstText = toggle.transform.GetComponentInChildren<Text>();
                 if (firstText == null)
                 {
-                    break;
+                    continue;
                 }
                 firstText.text = dataProvider[i];
                 if (firstText.fontStyle != FontStyle.Normal)
