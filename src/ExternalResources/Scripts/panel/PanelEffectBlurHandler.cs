@@ -150,6 +150,7 @@ public class PanelEffectBlurHandler : IPanelEffectHandler
     private void onEffectComplete(GameObject gameobject,object param)
     {
         option = null;
+        hasScaleAnimation = false;
         displayExcutor = null;
         if (blurOptimized!=null)
         {

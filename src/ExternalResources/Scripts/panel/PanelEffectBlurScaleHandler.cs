@@ -143,6 +143,7 @@ public class PanelEffectBlurScaleHandler : IPanelEffectHandler
     {
         GameObject destoryObj = blurTransform.gameObject;
         option = null;
+        hasScaleAnimation = false;
         blurTransform = null;
         displayExcutor = null;
         UnityEngine.Object.Destroy(destoryObj);
