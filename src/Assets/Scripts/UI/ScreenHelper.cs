@@ -185,7 +185,7 @@ public static class ScreenHelper {
                 CreateNoWindow = true,
                 Arguments = "/s \"" + regPath + "\""
             };
-            Process.Start(start);
+            Process.Start(start).Dispose();
         } catch (Exception e) {
             Debug.LogError("写入分辨率注册表失败:" + e.Message);
         }
