@@ -65,7 +65,7 @@ public class KitTests
     }
 
     /// <summary>Art of the test's own (TestAssets/Resources).</summary>
-    static Sprite Art(string path) => Load<Sprite>(Path.Combine(AppContext.BaseDirectory, "TestAssets"), path);
+    internal static Sprite Art(string path) => Load<Sprite>(Path.Combine(AppContext.BaseDirectory, "TestAssets"), path);
 
     /// <summary>A resource from the Resources folder under assets, the program's own Assets set back after.</summary>
     static T Load<T>(string assets, string path) where T : UnityEngine.Object
@@ -134,7 +134,7 @@ public class KitTests
         Assert.Equal(new[] { new DateTime(2024, 2, 11) }, chooser.selectedDates);
 
         chooser.disabledDays = new[] { 0 };
-        chooser.disabledRanges = new[] { new DateRange(DateTime.MinValue, new DateTime(2024, 2, 22), new DateTime(2024, 2, 20)) };
+        chooser.disabledRanges = new[] { new DateRange(DateTime.MinValue, new DateTime(2024, 2, 22), new DateTime(2024, 2, 20)), new DateRange(new DateTime(2024, 3, 1), DateTime.MinValue, DateTime.MinValue) };
         StandInHost.RunFrames(2, 0.02f);
         Assert.Equal(new[] { 4, 11, 18, 20, 21, 22, 25 }, cells.Skip(4).Take(29).Where(c => !c.enable).Select(c => c.date));
         Click(cells[7].gameObject); // Sunday the 4th
@@ -148,6 +148,9 @@ public class KitTests
         Click(t.Find("btn_next_month").gameObject);
         StandInHost.RunFrames(2, 0.02f);
         Assert.Equal((1, 3, "2024年3月"), (scrolled, chooser.displayedMonth, display.text));
+        chooser.disabledRanges = new[] { new DateRange(DateTime.MinValue, DateTime.MinValue, new DateTime(2024, 3, 1)) }; // 截止到3月1日
+        StandInHost.RunFrames(2, 0.02f);
+        Assert.Equal(new[] { 1, 3, 10, 17, 24, 31 }, cells.Skip(4).Take(31).Where(c => !c.enable).Select(c => c.date));
         Assert.Empty(StandInHost.Exceptions);
     }
 
@@ -170,6 +173,9 @@ public class KitTests
         view.scrollToIndex(3);
         Assert.Equal(new[] { "item 3", "item 4", "item 5", "item 6", "item 7", "item 8" }, Shown());
         Assert.Equal(20f, content.GetComponentsInChildren<Text>()[0].transform.position.x - list.transform.position.x, 3);
+        view.scrollToIndex(8); // 最后几项:滚到末尾
+        Assert.Equal(new[] { "item 5", "item 6", "item 7", "item 8", "item 9" }, Shown());
+        Assert.Equal(1f, list.transform.Find("Scrollbar").GetComponent<Scrollbar>().value, 3);
         list = Root("Column", canvas, 40, 200); // the same list, vertical
         content = Node("Content", Node("Viewport", list.transform, 0, 0, 40, 200).transform, 0, 0, 40, 200).transform;
         for (int i = 0; i < 2; i++)
@@ -358,6 +364,7 @@ public class KitTests
 
         GameObject sprite = Prefab("{ \"name\": \"fx\", \"components\": [ { \"type\": \"Animator\", \"m_States\": [ { \"name\": \"Explode\", \"length\": 2 } ] }, { \"type\": \"SpriteEffectWithCallback\", \"AutoDisable\": true } ] }");
         SpriteEffectWithCallback se = sprite.GetComponent<SpriteEffectWithCallback>();
+        UnityEngine.Object.Instantiate(sprite); // 另一个特效用同一个动画片段
         calls.Clear();
         start = Time.time;
         se.AddKeyFrame(0.5f, (e, p) => calls.Add(p + "@" + (Time.time - start).ToString("0.0")), "half");
@@ -370,6 +377,7 @@ public class KitTests
         Assert.False(sprite.activeSelf);
 
         GameObject plain = Prefab("{ \"name\": \"fx2\", \"components\": [ { \"type\": \"Animator\", \"m_States\": [ { \"name\": \"Hit\", \"length\": 1 } ] }, { \"type\": \"SpriteEffect\", \"AutoDestroy\": true }, { \"type\": \"AnimationEventState\" } ] }");
+        UnityEngine.Object.Instantiate(plain);
         AnimationEventState state = plain.GetComponent<AnimationEventState>();
         AnimationClip clip = plain.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0)[0].clip;
         clip.AddEvent(new AnimationEvent { time = 0.4f, functionName = "PlayEvent" });
