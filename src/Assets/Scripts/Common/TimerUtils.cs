@@ -88,11 +88,11 @@ namespace common
                 Dictionary<DelayCallHandler, int>.KeyCollection keys = delayCallDict.Keys;
                 var handlerArr = new DelayCallHandler[delayCallDict.Count];
                 keys.CopyTo(handlerArr, 0);
+                delayCallDict.Clear();
                 foreach (var item in handlerArr)
                 {
                     item();
                 }
-                delayCallDict.Clear();
             }
 
             if (countdownDict.Count == 0) return;
@@ -111,7 +111,7 @@ namespace common
                         if (option.updateRepeated > 1)
                         {
                             int _repeated = option.updateRepeated;
-                            while (option.updateTime >= option.updateInterval && _repeated > 0)
+                            while (option.isNeedUpdateCall && option.updateTime >= option.updateInterval && _repeated > 0)
                             {
                                 option.updateTime -= option.updateInterval;
                                 option.updateHandler(_lastTime);
