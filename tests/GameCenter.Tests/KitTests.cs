@@ -554,6 +554,27 @@ public class KitTests
         public void Dispose() { observer.Enable = false; }
     }
 
+    class ActionCarer : ModelMessageCarer
+    {
+        public int heard;
+        public override string[] CareMessages { get { return null; } }
+        public override MessageAction[] CareMessageActions { get { return new[] { new MessageAction(EventName.GAME_OVER, m => heard++) }; } }
+    }
+
+    [Fact]
+    public void ModelMessagesReachEveryObserverWhileOneLeavesAndActionOnlyCarers()
+    {
+        using var kiosk = new Kiosk();
+        ModelMessageObserver leaving = null;
+        leaving = new ModelMessageObserver(new[] { EventName.GAME_OVER }, m => leaving.Enable = false) { Enable = true };
+        int heard = 0;
+        using var staying = new Disposer(new ModelMessageObserver(new[] { EventName.GAME_OVER }, m => heard++) { Enable = true });
+        ActionCarer carer = new GameObject("carer").AddComponent<ActionCarer>();
+        CommonModel.getInstance().GameOver();
+        Assert.Equal((1, 1), (heard, carer.heard));
+        Assert.Empty(StandInHost.Exceptions);
+    }
+
     [Fact]
     public void PlatformCallsOnWindowsSayTheFeatureIsOff()
     {

@@ -78,9 +78,11 @@ namespace common
             {
                 if (list.Count > 0)
                 {
-                    for (int i = 0; i < list.Count; i++)
+                    // 回调中可能注销自己或其他回调,按发送时的列表通知仍在注册中的
+                    var handlers = list.ToArray();
+                    for (int i = 0; i < handlers.Length; i++)
                     {
-                        list[i].Invoke(type);
+                        if (list.Contains(handlers[i])) handlers[i].Invoke(type);
                     }
                 }
             }
@@ -101,7 +103,7 @@ namespace common
                 throw new Exception("messageCare cannot be null");
             }
             messageActions = messageCare.CareMessageActions;
-            messages = new List<string>(messageCare.CareMessages);
+            messages = new List<string>(messageCare.CareMessages ?? new string[0]);
             messageCallback = messageCare.UpdateData;
 
             if ((messageActions == null || messageActions.Length == 0) && messages.Count == 0)
@@ -208,7 +210,7 @@ namespace common
         {
             Enable = false;
             messageActions = null;
-            messages.Clear();
+            messages?.Clear();
             messages = null;
             messageCallback = null;
         }
