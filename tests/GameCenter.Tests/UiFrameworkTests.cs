@@ -432,6 +432,12 @@ public class UiFrameworkTests
         StandInHost.RunSeconds(0.2f);
         Assert.True(popups.isPopup(Modal, null, false));
         Assert.Contains("hide", proxy.events);
+        // 加载中关闭:加载完也不显示
+        popups.open(Sub, null, LayerType.LAYER_SECOND, proxy);
+        popups.close(Sub);
+        StandInHost.RunSeconds(0.2f);
+        Assert.False(popups.isPopup(Sub));
+        Assert.Null(Layer(LayerType.LAYER_SECOND).Find("Sub(Clone)"));
         Assert.Empty(StandInHost.Exceptions);
     }
 

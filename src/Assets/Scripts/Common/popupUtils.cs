@@ -149,6 +149,11 @@ namespace common
                     options.gameObject = go;
                     LayerManager.getInstance().addChild(go.transform, options.layerType);
                 }
+                else
+                {
+                    popupList.Remove(options);
+                    fromIndex--;
+                }
             }
         }
 
@@ -157,7 +162,7 @@ namespace common
             var options = getPopupOption(name, subAsset);
             if (options != null)
             {
-                if (destroy)
+                if (destroy || options.gameObject == null)
                 {
                     popupList.Remove(options);
                     if (options.gameObject != null)
