@@ -132,6 +132,20 @@ public class UpdateTests
         }
     }
 
+    [Fact]
+    public void PortSettingsMissingBesideTheProgramAreWrittenThereForTheNextStart()
+    {
+        string folder = NewFolder(), program = NewFolder();
+        Install(program);
+        File.Delete(Path.Combine(program, "port.json"));
+        var (kiosk, lines) = Start(folder, Path.Combine(program, "GameCenter"));
+        kiosk.StandardInput.WriteLine("quit");
+        kiosk.StandardInput.Flush();
+        Assert.True(kiosk.WaitForExit(20000));
+        Assert.True(File.Exists(Path.Combine(program, "port.json"))); // 下次启动从程序目录读取
+        Assert.False(File.Exists(Path.Combine(folder, "port.json")));
+    }
+
     static UIGameCenter Screen => UnityEngine.Object.FindObjectOfType<UIGameCenter>();
 
     static string[] Grid => Screen.GetComponentsInChildren<GameItem>(false).Select(i => i.Data.name).ToArray();

@@ -1073,7 +1073,7 @@ public class CommonModel : ModelBase
         {
             if (myFile.Exists)
             {
-                JsonTextReader reader = new JsonTextReader(File.OpenText(Config.GAME_SETTING_PATH));
+                using JsonTextReader reader = new JsonTextReader(File.OpenText(Config.GAME_SETTING_PATH));
                 JsonSerializer serializer = new JsonSerializer();
                 GameRoundSetting game = serializer.Deserialize<GameRoundSetting>(reader);
                 reader.Close();
@@ -1153,7 +1153,7 @@ public class CommonModel : ModelBase
         {
             if (myFile.Exists)
             {
-                JsonTextReader reader = new JsonTextReader(File.OpenText(Config.PLAY_CONFIG_PATH));
+                using JsonTextReader reader = new JsonTextReader(File.OpenText(Config.PLAY_CONFIG_PATH));
                 JsonSerializer serializer = new JsonSerializer();
                 GameConfig = serializer.Deserialize<PlayConfig>(reader);
                 reader.Close();
@@ -1233,7 +1233,7 @@ public class CommonModel : ModelBase
         {
             if (File.Exists(fileName))
             {
-                JsonTextReader reader = new JsonTextReader(File.OpenText(fileName));
+                using JsonTextReader reader = new JsonTextReader(File.OpenText(fileName));
                 JsonSerializer serializer = new JsonSerializer();
                 PortConfig = serializer.Deserialize<PortConfig>(reader);
                 reader.Close();
@@ -1257,7 +1257,7 @@ public class CommonModel : ModelBase
     /// <param name="data"></param>
     public void SavePortConfig(PortConfig data)
     {
-        String path = Config.PORT_CONFIG_JSON_FILE_NAME;
+        String path = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), Config.PORT_CONFIG_JSON_FILE_NAME);
 
         FileInfo myFile = new FileInfo(path);
         if (!myFile.Directory.Exists)
