@@ -66,6 +66,7 @@ namespace common
 			}
 			catch (Exception)
 			{
+				s.Close();
 				if (socket == s) { connecting = false; events.Enqueue(false); }
 				return;
 			}
