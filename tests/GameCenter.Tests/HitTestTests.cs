@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -96,6 +98,37 @@ public class HitTestTests
         Assert.False(TcpHitTestConnection.getInstance().connected);
         Assert.True(Pump(() => devices.Count("login") > logins && TcpHitTestConnection.getInstance().connected, 8f));
         Assert.Empty(StandInHost.Exceptions);
+    }
+
+    [Fact]
+    public void DetectorDroppedMidFrame_ReconnectReadsTheNextFrameWhole()
+    {
+        using var kiosk = new Kiosk();
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        byte[] body = System.Text.Encoding.UTF8.GetBytes("{\"camera\":1,\"points\":[{\"x\":10,\"y\":20}]}");
+        byte[] frame = new byte[] { 0, (byte)body.Length, 3 }.Concat(body).ToArray();
+        var hits = new List<string>();
+        var detector = new TcpHitTestConnection();
+        detector.onHitTest = h => hits.Add(h?.points?.Length > 0 ? h.camera + ":" + h.points[0].x + "," + h.points[0].y : "-");
+
+        detector.connect("127.0.0.1", port);
+        using (TcpClient first = listener.AcceptTcpClient())
+        {
+            first.GetStream().Write(frame, 0, 10); // 包体收到一半时断开
+        }
+        Thread.Sleep(300);
+        detector.close();
+        detector.connect("127.0.0.1", port);
+        using TcpClient second = listener.AcceptTcpClient();
+        second.GetStream().Write(frame, 0, frame.Length - 5);
+        Thread.Sleep(300);
+        second.GetStream().Write(frame, frame.Length - 5, 5);
+        Assert.True(SpinWait.SpinUntil(() => { detector.update(); return hits.Count > 0; }, 5000));
+        Assert.Equal(new[] { "1:10,20" }, hits);
+        detector.close();
+        listener.Stop();
     }
 
     class QuitWatcher : ModelMessageCarer

@@ -24,7 +24,7 @@ public class TcpHitTestConnection
     {
         bytes = new byte[2048];
         maxBodySize = bytes.Length - HEADER_SIZE;
-        packs = new Queue();
+        packs = Queue.Synchronized(new Queue()); // 接收回调在线程池线程入队,update在主线程出队
     }
 
     public static TcpHitTestConnection getInstance()
@@ -391,6 +391,8 @@ public class TcpHitTestConnection
         }
         connecting = false;
         socket = null;
+        bodySize = 0;
+        buffSize = 0;
     }
 
     /// <summary>
