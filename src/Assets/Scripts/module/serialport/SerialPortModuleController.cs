@@ -47,6 +47,7 @@ namespace module.serialport
                 keyStates[i] = (false);
             }
             serialPortKeyHandler = SerialPortKeyHandler.getInstance();
+            appIdBytes.CopyTo(appIdWirteBytes, 3);
         }
 
         public static SerialPortModuleController getInstance()
