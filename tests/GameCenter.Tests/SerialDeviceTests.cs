@@ -76,7 +76,7 @@ public class SerialDeviceTests
         using var dev = new Devices(kiosk);
         dev.Send("key OTHERKEY");
         dev.Send("status 0");
-        dev.Expect("box< CC 01 07 00 00 00 00 00 00 00 00");
+        dev.Expect("box< CC 01 07 59 4F 55 52 5F 49 44 00"); // appId "YOUR_ID"
         dev.Send("status 0");
         dev.Expect("box< 80 21 01");
     }
@@ -138,6 +138,18 @@ public class SerialDeviceTests
         Assert.True(dev.Pump(() => Logged("充电口开启成功"), 6));
         Assert.Equal("open", typeof(ChargeSerialPort).GetField("CurrentSwitchState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .GetValue(ChargeSerialPort.Instance).ToString());
+    }
+
+    [Fact]
+    public void QuitWithTheChargingSwitchOpenClosesIt()
+    {
+        using var kiosk = new Kiosk();
+        using var dev = new Devices(kiosk, relay: true);
+        ChargeSerialPort.Instance.OpenSwitch();
+        dev.Expect("relay< A0 01 01 A2");
+        Assert.True(dev.Pump(() => Logged("充电口开启成功")));
+        StandInHost.Reset(); // 退出:OnApplicationQuit,随后场景销毁,不再有帧
+        dev.Expect("relay< A0 01 00 A1");
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using cnComm;
 using common;
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Threading;
@@ -22,7 +23,7 @@ public class ChargeSerialPort : MonoBehaviour
     const string OPEN_PORT_1 = "A00101A2";
     const string CLOSE_PORT_1 = "A00100A1";
     
-    Queue<byte[]> packs = new Queue<byte[]>();
+    ConcurrentQueue<byte[]> packs = new ConcurrentQueue<byte[]>(); // 读取线程入队,Update在主线程出队
     ChargeSwitchState CurrentSwitchState;
     bool LogEnable = true;
     bool Sending = false;
@@ -153,9 +154,9 @@ public class ChargeSerialPort : MonoBehaviour
 
     void Update()
     {
-        while (packs.Count > 0)
+        byte[] data;
+        while (packs.TryDequeue(out data))
         {
-            byte[] data = packs.Dequeue();
             string HexStr = StringUtils.bytesToHexString(data, "");
 
             switch (HexStr)
@@ -306,7 +307,11 @@ public class ChargeSerialPort : MonoBehaviour
 
     private void OnApplicationQuit()
     {
-        CloseSwitch();
+        // 退出时没有下一帧来运行发送协程,关闭指令直接发出
+        if (CurrentSwitchState != ChargeSwitchState.closed && serialPort != null)
+        {
+            serialPort.send(StringUtils.hexStringToBytes(CLOSE_PORT_1));
+        }
 
         Close();
 
