@@ -37,6 +37,7 @@ namespace common
 			if (connected) return;
 			this.ip = ip;
 			this.port = port;
+			close(); // 重试连接时先关闭上次失败的套接字
 			socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			try
 			{
@@ -68,12 +69,18 @@ namespace common
 			Socket s = (Socket)asyncResult.AsyncState;
 			try
 			{
-				if (s.EndReceive(asyncResult) == 0) return;
+				if (s.EndReceive(asyncResult) == 0)
+				{
+					s.Close(); // 打印机关闭了连接:connected随之为false,可再次connect
+					return;
+				}
 				packs.Enqueue(bytes[0]);
 				s.BeginReceive(bytes, 0, 1, SocketFlags.None, new AsyncCallback(receiveCallback), s);
 			}
-			catch (Exception)
+			catch (Exception err)
 			{
+				Debug.Log("打印机连接断开:" + err.Message);
+				s.Close();
 			}
 		}
 
