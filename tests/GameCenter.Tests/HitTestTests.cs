@@ -263,7 +263,27 @@ public class HitTestTests
         Assert.True(SpinWait.SpinUntil(() => { printer.update(); return status.Count == 1; }, 5000));
         Assert.Equal(0x12, status[0]);
         string sent = string.Concat(devices.Lines.Where(l => l.StartsWith("printer ")).Select(l => l.Substring(8)));
-        Assert.Equal("1B40" + "1B331E" + "1D2111" + "D0A1C6B1" + "0D" + "1B6403" + "1D564200" + "100401", sent);
+        Assert.Equal("1B40" + "1B331E" + "1D2111" + "D0A1C6B1" + "0D" + "1B6403" + "1D5600" + "100401", sent);
         printer.close();
+    }
+
+    [Fact]
+    public void PrinterClosingTheConnectionLetsConnectReachItAgain()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var printer = new PrinterSocketConnection();
+        int connects = 0;
+        printer.onConnecting = () => connects++;
+        printer.connect("127.0.0.1", port);
+        listener.AcceptTcpClient().Close(); // 打印机关机:正常关闭连接
+        Assert.True(SpinWait.SpinUntil(() => { printer.update(); return connects == 1 && !printer.connected; }, 5000));
+
+        printer.connect("127.0.0.1", port);
+        using TcpClient again = listener.AcceptTcpClient();
+        Assert.True(SpinWait.SpinUntil(() => { printer.update(); return connects == 2 && printer.connected; }, 5000));
+        printer.close();
+        listener.Stop();
     }
 }

@@ -84,7 +84,7 @@ public class PrinterCommand
     /// <returns></returns>
     public byte[] getCommnadCutMode(byte n)
     {
-        return StringUtils.hexStringToBytes("1d56" + 66.ToString("X2") + n.ToString("X2"));
+        return StringUtils.hexStringToBytes("1d56" + n.ToString("X2") + (n == 66 ? "00" : ""));
     }
 
     /// <summary>
