@@ -379,6 +379,7 @@ public class HttpRequest : MonoBehaviour
             Log.Instance.Info("Push Error:" + PushingRequest.error);
             PushRequest404NotFound = true;
         }
+        PushingRequest.Dispose();
         PushingRequest = null;
 
         yield return new WaitForSeconds(2f);
@@ -876,10 +877,16 @@ public class HttpRequest : MonoBehaviour
 
                 string openId = GameModel.getInstance().OpenId;
                 if (string.IsNullOrEmpty(openId))
+                {
+                    File.Delete(tempPath);
                     yield break;
+                }
 
                 if (openId != game.openId)
+                {
+                    File.Delete(tempPath);
                     yield break;
+                }
 
                 if (request.result == UnityWebRequest.Result.Success)
                 {
@@ -909,6 +916,7 @@ public class HttpRequest : MonoBehaviour
                     if (!string.IsNullOrEmpty(request.error))
                         Log.Instance.Info("下载存档文件出错:" + request.error);
                 }
+                File.Delete(tempPath);
                 yield return new WaitForSeconds(0.1f);
             }
 
@@ -1156,10 +1164,16 @@ public class HttpRequest : MonoBehaviour
 
         string openId = GameModel.getInstance().OpenId;
         if (string.IsNullOrEmpty(openId))
+        {
+            File.Delete(tempPath);
             yield break;
+        }
 
         if (openId != game.openId)
+        {
+            File.Delete(tempPath);
             yield break;
+        }
 
         if (request.result == UnityWebRequest.Result.Success)
         {
@@ -1189,6 +1203,7 @@ public class HttpRequest : MonoBehaviour
             if (!string.IsNullOrEmpty(request.error))
                 Log.Instance.Info("下载存档文件出错:" + request.error);
         }
+        File.Delete(tempPath);
     }
     public void RequestPostAllGameList()
     {
