@@ -104,9 +104,10 @@ public class KitSoundTests
 
         PlayerRefUtils.musicVolumn = 0.4f;
         PlayerRefUtils.soundVolumn = 0f;
+        PlayerRefUtils.saveMusicMute(true); // kept beside the music volume, not over it
         using var again = new Kiosk(kiosk.Folder);
         StandInHost.RunSeconds(3.5f, 0.05f);
-        Assert.Equal((0.4f, 0f), (AudioPlayer.instance.volumnBg, AudioPlayer.instance.volumnSound));
+        Assert.Equal((0.4f, 0f, true), (AudioPlayer.instance.volumnBg, AudioPlayer.instance.volumnSound, PlayerRefUtils.getMusicMute()));
         StandInHost.PressKey(KeyCode.Return);
         StandInHost.RunFrames(1);
         Assert.Null(Hint());

@@ -5,11 +5,16 @@ public class PlayerRefType
 {
     public const string ACOUNT = "ACOUNT";
     /// <summary>
-    /// 音乐
+    /// 音乐音量
+    /// </summary>
+    public const string MUSIC = "MUSIC";
+
+    /// <summary>
+    /// 音乐静音
     /// 1 静音
     /// 0 播放
     /// </summary>
-    public const string MUSIC = "MUSIC";
+    public const string MUSIC_MUTE = "MUSIC_MUTE";
 
     public const string SOUND = "SOUND";
 

@@ -11,7 +11,7 @@ public class PlayerRefUtils
     #region 静音
     public static bool getMusicMute()
     {
-        int muted = PlayerPrefs.GetInt(PlayerRefType.MUSIC);
+        int muted = PlayerPrefs.GetInt(PlayerRefType.MUSIC_MUTE);
         if (muted == 1)
         {
             return true;
@@ -22,7 +22,7 @@ public class PlayerRefUtils
     public static void saveMusicMute(bool value)
     {
         int saveValue = value ? 1 : 2;
-        PlayerPrefs.SetInt(PlayerRefType.MUSIC, saveValue);
+        PlayerPrefs.SetInt(PlayerRefType.MUSIC_MUTE, saveValue);
     }
     #endregion
 
