@@ -443,6 +443,7 @@ public class UiFrameworkTests
         Assert.Equal(600, shutdown.texture.width);
         Assert.Equal(300, ResourceUtils.sheet_gray[0].texture.width);
         Assert.IsType<Sprite>(ResourceUtils.getResource<Sprite>(ResourceUtils.SCENE_TIP_SHUTDOWN.path, AssetType.ASSET_RES));
+        Assert.IsType<Sprite>(ResourceUtils.getResource<Sprite>(ResourceUtils.SCENE_TIP_SHUTDOWN.path, AssetType.ASSET_STREAM));
         Assert.Empty(StandInHost.Exceptions);
     }
 

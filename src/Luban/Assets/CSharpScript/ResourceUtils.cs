@@ -70,7 +70,7 @@ public class ResourceUtils
     public static object getResource<T>(string path, AssetType type)
     {
         AssetBundle asset = null;
-        if (type == AssetType.ASSET_RES)
+        if (type == AssetType.ASSET_RES || type == AssetType.ASSET_STREAM)
         {
             asset = assets;
             if (asset == null)
