@@ -70,8 +70,12 @@ sealed class SlowServer : IDisposable
                     HttpListenerContext ctx = listener.GetContext();
                     gate.Wait();
                     byte[] data = Encoding.UTF8.GetBytes(body);
-                    ctx.Response.OutputStream.Write(data, 0, data.Length);
-                    ctx.Response.Close();
+                    try
+                    {
+                        ctx.Response.OutputStream.Write(data, 0, data.Length);
+                        ctx.Response.Close();
+                    }
+                    catch (Exception) { } // the client gave the request up
                 }
             }
             catch (Exception) { }
@@ -354,13 +358,26 @@ public class UiFrameworkTests
         loader.loadImage("ui/missing", (o, a) => { }, null, (o, e) => error = e);
         StandInHost.RunSeconds(0.1f);
         Assert.Equal("资源不存在：ui/missing", error);
+        for (int i = 0; i < 2; i++)
+        {
+            loader.loadImage("ui/missing", (o, a) => { }, null, (o, e) => error = e);
+            StandInHost.RunSeconds(0.1f);
+        }
+        Assert.Equal(-1, loader.loadImage("ui/missing", (o, a) => { }, null, (o, e) => error = e)); // the third error was the last tried
+        Assert.Equal("ui/missing累计加载错误达到3次，忽略后续的加载请求", error);
 
         proxy.events.Clear();
-        object slow = null;
-        loader.loadText(server.Url + "slow.txt", (o, a) => slow = a, null, null, proxy);
+        object slow = null, note = null;
+        string file = Path.Combine(kiosk.Folder, "note.txt");
+        File.WriteAllText(file, "note");
+        loader.loadText(server.Url + "slow.txt", (o, a) => slow = a, null, (o, e) => error = e, proxy);
+        loader.loadText(server.Url + "other.txt", (o, a) => { });
+        loader.loadText(file, (o, a) => note = a); // waits for one of the two slots
         StandInHost.RunSeconds(0.5f);
         Assert.Equal(new[] { "show", "update 0", "timeout" }, proxy.events);
         Assert.Null(slow);
+        Assert.Equal("加载超时：" + server.Url + "slow.txt", error);
+        Assert.Equal("note", note); // the timed-out load's slot went to it
 
         server.Release();
         object text = null;

@@ -375,6 +375,10 @@ namespace common
                     {
                         old.errorTimes += 1;
                     }
+                    else
+                    {
+                        assetCaches[resource.path] = resource;
+                    }
                 }
                 else
                 {
@@ -402,6 +406,10 @@ namespace common
                     resouce.loader = loader;
                     resouce.errorTimes += 1;
                     completeOrErrorList.Add(resouce);
+                    if (loaderOption.useCache)
+                    {
+                        addCache(resouce);
+                    }
                     break;
                 }
             }
@@ -468,6 +476,8 @@ namespace common
                 }
                 if (loaderProxy.timeout > 0 && currentProxyLoader.loadDuration >= loaderProxy.timeout)
                 {
+                    //按出错结束：回调调用者，并在下面与完成的加载器一起释放、补上等待的加载器
+                    currentProxyLoader.onAssetLoadError(currentProxyLoader.loaderOption, "加载超时：" + currentProxyLoader.loaderOption.path);
                     if (loadingList.Contains(currentProxyLoader))
                     {
                         loadingList.Remove(currentProxyLoader);
