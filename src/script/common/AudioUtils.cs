@@ -200,7 +200,7 @@ namespace common
             {
                 TimerUtils.getInstance().removeTimer(volumnTimerId);
             }
-            volumnTimerId = TimerUtils.getInstance().setCountdown(volumnFadeUpDuration, volumnFadeDownComplete, volumnFadeDownUpdate, Time.fixedDeltaTime);
+            volumnTimerId = TimerUtils.getInstance().setCountdown(volumnFadeDownDuration, volumnFadeDownComplete, volumnFadeDownUpdate, Time.fixedDeltaTime);
         }
 
         private void volumnFadeUp()
@@ -362,11 +362,7 @@ namespace common
 
         public void playMultiSound(string[] paths, MultiSoundCompleteCallback callback = null)
         {
-            MultiSound ms = new MultiSound(paths);
-            if (callback != null)
-            {
-                ms.callback += callback;
-            }
+            MultiSound ms = new MultiSound(paths, callback);
         }
 
         private AudioClip getAudioClip(string path)
@@ -386,9 +382,10 @@ namespace common
         private int timerId;
         private bool _finish;
 
-        public MultiSound(string[] paths)
+        public MultiSound(string[] paths, MultiSoundCompleteCallback callback = null)
         {
             this.paths = paths;
+            this.callback = callback;
             play();
         }
 
