@@ -129,6 +129,9 @@ public sealed class LocalDataUtil {
     internal static List<T> GetMultiLocalDataByField<T>(string fieldName, object fieldValue, string className, int maxCount = int.MaxValue) where T : new() {
         var datas = GetLocalDataListByClass<T>(className);
         var result = new List<T>();
+        if (datas == null || datas.Count == 0) {
+            return result;
+        }
         var field = cacheFieldDict[className].Find((item) => item.Name == fieldName);
         if (field == null) {
             return result;
@@ -186,7 +189,7 @@ public sealed class LocalDataUtil {
         cacheFieldDict[t.FullName] = fieldList;
         for (int i = 0, length = fieldNames.Length; i < length; i++) {
             string fieldName = fieldNames[i];
-            for (int j = 0; j < length; j++) {
+            for (int j = 0; j < fields.Length; j++) {
                 if (fields[j].Name == fieldName) {
                     fieldList.Add(fields[j]);
                     break;

@@ -190,6 +190,10 @@ public class ObjectUtils
     /// <returns></returns>
     public static bool isArrayContainsOther<T>(T[] arr1, T[] arr2)
     {
+        if (arr2 == null || arr2.Length == 0)
+        {
+            return true;
+        }
         if (arr1 == null && arr2 != null && arr2.Length > 0)
         {
             return false;
