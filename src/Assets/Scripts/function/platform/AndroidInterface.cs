@@ -11,8 +11,10 @@ public class AndroidInterface
         {
             using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
-                activity.Call("showTip", msg);
+                using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+                {
+                    activity.Call("showTip", msg);
+                }
             }
             return;
         }

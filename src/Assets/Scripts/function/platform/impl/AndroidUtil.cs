@@ -175,7 +175,6 @@ public class AndroidUtil : IPlatformUtil  {
             }
             catch (Exception ex)
             {
-                return;
             }
            
         }

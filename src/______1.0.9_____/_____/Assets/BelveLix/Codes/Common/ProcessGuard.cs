@@ -114,6 +114,7 @@ public class ProcessGuard : MonoBehaviour
             //进程已退出
             if (GuardProcess.HasExited)
             {
+                GuardProcess.Dispose();
                 GuardProcess = null;
                 StartCoroutine(RestartGuardProcess());
                 return;
