@@ -104,7 +104,7 @@ public class UpdateTests
         byte[] zip = File.ReadAllBytes(pack + ".zip");
         JArray hash = JArray.Parse(File.ReadAllText(Path.Combine(Host.AssetsPath(), "StreamingAssets", "hash.json")));
         hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "Data/notice.txt", hash = "n1", size = zip.Length, zip = true }));
-        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "GameCenter_Data/version.txt", hash = "v10", size = 7, zip = false }));
+        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "GameCenter_Data/version.txt", hash = StringUtils.MD5Encrypt("1.0.10\n"), size = 7, zip = false }));
         var served = new List<string>();
         Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.10\",\"force\":true}");
         Serve(served, "UpdateVersion/1.0.10/hash.json", hash.ToString());
@@ -130,6 +130,33 @@ public class UpdateTests
             kiosk.StandardInput.Flush();
             Assert.True(WaitFor(lines, "TextVersion \"v1.0.10\"", 10)); // 再次启动的大厅退出时打印的画面
         }
+    }
+
+    [Fact]
+    public void SelfUpdateStopsWithAnErrorWhenADownloadedFileDoesNotMatchItsHash()
+    {
+        using var kiosk = new Kiosk();
+        File.WriteAllText(Seat("GameCenter.exe"), ""); // 座位的安装目录即工作目录
+        JArray hash = JArray.Parse(File.ReadAllText(Path.Combine(Host.AssetsPath(), "StreamingAssets", "hash.json")));
+        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "Data/notice.txt", hash = StringUtils.MD5Encrypt("v1.0.11"), size = 7, zip = false }));
+        var served = new List<string>();
+        Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.11\",\"useStandalongUpdater\":false}");
+        Serve(served, "UpdateVersion/1.0.11/hash.json", hash.ToString());
+        Serve(served, "UpdateVersion/1.0.11/Update/Data/notice.txt", "v1.0.10"); // 服务器上还是旧文件
+        try
+        {
+            CheckUpdate.Instance.CheckAndUpdateVersion(UpdateMode.forceUpdate);
+            Assert.True(StandInHost.RunUntil(() => UpdateUtil.Updating, 5));
+            Assert.True(StandInHost.RunUntil(() => !UpdateUtil.Updating, 10));
+        }
+        finally
+        {
+            Unserve(served);
+            string cache = UpdateUtil.GetDownloadLocalSaveDirectory("1.0.11");
+            if (Directory.Exists(cache)) Directory.Delete(cache, true);
+        }
+        Assert.Equal("file hash mismatch:Data/notice.txt", CommonModel.getInstance().UpdateText);
+        Assert.False(File.Exists(Seat("Data/notice.txt")));
     }
 
     static UIGameCenter Screen => UnityEngine.Object.FindObjectOfType<UIGameCenter>();

@@ -195,8 +195,8 @@ public class UpdateUtil
 
         if (CurrentUpdateState == UpdateState.download)
         {
-            CheckDownloadState();
             UpdateDownloadProgress();
+            CheckDownloadState();
         }
         else if (CurrentUpdateState == UpdateState.unzip)
         {
@@ -266,7 +266,7 @@ public class UpdateUtil
                 p.Update();
                 if (p.isDone)
                 {
-                    LoadingFiles.RemoveAt(i);
+                    LoadingFiles.RemoveAt(i--);
                     LoadedFiles.Add(p);
                 }
                 else if (p.isError)
@@ -421,12 +421,20 @@ public class UpdateUtil
 
         UnzipCurrentState = UnzipState.replace;
         Error = null;
-        if (enabldStandalongUpdater)
+        try
         {
-            ReplaceFilesWithExternal();
+            if (enabldStandalongUpdater)
+            {
+                ReplaceFilesWithExternal();
+            }
+            else {
+                ReplaceFiles();
+            }
         }
-        else {
-            ReplaceFiles();
+        catch (System.Exception ex)
+        {
+            Error = ex.Message;
+            UnzipCurrentState = UnzipState.error;
         }
     }
 
@@ -439,16 +447,22 @@ public class UpdateUtil
                 Directory.CreateDirectory(unzipedDir);
             }
 
-            var fs = File.OpenRead(zipFilePath);
-            ZipInputStream zipStream = new ZipInputStream(fs);
+            using var fs = File.OpenRead(zipFilePath);
+            using ZipInputStream zipStream = new ZipInputStream(fs);
             ZipEntry entry = null;
 
             UnityEngine.Debug.Log("unzip output:"+ unzipedDir);
 
             int size = 2048;
             byte[] buffer = new byte[size];
+            string unzipedRoot = Path.GetFullPath(unzipedDir) + Path.DirectorySeparatorChar;
             while ((entry = zipStream.GetNextEntry()) != null)
             {
+                //条目只能解压到解压目录之内
+                if (!Path.GetFullPath(Path.Combine(unzipedDir, entry.Name)).StartsWith(unzipedRoot, StringComparison.Ordinal))
+                {
+                    throw new IOException("zip entry outside the unzip folder: " + entry.Name);
+                }
                 string directoryName = Path.GetDirectoryName(entry.Name);
                 string fileName = Path.GetFileName(entry.Name);
 
@@ -467,7 +481,7 @@ public class UpdateUtil
 
                     Log.Instance.Info("开始解压:" + outputFile);
 
-                    FileStream outputStream = File.Create(outputFile);
+                    using FileStream outputStream = File.Create(outputFile);
 
                     while (true)
                     {
@@ -911,7 +925,7 @@ public class UpdateUtil
                 {
                     return null;
                 }
-                return request.error;
+                return request.error ?? (isError ? "file hash mismatch:" + config.relativePath : null);
             }
         }
 
@@ -960,7 +974,7 @@ public class UpdateUtil
             if (File.Exists(path))
             {
                 FileInfo info = new FileInfo(path);
-                if (info.Length == TotalBytes)
+                if (info.Length == TotalBytes && HashMatches(path))
                 {
                     isDone = true;
                     return;
@@ -1043,7 +1057,7 @@ public class UpdateUtil
             UnityWebRequest.Result result = request.result;
             if (requestAsync.isDone)
             {
-                if (result == UnityWebRequest.Result.Success)
+                if (result == UnityWebRequest.Result.Success && HashMatches(GetDownloadFileLocalPath(config)))
                 {
                     //文件下载成功完成
                     isDone = true;
@@ -1053,9 +1067,9 @@ public class UpdateUtil
                 {
                     isError = true;
                     //检测下载的文件存在性,如果存在，则清除文件，以便下一次重新下载
-                    if (!string.IsNullOrEmpty(request.error))
+                    if (!string.IsNullOrEmpty(Error))
                     {
-                        Log.Instance.Info("下载文件时发生错误:" + request.error);
+                        Log.Instance.Info("下载文件时发生错误:" + Error);
                         string path = GetDownloadFileLocalPath(config);
                         if (File.Exists(path))
                         {
@@ -1072,6 +1086,21 @@ public class UpdateUtil
             else
             {
                 //文件下载还未完成
+            }
+        }
+
+        /// <summary>
+        /// 下载的文件与更新列表的hash(文件内容的MD5)是否一致;压缩文件下载的是压缩包,不在此校验
+        /// </summary>
+        private bool HashMatches(string path)
+        {
+            if (config.zip)
+            {
+                return true;
+            }
+            using (var fs = File.OpenRead(path))
+            {
+                return string.Equals(Convert.ToHexString(System.Security.Cryptography.MD5.HashData(fs)), config.hash, StringComparison.OrdinalIgnoreCase);
             }
         }
     }
