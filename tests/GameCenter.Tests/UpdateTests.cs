@@ -276,6 +276,42 @@ public class UpdateTests
     }
 
     [Fact]
+    public void UsbInstallCreatesTheGameResFolderAndLeavesAGameWhoseUnpackFailedNotUpdated()
+    {
+        string folder = NewFolder(), usb = NewFolder(), drive = NewFolder(), pack = NewFolder();
+        Directory.CreateDirectory(Path.Combine(folder, "data")); // 已有数据的座位,D:/GameRes 还没有
+        string cache = Path.Combine(usb, "Cache", "1005");
+        Directory.CreateDirectory(Path.Combine(cache, "game"));
+        Directory.CreateDirectory(Path.Combine(usb, "Cache", "GameRes"));
+        Directory.CreateDirectory(Path.Combine(pack, "1005"));
+        File.WriteAllText(Path.Combine(pack, "1005", "FightKing.exe"), "fight");
+        byte[] data = new byte[20000];
+        new System.Random(1).NextBytes(data);
+        File.WriteAllBytes(Path.Combine(pack, "1005", "data.bin"), data);
+        byte[] game = SevenZip(pack, "game.7z", "1m", "-ms=off", "1005/FightKing.exe", "1005/data.bin");
+        game[10000] ^= 0xFF; // 压缩包损坏:游戏程序能解出,数据文件出错
+        File.WriteAllBytes(Path.Combine(cache, "game", "game.7z.001"), game);
+        File.WriteAllBytes(Path.Combine(usb, "Cache", "GameRes", "1005.jpg"), new byte[] { 0xFF, 0xD8, 3 });
+        File.WriteAllText(Path.Combine(usb, "raltedorgameupdate"), "");
+        Assert.Equal(0, Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000) ? 0 : 1);
+        var (kiosk, lines) = Start(folder);
+        try
+        {
+            Assert.True(WaitFor(lines, "全部游戏已更新完成", 40));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 3 }, File.ReadAllBytes(Path.Combine(folder, "D:/GameRes/1005.jpg")));
+            Assert.True(File.Exists(Path.Combine(folder, "D:/Games/1005/FightKing.exe")));
+            Assert.False(File.Exists(Path.Combine(folder, "D:/Games/1005/updated_flag"))); // 下次插入U盘时重新解压
+        }
+        finally
+        {
+            kiosk.StandardInput.WriteLine("quit");
+            kiosk.StandardInput.Flush();
+            kiosk.WaitForExit(10000);
+            Process.Start("umount", new[] { drive }).WaitForExit();
+        }
+    }
+
+    [Fact]
     public void RemoteQueryOnAnotherDomainReplacesTheWholeHostAndFindsNoNewerVersion()
     {
         using var kiosk = new Kiosk();

@@ -140,14 +140,16 @@ public class UsbUpdateGame : MonoBehaviour
     {
         int total = resList.Count;
         OnLog(string.Format("拷贝游戏图片和视频，共{0}个", resList.Count));
+        if (!Directory.Exists("D:/GameRes"))
+            Directory.CreateDirectory("D:/GameRes");
         while (resList.Count > 0)
         {
             var source = resList[0];
             resList.RemoveAt(0);
             var target = Path.Combine("D:/GameRes", Path.GetFileName(source));
             UpdateState(string.Format("拷贝视频图片：{0}/{1}", total - resList.Count, total));
-            await this.CopyAsync(source, target, CancellationToken.None);
-            OnLog("拷贝完成:" + target);
+            if (await this.CopyAsync(source, target, CancellationToken.None))
+                OnLog("拷贝完成:" + target);
         }
     }
 
@@ -255,6 +257,9 @@ public class UsbUpdateGame : MonoBehaviour
 
     private void onRegExit(object sender, EventArgs e)
     {
+        var process = (Process)sender;
+        process.Exited -= onRegExit;
+        process.Dispose();
         OnLog("注册表写入完成");
     }
     bool DoUnzipAppData()
@@ -341,12 +346,12 @@ public class UsbUpdateGame : MonoBehaviour
         zipProcess = new Process();
         zipProcess.StartInfo = info;
         zipProcess.EnableRaisingEvents = true;
-        zipProcess.Start();
-        zipProcess.BeginOutputReadLine();
-        zipProcess.BeginErrorReadLine();
         zipProcess.OutputDataReceived += OnUnzipOutput;
         zipProcess.ErrorDataReceived += OnUnzipError;
         zipProcess.Exited += onExit;
+        zipProcess.Start();
+        zipProcess.BeginOutputReadLine();
+        zipProcess.BeginErrorReadLine();
         OnLog("解压游戏文件:" + zipFilePath);
     }
 
@@ -383,7 +388,7 @@ public class UsbUpdateGame : MonoBehaviour
         zipProcess = null;
 
         var game = LocalDataUtil.GetGameSettingById(GameId);
-        if (File.Exists(game.exe))
+        if (!IsError && File.Exists(game.exe))
         {
             File.WriteAllText(GetUpdateFlagFile(), game.id.ToString());
         }
@@ -454,8 +459,9 @@ public class UsbUpdateGame : MonoBehaviour
                 }
             }
         }
-        catch (IOException)
+        catch (IOException e)
         {
+            OnLog(e.Message);
             return false;
         }
 
