@@ -42,7 +42,11 @@ public class CheckUpdateNewGame : MonoBehaviour
     /// <param name="newGameId"></param>
     public void CheckDownloadNewGame(int newGameId=0)
     {
-        if (UpdateUtil.Updating || NewGameUpdateUtil.Updating) return;
+        if (UpdateUtil.Updating || NewGameUpdateUtil.Updating)
+        {
+            AddTimer();
+            return;
+        }
 
         StartCoroutine(LoopCheckDownloadNewGame(newGameId));
     }
@@ -50,7 +54,7 @@ public class CheckUpdateNewGame : MonoBehaviour
     IEnumerator LoopCheckDownloadNewGame(int newGameId)
     {
         string updateUrl = System.IO.Path.Combine("http://games.example/", "NewGame", "games.json");
-        UnityWebRequest requestVersion = UnityWebRequest.Get(updateUrl);
+        using UnityWebRequest requestVersion = UnityWebRequest.Get(updateUrl);
         yield return requestVersion.SendWebRequest();
         GameFtpConfig newGameConfig = null;
         if(requestVersion.result== UnityWebRequest.Result.Success)
@@ -135,6 +139,7 @@ public class CheckUpdateNewGame : MonoBehaviour
             }
             else//没找到
             {
+                AddTimer();
                 yield break;
             }
         }
@@ -157,7 +162,7 @@ public class CheckUpdateNewGame : MonoBehaviour
                 continue;
             }
             string updateGameUrl = System.IO.Path.Combine("http://games.example/", "NewGame", gameId.ToString(), "files.json");
-            UnityWebRequest requestGameFile = UnityWebRequest.Get(updateGameUrl);
+            using UnityWebRequest requestGameFile = UnityWebRequest.Get(updateGameUrl);
             yield return requestGameFile.SendWebRequest();
             if (requestGameFile.result == UnityWebRequest.Result.Success)
             {
@@ -179,6 +184,7 @@ public class CheckUpdateNewGame : MonoBehaviour
                     Log.Instance.Info($"开始下载新游戏:{gameId}");
                   
                     NewGameUpdateUtil.DoUpdateGame(gameId,gameFileData.files);
+                    AddTimer();
                     yield break;//下载新游戏
                 }
             }
@@ -189,6 +195,7 @@ public class CheckUpdateNewGame : MonoBehaviour
         }
 
         Log.Instance.Info("未发现可更新游戏");
+        AddTimer();
     }
 
     string GetGameListHash(List<GameFtpItem> gameList)

@@ -212,6 +212,31 @@ public class UpdateTests
     }
 
     [Fact]
+    public void NewGameCheckThatFindsNothingToDownloadChecksAgainLater()
+    {
+        using var kiosk = new Kiosk();
+        var served = new List<string>();
+        Serve(served, "NewGame/games.json", JsonConvert.SerializeObject(new
+        {
+            enable = true, hash = StringUtils.MD5Encrypt(1005 * 99 + "" + 9 + true), games = new[] { new { id = 1005, enable = true, size = 1 } },
+        }));
+        int checks = 0, before = Checks();
+        int Checks() => GameHallTests.hall.Value.lines.Count(l => l.EndsWith("games.example/NewGame/1005/files.json"));
+        Time.fixedDeltaTime = 1f; // 快进几个小时(新的 Kiosk 恢复)
+        try
+        {
+            // 启动8秒后一次,启动时的定时器(20~120分钟)一次,之后的定时器再一次;游戏的文件清单一直没有上传
+            for (float end = Time.time + 4 * 3600 + 600; checks < 3 && Time.time < end; checks = Checks() - before)
+            {
+                StandInHost.RunSeconds(10f, 1f);
+                Thread.Sleep(1);
+            }
+        }
+        finally { Unserve(served); }
+        Assert.Equal(3, checks);
+    }
+
+    [Fact]
     public void DeletedGamesLoseTheirFilesAndLeaveTheGridAndHiddenGamesAreStored()
     {
         using var kiosk = new Kiosk();

@@ -119,7 +119,7 @@ public class CheckUpdate : MonoBehaviour {
     {
         string versionUrl = Path.Combine(this.UpdateVersionBaseUrl, "version.json");
         Log.Instance.Info("当前版本:v" + UpdateUtil.CurrentVersion);
-        UnityWebRequest requestVersion = UnityWebRequest.Get(versionUrl);
+        using UnityWebRequest requestVersion = UnityWebRequest.Get(versionUrl);
         yield return requestVersion.SendWebRequest();
         UpdateVersion updateVersion = null;
         if (requestVersion.result == UnityWebRequest.Result.Success)
@@ -228,7 +228,7 @@ public class CheckUpdate : MonoBehaviour {
         }
         Log.Instance.Info(string.Format("发现新版本v{0},检查更新包...", checkVersion.ToString()));
         string hashFileUrl = Path.Combine(this.UpdateVersionBaseUrl, string.Format("{0}/hash.json", checkVersion.ToString()));
-        UnityWebRequest requestHash = UnityWebRequest.Get(hashFileUrl);
+        using UnityWebRequest requestHash = UnityWebRequest.Get(hashFileUrl);
         string hashFileName = "hash.json";
         string tempHashLocalPath = Path.Combine(Application.temporaryCachePath, hashFileName);
         requestHash.downloadHandler = new DownloadHandlerFile(tempHashLocalPath);
