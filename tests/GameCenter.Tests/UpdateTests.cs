@@ -265,6 +265,23 @@ public class UpdateTests
     }
 
     [Fact]
+    public void DeletingAGameWhoseTablePathsUseBackslashesDeletesOnlyItsFolder()
+    {
+        using var kiosk = new Kiosk();
+        StandInHost.RunSeconds(1f, 0.1f);
+        List<lo.GameSetting> games = LocalDataUtil.GetAllGameSetting();
+        games.ForEach(g => g.exe = g.exe.Replace('/', '\\')); // 表格里是 Windows 的路径
+        try
+        {
+            CommonModel.getInstance().DeleteGames(new List<int> { 1002 });
+            StandInHost.RunSeconds(3f, 0.1f);
+        }
+        finally { games.ForEach(g => g.exe = g.exe.Replace('\\', '/')); } // 表格在测试之间保留
+        Assert.False(Path.Exists(Seat("D:/Games/1002")));
+        Assert.True(File.Exists(Seat("D:/Games/1001/SpeedRacer.exe")));
+    }
+
+    [Fact]
     public void UsbDriveWithTheFlagFileInstallsTheTablesNewGamesFromItsCache()
     {
         string folder = NewFolder(), usb = NewFolder(), drive = NewFolder(), pack = NewFolder();

@@ -566,7 +566,7 @@ public class CheckUpdate : MonoBehaviour {
                 yield return 0;
             }
 
-            string folder = GetGameFolder(gameLo.id, gameLo.exe);
+            string folder = GetGameFolder(gameLo.id);
             try
             {
                 if (Directory.Exists(folder))
@@ -685,7 +685,7 @@ public class CheckUpdate : MonoBehaviour {
     {
         for (int i = 0; i < allGameList.Count; i++)
         {
-            if (allGameList[i].id != gameId && allGameList[i].exe.StartsWith(path))
+            if (allGameList[i].id != gameId && allGameList[i].exe.Replace(@"\", "/").StartsWith(path))
             {
                 return true;
             }
