@@ -193,7 +193,7 @@ public class NewGameUpdateUtil
                 downloadFile.Update();
                 if (downloadFile.isDone)
                 {
-                    LoadingFiles.RemoveAt(i);
+                    LoadingFiles.RemoveAt(i--);
                     LoadedFiles.Add(downloadFile);
                 }
                 else if (downloadFile.isError)
@@ -352,6 +352,9 @@ public class NewGameUpdateUtil
 
     private static void onRegExit(object sender, EventArgs e)
     {
+        var process = (System.Diagnostics.Process)sender;
+        process.Exited -= onRegExit;
+        process.Dispose();
         Log.Instance.Info("注册表写入完成");
     }
 
@@ -459,12 +462,12 @@ public class NewGameUpdateUtil
         zipProcess = new System.Diagnostics.Process();
         zipProcess.StartInfo = param;
         zipProcess.EnableRaisingEvents = true;
-        zipProcess.Start();
-        zipProcess.BeginOutputReadLine();
-        zipProcess.BeginErrorReadLine();
         zipProcess.OutputDataReceived += OnUnzipOutput;
         zipProcess.ErrorDataReceived += OnUnzipError;
         zipProcess.Exited += onExit;
+        zipProcess.Start();
+        zipProcess.BeginOutputReadLine();
+        zipProcess.BeginErrorReadLine();
         Log.Instance.Info("解压游戏文件:" + zipFilePath);
     }
 
