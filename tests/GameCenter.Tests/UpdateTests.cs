@@ -104,7 +104,7 @@ public class UpdateTests
         byte[] zip = File.ReadAllBytes(pack + ".zip");
         JArray hash = JArray.Parse(File.ReadAllText(Path.Combine(Host.AssetsPath(), "StreamingAssets", "hash.json")));
         hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "Data/notice.txt", hash = "n1", size = zip.Length, zip = true }));
-        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "GameCenter_Data/version.txt", hash = "v10", size = 7, zip = false }));
+        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "GameCenter_Data/version.txt", hash = StringUtils.MD5Encrypt("1.0.10\n"), size = 7, zip = false }));
         var served = new List<string>();
         Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.10\",\"force\":true}");
         Serve(served, "UpdateVersion/1.0.10/hash.json", hash.ToString());
@@ -144,6 +144,33 @@ public class UpdateTests
         Assert.True(kiosk.WaitForExit(20000));
         Assert.True(File.Exists(Path.Combine(program, "port.json"))); // 下次启动从程序目录读取
         Assert.False(File.Exists(Path.Combine(folder, "port.json")));
+    }
+
+    [Fact]
+    public void SelfUpdateStopsWithAnErrorWhenADownloadedFileDoesNotMatchItsHash()
+    {
+        using var kiosk = new Kiosk();
+        File.WriteAllText(Seat("GameCenter.exe"), ""); // 座位的安装目录即工作目录
+        JArray hash = JArray.Parse(File.ReadAllText(Path.Combine(Host.AssetsPath(), "StreamingAssets", "hash.json")));
+        hash.Add(JObject.FromObject(new UpdateFileConfig { relativePath = "Data/notice.txt", hash = StringUtils.MD5Encrypt("v1.0.11"), size = 7, zip = false }));
+        var served = new List<string>();
+        Serve(served, "UpdateVersion/version.json", "{\"version\":\"1.0.11\",\"useStandalongUpdater\":false}");
+        Serve(served, "UpdateVersion/1.0.11/hash.json", hash.ToString());
+        Serve(served, "UpdateVersion/1.0.11/Update/Data/notice.txt", "v1.0.10"); // 服务器上还是旧文件
+        try
+        {
+            CheckUpdate.Instance.CheckAndUpdateVersion(UpdateMode.forceUpdate);
+            Assert.True(StandInHost.RunUntil(() => UpdateUtil.Updating, 5));
+            Assert.True(StandInHost.RunUntil(() => !UpdateUtil.Updating, 10));
+        }
+        finally
+        {
+            Unserve(served);
+            string cache = UpdateUtil.GetDownloadLocalSaveDirectory("1.0.11");
+            if (Directory.Exists(cache)) Directory.Delete(cache, true);
+        }
+        Assert.Equal("file hash mismatch:Data/notice.txt", CommonModel.getInstance().UpdateText);
+        Assert.False(File.Exists(Seat("Data/notice.txt")));
     }
 
     static UIGameCenter Screen => UnityEngine.Object.FindObjectOfType<UIGameCenter>();
@@ -199,6 +226,31 @@ public class UpdateTests
     }
 
     [Fact]
+    public void NewGameCheckThatFindsNothingToDownloadChecksAgainLater()
+    {
+        using var kiosk = new Kiosk();
+        var served = new List<string>();
+        Serve(served, "NewGame/games.json", JsonConvert.SerializeObject(new
+        {
+            enable = true, hash = StringUtils.MD5Encrypt(1005 * 99 + "" + 9 + true), games = new[] { new { id = 1005, enable = true, size = 1 } },
+        }));
+        int checks = 0, before = Checks();
+        int Checks() => GameHallTests.hall.Value.lines.Count(l => l.EndsWith("games.example/NewGame/1005/files.json"));
+        Time.fixedDeltaTime = 1f; // 快进几个小时(新的 Kiosk 恢复)
+        try
+        {
+            // 启动8秒后一次,启动时的定时器(20~120分钟)一次,之后的定时器再一次;游戏的文件清单一直没有上传
+            for (float end = Time.time + 4 * 3600 + 600; checks < 3 && Time.time < end; checks = Checks() - before)
+            {
+                StandInHost.RunSeconds(10f, 1f);
+                Thread.Sleep(1);
+            }
+        }
+        finally { Unserve(served); }
+        Assert.Equal(3, checks);
+    }
+
+    [Fact]
     public void DeletedGamesLoseTheirFilesAndLeaveTheGridAndHiddenGamesAreStored()
     {
         using var kiosk = new Kiosk();
@@ -227,6 +279,23 @@ public class UpdateTests
     }
 
     [Fact]
+    public void DeletingAGameWhoseTablePathsUseBackslashesDeletesOnlyItsFolder()
+    {
+        using var kiosk = new Kiosk();
+        StandInHost.RunSeconds(1f, 0.1f);
+        List<lo.GameSetting> games = LocalDataUtil.GetAllGameSetting();
+        games.ForEach(g => g.exe = g.exe.Replace('/', '\\')); // 表格里是 Windows 的路径
+        try
+        {
+            CommonModel.getInstance().DeleteGames(new List<int> { 1002 });
+            StandInHost.RunSeconds(3f, 0.1f);
+        }
+        finally { games.ForEach(g => g.exe = g.exe.Replace('\\', '/')); } // 表格在测试之间保留
+        Assert.False(Path.Exists(Seat("D:/Games/1002")));
+        Assert.True(File.Exists(Seat("D:/Games/1001/SpeedRacer.exe")));
+    }
+
+    [Fact]
     public void UsbDriveWithTheFlagFileInstallsTheTablesNewGamesFromItsCache()
     {
         string folder = NewFolder(), usb = NewFolder(), drive = NewFolder(), pack = NewFolder();
@@ -252,6 +321,42 @@ public class UpdateTests
             kiosk.StandardInput.Write("key Joystick1Button4\nwait 0.2\nkey Joystick1Button4\nwait 0.2\nkey Joystick1Button4\nwait 0.2\nscreen\n");
             kiosk.StandardInput.Flush();
             Assert.True(WaitFor(lines, "TextName \"格斗之王\"", 5)); // 装好的游戏出现在格斗游戏页
+        }
+        finally
+        {
+            kiosk.StandardInput.WriteLine("quit");
+            kiosk.StandardInput.Flush();
+            kiosk.WaitForExit(10000);
+            Process.Start("umount", new[] { drive }).WaitForExit();
+        }
+    }
+
+    [Fact]
+    public void UsbInstallCreatesTheGameResFolderAndLeavesAGameWhoseUnpackFailedNotUpdated()
+    {
+        string folder = NewFolder(), usb = NewFolder(), drive = NewFolder(), pack = NewFolder();
+        Directory.CreateDirectory(Path.Combine(folder, "data")); // 已有数据的座位,D:/GameRes 还没有
+        string cache = Path.Combine(usb, "Cache", "1005");
+        Directory.CreateDirectory(Path.Combine(cache, "game"));
+        Directory.CreateDirectory(Path.Combine(usb, "Cache", "GameRes"));
+        Directory.CreateDirectory(Path.Combine(pack, "1005"));
+        File.WriteAllText(Path.Combine(pack, "1005", "FightKing.exe"), "fight");
+        byte[] data = new byte[20000];
+        new System.Random(1).NextBytes(data);
+        File.WriteAllBytes(Path.Combine(pack, "1005", "data.bin"), data);
+        byte[] game = SevenZip(pack, "game.7z", "1m", "-ms=off", "1005/FightKing.exe", "1005/data.bin");
+        game[10000] ^= 0xFF; // 压缩包损坏:游戏程序能解出,数据文件出错
+        File.WriteAllBytes(Path.Combine(cache, "game", "game.7z.001"), game);
+        File.WriteAllBytes(Path.Combine(usb, "Cache", "GameRes", "1005.jpg"), new byte[] { 0xFF, 0xD8, 3 });
+        File.WriteAllText(Path.Combine(usb, "raltedorgameupdate"), "");
+        Assert.Equal(0, Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000) ? 0 : 1);
+        var (kiosk, lines) = Start(folder);
+        try
+        {
+            Assert.True(WaitFor(lines, "全部游戏已更新完成", 40));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 3 }, File.ReadAllBytes(Path.Combine(folder, "D:/GameRes/1005.jpg")));
+            Assert.True(File.Exists(Path.Combine(folder, "D:/Games/1005/FightKing.exe")));
+            Assert.False(File.Exists(Path.Combine(folder, "D:/Games/1005/updated_flag"))); // 下次插入U盘时重新解压
         }
         finally
         {
