@@ -307,6 +307,7 @@ public class ChargeSerialPort : MonoBehaviour
 
     private void OnApplicationQuit()
     {
+        CloseSwitch();
         // 退出时没有下一帧来运行发送协程,关闭指令直接发出
         if (CurrentSwitchState != ChargeSwitchState.closed && serialPort != null)
         {
