@@ -73,6 +73,9 @@ namespace UnityEngine
             while (Time.time < end && !QuitRequested) Step(delta);
         }
 
+        /// <summary>How many UnityWebRequests are sent and not yet ended.</summary>
+        public static int WebRequestsInFlight { get { return Networking.UnityWebRequest.inFlight; } }
+
         /// <summary>Steps frames until the condition holds (true) or maxSeconds of game time pass (false);
         /// while web requests are in flight it also waits a little real time per frame.</summary>
         public static bool RunUntil(Func<bool> condition, float maxSeconds, float delta = 1f / 60f)

@@ -73,10 +73,15 @@ public class GameHallTests
         return seat;
     }
 
-    /// <summary>Runs game time quickly (no waiting on the network).</summary>
+    /// <summary>Runs game time quickly; after each frame the requests it sent are answered (up to a second), as they
+    /// would be in the game time a seat takes, leaving only the long poll in flight.</summary>
     internal static void Skip(float seconds)
     {
-        for (float t = 0; t < seconds; t += 0.5f) StandInHost.Step(0.5f);
+        for (float t = 0; t < seconds; t += 0.5f)
+        {
+            StandInHost.Step(0.5f);
+            SpinWait.SpinUntil(() => StandInHost.WebRequestsInFlight <= 1, 1000);
+        }
     }
 
     internal static string HallFile(params string[] parts) => Path.Combine(new[] { hall.Value.data }.Concat(parts).ToArray());
