@@ -35,20 +35,20 @@ public class UIGameLoading : MonoBase
         var selectGame = CommonModel.getInstance().SelectGameData;
         float delay = selectGame.time;
         float topmostSetTime = -1;
-        float remains;
+        float elapsed;
         do
         {
             yield return 1;
-            remains = Time.time - StartLoadingTime;
-            float progress = remains / delay;
-            if (Mathf.FloorToInt(remains) != topmostSetTime)
+            elapsed = Time.time - StartLoadingTime;
+            float progress = elapsed / delay;
+            if (Mathf.FloorToInt(elapsed) != topmostSetTime)
             {
-                topmostSetTime = Mathf.FloorToInt(remains);
+                topmostSetTime = Mathf.FloorToInt(elapsed);
                 ScreenHelper.SetTopMost();
             }
             tProgress.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, progress * MaxProgressWidth);
         }
-        while (remains < delay);
+        while (elapsed < delay);
 
         GameVideoPlayer.Instance.Pause();
 
