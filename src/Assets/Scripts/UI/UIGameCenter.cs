@@ -440,8 +440,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler {
     }
 
     private void UpdateDeviceState() {
-        bool flag = CommonModel.getInstance().DeviceId != null && !CommonModel.getInstance().Online;
-        GoOffline.SetActive(flag);
+        bool offline = CommonModel.getInstance().DeviceId != null && !CommonModel.getInstance().Online;
+        GoOffline.SetActive(offline);
     }
 
     private void UpdateSeatState() {
