@@ -72,7 +72,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler {
     private int timerId;
     private const int CHARGE_UPDATE_INTERVAL = 60;
     // 充电状态更新间隔计数
-    private int ChargeUpdateInteral = Mathf.Max(0, 50);
+    private int ChargeUpdateInteral = 50;
 
     private const int CHECK_ACTIVE_WINDOW_INTERVAL = 5;
     // 检测激活窗口间隔
