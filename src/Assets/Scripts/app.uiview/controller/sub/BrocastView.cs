@@ -151,7 +151,7 @@ public class BrocastView : ModelMessageCarer {
 
 public class BrocastOption {
 
-    private static int flag = 0;
+    private static int nextIndex = 0;
 
     public int index { get; private set; }
     public int priority = 0;
@@ -162,7 +162,7 @@ public class BrocastOption {
     public float textWidth;
 
     public BrocastOption(string msg, int priority = 0, int distance = 100) {
-        index = flag++;
+        index = nextIndex++;
         this.priority = priority;
         this.msg = msg;
         this.distance = distance;
