@@ -30,12 +30,12 @@ public class BrocastView : ModelMessageCarer {
     }
     
     private void onResize(Transform transform) {        
-        RectTransform cpnt = transform as RectTransform;
-        if (cpnt == null || cpnt.rect.width == 0 || cpnt.rect.height == 0) return;
+        RectTransform textTransform = transform as RectTransform;
+        if (textTransform == null || textTransform.rect.width == 0 || textTransform.rect.height == 0) return;
         foreach (BrocastOption option in showingOptions) {
-            if (option.text.rectTransform == cpnt && !option.inited) {
+            if (option.text.rectTransform == textTransform && !option.inited) {
                 option.inited = true;
-                option.textWidth = cpnt.rect.width;
+                option.textWidth = textTransform.rect.width;
                 option.text.rectTransform.localPosition = new Vector3(brocastWidth / 2 + option.textWidth / 2 + 50f, brocastY, 0);
                 return;
             }
@@ -93,8 +93,8 @@ public class BrocastView : ModelMessageCarer {
             waitingOptions.Sort(new BrocastCompare());
         }
         if (showingCount > 0) {
-            BrocastOption tempOption = this.showingOptions[this.showingOptions.Count - 1];
-            if (!showNextEnable(tempOption)) return;
+            BrocastOption lastOption = this.showingOptions[this.showingOptions.Count - 1];
+            if (!showNextEnable(lastOption)) return;
         }
         if (waitingCount > 0) {
             BrocastOption option = this.waitingOptions[waitingCount - 1];
