@@ -101,10 +101,10 @@ public class CanvasRaycaster : ModelMessageCarer {
     private bool filterImageTransparentPixel(Vector3 position, List<RaycastResult> targets, out RaycastResult result) {
         result = EmptyRaycastResult;
         for (int i = 0; i < targets.Count; i++) {
-            RaycastResult rr = targets[i];
-            Image image = rr.gameObject.GetComponent<Image>();
+            RaycastResult target = targets[i];
+            Image image = target.gameObject.GetComponent<Image>();
             if (image == null) {
-                result = rr;
+                result = target;
                 return true;
             }
             if (image.sprite == null || image.sprite.texture == null) {
@@ -112,14 +112,14 @@ public class CanvasRaycaster : ModelMessageCarer {
             }
             Texture2D texture = image.sprite.texture;
             Vector2 size = image.rectTransform.sizeDelta;
-            Vector3 pos = Camera.main.WorldToScreenPoint(rr.gameObject.transform.position);
+            Vector3 pos = Camera.main.WorldToScreenPoint(target.gameObject.transform.position);
             pos.y = Screen.currentResolution.height - pos.y;
             pos.x -= image.rectTransform.pivot.x * size.x;
             pos.y -= image.rectTransform.pivot.y * size.y;
             int x = (int)(position.x - pos.x);
             int y = (int)(Screen.currentResolution.height - position.y - pos.y);
             if (x >= 0 && y >= 0 && x < size.x && y < size.y && texture.GetPixel(x, y).a > 0f) {
-                result = rr;
+                result = target;
                 return true;
             }
         }
