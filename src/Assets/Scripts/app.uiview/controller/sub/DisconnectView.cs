@@ -7,7 +7,6 @@ public class DisconnectView : MonoBehaviour {
     private Button btn;
 
     private void Awake() {
-        Transform transform = this.transform;
         btn = transform.GetComponent<Button>();
         btn.onClick.AddListener(clickHandler);
     }
