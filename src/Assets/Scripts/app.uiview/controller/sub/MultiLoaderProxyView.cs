@@ -44,7 +44,7 @@ public class MultiLoaderProxyView : MonoBehaviour, IMultiLoaderProxy {
         if (currentIndex + 1 == total && progress == 1) {
             this.progress = 1;
         } else {
-            this.progress = progress / total + (float)currentIndex / (float)total;
+            this.progress = progress / total + (float)currentIndex / total;
         }
         updateProgress();
     }
