@@ -35,12 +35,12 @@ public class GameIconCache
         {
             return IconDict[gameId];
         }
-        string icon = System.IO.Path.Combine(GameResPath, $"{gameId}.jpg");
-        if (System.IO.File.Exists(icon))
+        string iconPath = System.IO.Path.Combine(GameResPath, $"{gameId}.jpg");
+        if (System.IO.File.Exists(iconPath))
         {
             try
             {
-                FileStream fileStream = new FileStream(icon, FileMode.Open, FileAccess.Read);
+                FileStream fileStream = new FileStream(iconPath, FileMode.Open, FileAccess.Read);
                 fileStream.Seek(0, SeekOrigin.Begin);
                 byte[] bytes = new byte[fileStream.Length];
                 fileStream.Read(bytes, 0, bytes.Length);
