@@ -299,8 +299,8 @@ public class NewGameUpdateUtil
         InvokeUpdateState(UpdateState.unzip);
         UpdateWorkingDirectory = GetWorkingDirectory();
         UnzipCurrentState = UnzipState.unziping;
-        DoUpzipRes();//拷贝封面
-        DoExcuteReg();
+        DoCopyRes();//拷贝封面
+        DoExecuteReg();
         if (!DoUnzipAppData())
         {
             DoUnzipGame();
@@ -327,7 +327,7 @@ public class NewGameUpdateUtil
         }
     }
 
-    private static void DoExcuteReg()
+    private static void DoExecuteReg()
     {
         var regPath = Path.Combine(GetDownloadLocalSaveDirectory(), GameId.ToString() + ".reg");
         regPath = regPath.Replace('/', Path.DirectorySeparatorChar);
@@ -395,7 +395,7 @@ public class NewGameUpdateUtil
         }
     }
 
-    private static void DoUpzipRes()
+    private static void DoCopyRes()
     {
         var gameSetting = LocalDataUtil.GetGameSettingById(GameId);
         var cacheBaseDir = GetDownloadLocalSaveDirectory(0);

@@ -178,17 +178,17 @@ public class UsbUpdateGame : MonoBehaviour
 
         if (!AllGameResUpdated)
         {
-            await DoUpzipRes();
+            await DoCopyRes();
         }
 
-        DoExcuteReg();
+        DoExecuteReg();
         if (!DoUnzipAppData())
         {
             DoUnzipGame();
         }
     }
 
-    async Task DoUpzipRes()
+    async Task DoCopyRes()
     {
         var game = LocalDataUtil.GetGameSettingById(GameId);
 
@@ -232,7 +232,7 @@ public class UsbUpdateGame : MonoBehaviour
         }
     }
     
-    void DoExcuteReg()
+    void DoExecuteReg()
     {
         var folder = GetGamePackFolder(GameId);
         var reg = Path.Combine(folder, GameId.ToString() + ".reg").Replace('/', Path.DirectorySeparatorChar);
