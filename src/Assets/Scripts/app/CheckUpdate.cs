@@ -354,7 +354,7 @@ public class CheckUpdate : MonoBehaviour {
         HttpRequest.Instance.RequestUploadLogFile(LogUploadMode.update_fail);
     }
 
-    private void OnUpdateVersionFailureCanfirm(int flags)
+    private void OnUpdateVersionFailureConfirm(int flags)
     {
     }
 

@@ -105,13 +105,13 @@ public class UpdateUtil
     /// <param name="version"></param>
     /// <param name="rootUrl"></param>
     /// <param name="updateFileList"></param>
-    public static void DoUpdateVersion(string version,string rootUrl, List<UpdateFileConfig> updateFileList, bool useStandalongUpdater)
+    public static void DoUpdateVersion(string version,string rootUrl, List<UpdateFileConfig> updateFileList, bool useStandaloneUpdater)
     {
         LoadWaitingFiles.Clear();
         LoadingFiles.Clear();
         LoadedFiles.Clear();
         newVersion = version;
-        enabldStandalongUpdater = useStandalongUpdater;
+        enableStandaloneUpdater = useStandaloneUpdater;
 
         foreach (var f in updateFileList)
         {
@@ -423,7 +423,7 @@ public class UpdateUtil
         Error = null;
         try
         {
-            if (enabldStandalongUpdater)
+            if (enableStandaloneUpdater)
             {
                 ReplaceFilesWithExternal();
             }
@@ -527,7 +527,7 @@ public class UpdateUtil
     /// <summary>
     /// 是否使用外部更新程序替换文件
     /// </summary>
-    private static bool enabldStandalongUpdater;
+    private static bool enableStandaloneUpdater;
     private static void ReplaceFilesWithExternal()
     {
         string workDir = UpdateWorkingDirectory;
@@ -626,7 +626,7 @@ public class UpdateUtil
             updateProcess.OutputDataReceived += OnUpdateProcessOutput;
             updateProcess.BeginOutputReadLine();
             updateProcess.EnableRaisingEvents = true;//启用Exited事件
-            updateProcess.Exited += OnUpdteProcessExited;
+            updateProcess.Exited += OnUpdateProcessExited;
         }
         else {
             Error = "GameCenterUpdate.exe Not Exists";
@@ -636,14 +636,14 @@ public class UpdateUtil
         }
     }
 
-    private static void OnUpdteProcessExited(object sender, EventArgs e)
+    private static void OnUpdateProcessExited(object sender, EventArgs e)
     {
         var p = sender as Process;
         Log.Instance.Info("更新程序已退出=> " + p?.ExitCode);
         if (p != null)
         {
             p.OutputDataReceived -= OnUpdateProcessOutput;
-            p.Exited -= OnUpdteProcessExited;
+            p.Exited -= OnUpdateProcessExited;
         }
 
         Error = "更新程序意外退出";
