@@ -262,20 +262,19 @@ public class UpdateUtil
         {
             for (int i = 0; i < LoadingFiles.Count; i++)
             {
-                var p = LoadingFiles[i];
-                p.Update();
-                if (p.isDone)
+                var downloadFile = LoadingFiles[i];
+                downloadFile.Update();
+                if (downloadFile.isDone)
                 {
                     LoadingFiles.RemoveAt(i--);
-                    LoadedFiles.Add(p);
+                    LoadedFiles.Add(downloadFile);
                 }
-                else if (p.isError)
+                else if (downloadFile.isError)
                 {
                     // 重试
-                    bool retryOk = p.Retry();
-                    if (!retryOk)
+                    if (!downloadFile.Retry())
                     {
-                        Error = p.Error;
+                        Error = downloadFile.Error;
                         InvokeUpdateError(Error);
                     }
                 }
@@ -312,7 +311,7 @@ public class UpdateUtil
         {
             bytes += f.DownloadedBytes;
         }
-        float progress = (float)(bytes * 1.0f / DownloadTotalBytes);
+        float progress = bytes * 1.0f / DownloadTotalBytes;
         if (progress != DownloadProgress)
         {
             DownloadProgress = progress;
@@ -409,11 +408,11 @@ public class UpdateUtil
     {
         for (int i = 0; i < LoadedFiles.Count; i++)
         {
-            var p = LoadedFiles[i];
-            if (p.config.zip)
+            var downloadFile = LoadedFiles[i];
+            if (downloadFile.config.zip)
             {
                 //解压缩
-                DoUnzipFile(GetDownloadFileLocalPath(p.config));
+                DoUnzipFile(GetDownloadFileLocalPath(downloadFile.config));
                 if (UnzipCurrentState == UnzipState.error)
                     return;
             }
