@@ -104,8 +104,7 @@ public class NewGameUpdateUtil
     {
         if (TimerId == 0)
         {
-            var seconds = int.MaxValue;
-            TimerId = TimerUtils.getInstance().setCountdown(seconds, null, TimerUpdateHandler, 0.1f, 1);
+            TimerId = TimerUtils.getInstance().setCountdown(int.MaxValue, null, TimerUpdateHandler, 0.1f, 1);
         }
     }
 
@@ -445,7 +444,7 @@ public class NewGameUpdateUtil
     /// <summary>
     /// 解压文件
     /// </summary>
-    private static void DoUnzipFile(string zipFilePath, string outputFile, EventHandler onExit)
+    private static void DoUnzipFile(string zipFilePath, string outputFolder, EventHandler onExit)
     {
         var workingDir = GetWorkingDirectory();
         var param = new System.Diagnostics.ProcessStartInfo
@@ -457,7 +456,7 @@ public class NewGameUpdateUtil
             CreateNoWindow = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFile)
+            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFolder)
         };
         zipProcess = new System.Diagnostics.Process();
         zipProcess.StartInfo = param;
@@ -766,7 +765,7 @@ public class NewGameUpdateUtil
                 request.SetRequestHeader("Range", "bytes=" + loadedBytes + "-");
                 Log.Instance.Info(string.Format("{0}断点续传,文件总大小{1},续传位置{2}", config.relativePath, TotalBytes, loadedBytes));
             }
-            request.downloadHandler = new DownloadHandlerFile(fileLocalPath, loadedBytes > 0 ? true : false);
+            request.downloadHandler = new DownloadHandlerFile(fileLocalPath, loadedBytes > 0);
             requestAsync = request.SendWebRequest();
             Log.Instance.Info("开始下载:" + config.relativePath);
         }

@@ -329,7 +329,7 @@ public class UsbUpdateGame : MonoBehaviour
         }
     }
 
-    void DoUnzipFile(string zipFilePath, string outputFile, EventHandler onExit)
+    void DoUnzipFile(string zipFilePath, string outputFolder, EventHandler onExit)
     {
         var path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
         var info = new ProcessStartInfo()
@@ -340,7 +340,7 @@ public class UsbUpdateGame : MonoBehaviour
             CreateNoWindow = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFile)
+            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFolder)
         };
 
         zipProcess = new Process();
