@@ -94,14 +94,14 @@ public class UsbUpdateGame : MonoBehaviour
         return Path.Combine(UsbDrive, "Cache", "GameRes");
     }
 
-    string GetGamePackAppDataZipFilePath(int game)
+    string GetGamePackAppDataZipFilePath(int gameId)
     {
-        return Path.Combine(GetGamePackFolder(game), "appData.7z");
+        return Path.Combine(GetGamePackFolder(gameId), "appData.7z");
     }
 
-    string GetGameZipFilePath(int game)
+    string GetGameZipFilePath(int gameId)
     {
-        var folder = GetGamePackFolder(game);
+        var folder = GetGamePackFolder(gameId);
         var filePath = Path.Combine(folder, "game/game.7z.001");
         if (!File.Exists(filePath))
         {
@@ -169,12 +169,12 @@ public class UsbUpdateGame : MonoBehaviour
         }
     }
 
-    async void DoUpdateGame(int game)
+    async void DoUpdateGame(int gameId)
     {
-        GameId = game;
+        GameId = gameId;
         IsError = false;
-        OnLog(string.Format("开始更新游戏:{0}", game));
-        this.UpdateState(string.Format("update:{0}", game));
+        OnLog(string.Format("开始更新游戏:{0}", gameId));
+        this.UpdateState(string.Format("update:{0}", gameId));
 
         if (!AllGameResUpdated)
         {
