@@ -301,11 +301,11 @@ public class CheckUpdate : MonoBehaviour {
     private List<string> SplitDeviceList(string str)
     {
         List<string> list = new List<string>();
-        var group = new Regex(@"\w+",RegexOptions.IgnoreCase).Matches(str);
-        for(int i=0;i<group.Count;i++)
+        var matches = new Regex(@"\w+",RegexOptions.IgnoreCase).Matches(str);
+        for(int i=0;i<matches.Count;i++)
         {
-            Match m = group[i];
-            list.Add(m.Groups[0].Value.Trim().ToUpper());
+            Match match = matches[i];
+            list.Add(match.Groups[0].Value.Trim().ToUpper());
         }
         return list;
     }
@@ -313,13 +313,13 @@ public class CheckUpdate : MonoBehaviour {
     private float CalculateUpdateFileTotalSize(string newVersion, List<UpdateFileConfig> updateFileList)
     {
         long totalSize = 0;
-        foreach(var m in updateFileList)
+        foreach(var file in updateFileList)
         {
-            totalSize += m.size;
+            totalSize += file.size;
         }
-        float v = (totalSize * 1.0f / 1024 / 1024);
-        Log.Instance.Info(string.Format("发现新版本v{0},有{1}个文件需要更新,共{2}M", newVersion, updateFileList.Count, v.ToString("f2")));
-        return v;
+        float totalM = (totalSize * 1.0f / 1024 / 1024);
+        Log.Instance.Info(string.Format("发现新版本v{0},有{1}个文件需要更新,共{2}M", newVersion, updateFileList.Count, totalM.ToString("f2")));
+        return totalM;
     }
 
     private void AddUpdateVersionListener()
@@ -475,7 +475,7 @@ public class CheckUpdate : MonoBehaviour {
         }
         else
         {
-            HashSet<int> hs = new HashSet<int>();
+            HashSet<int> gameIds = new HashSet<int>();
             var invalidGames = PlayerRefUtils.GetInvalidGames();
             if (invalidGames.Count>0)
             {
@@ -483,15 +483,15 @@ public class CheckUpdate : MonoBehaviour {
                 {
                     if (id > 0)
                     {
-                        hs.Add(id);
+                        gameIds.Add(id);
                     }
                 }
                 
             }
-            if (hs.Count > 0)
+            if (gameIds.Count > 0)
             {
                 Log.Instance.Info("Check Delete Game");
-                DeleteGames(hs);
+                DeleteGames(gameIds);
             }
         }
     }
@@ -499,9 +499,9 @@ public class CheckUpdate : MonoBehaviour {
     public void DeleteGames(HashSet<int> idList)
     {
         List<GameSetting> gameList = new List<GameSetting>();
-        foreach (var n in idList)
+        foreach (var gameId in idList)
         {
-            GameSetting setting = LocalDataUtil.GetGameSettingById(n);
+            GameSetting setting = LocalDataUtil.GetGameSettingById(gameId);
             if (setting != null)
             {
                 gameList.Add(setting);
@@ -618,17 +618,17 @@ public class CheckUpdate : MonoBehaviour {
     {
         if (game.id == 1031)
         {
-            string reload = System.IO.Path.Combine(folder, "flt.ini");
-            TryDeleteReadOnlyFile(reload);
-            reload = System.IO.Path.Combine(folder, "steamclient64.dll");
-            TryDeleteReadOnlyFile(reload);
-            reload = System.IO.Path.Combine(folder, "steam_api64.dll");
-            TryDeleteReadOnlyFile(reload); 
+            string filePath = System.IO.Path.Combine(folder, "flt.ini");
+            TryDeleteReadOnlyFile(filePath);
+            filePath = System.IO.Path.Combine(folder, "steamclient64.dll");
+            TryDeleteReadOnlyFile(filePath);
+            filePath = System.IO.Path.Combine(folder, "steam_api64.dll");
+            TryDeleteReadOnlyFile(filePath); 
         }
         else if (game.id == 1153)
         {
-            string reload = System.IO.Path.Combine(folder, "版权声明.doc");
-            TryDeleteReadOnlyFile(reload);
+            string filePath = System.IO.Path.Combine(folder, "版权声明.doc");
+            TryDeleteReadOnlyFile(filePath);
         }
     }
     private void TryDeleteReadOnlyFile(string filePath)
