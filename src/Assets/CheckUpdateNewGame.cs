@@ -121,11 +121,11 @@ public class CheckUpdateNewGame : MonoBehaviour
         }
 
         List <int> enableGames = new List<int>();
-        for (int z = 0; z < newGameConfig.games.Count; z++)
+        for (int i = 0; i < newGameConfig.games.Count; i++)
         {
-            if (newGameConfig.games[z].enable)
+            if (newGameConfig.games[i].enable)
             {
-                enableGames.Add(newGameConfig.games[z].id);
+                enableGames.Add(newGameConfig.games[i].id);
             }
         }
         Log.Instance.Info($"发现{newGameConfig.games.Count}个新游戏,其中{enableGames.Count}个游戏可下载");
