@@ -94,14 +94,14 @@ public class UsbUpdateGame : MonoBehaviour
         return Path.Combine(UsbDrive, "Cache", "GameRes");
     }
 
-    string GetGamePackAppDataZipFilePath(int game)
+    string GetGamePackAppDataZipFilePath(int gameId)
     {
-        return Path.Combine(GetGamePackFolder(game), "appData.7z");
+        return Path.Combine(GetGamePackFolder(gameId), "appData.7z");
     }
 
-    string GetGameZipFilePath(int game)
+    string GetGameZipFilePath(int gameId)
     {
-        var folder = GetGamePackFolder(game);
+        var folder = GetGamePackFolder(gameId);
         var filePath = Path.Combine(folder, "game/game.7z.001");
         if (!File.Exists(filePath))
         {
@@ -169,26 +169,26 @@ public class UsbUpdateGame : MonoBehaviour
         }
     }
 
-    async void DoUpdateGame(int game)
+    async void DoUpdateGame(int gameId)
     {
-        GameId = game;
+        GameId = gameId;
         IsError = false;
-        OnLog(string.Format("开始更新游戏:{0}", game));
-        this.UpdateState(string.Format("update:{0}", game));
+        OnLog(string.Format("开始更新游戏:{0}", gameId));
+        this.UpdateState(string.Format("update:{0}", gameId));
 
         if (!AllGameResUpdated)
         {
-            await DoUpzipRes();
+            await DoCopyRes();
         }
 
-        DoExcuteReg();
+        DoExecuteReg();
         if (!DoUnzipAppData())
         {
             DoUnzipGame();
         }
     }
 
-    async Task DoUpzipRes()
+    async Task DoCopyRes()
     {
         var game = LocalDataUtil.GetGameSettingById(GameId);
 
@@ -232,7 +232,7 @@ public class UsbUpdateGame : MonoBehaviour
         }
     }
     
-    void DoExcuteReg()
+    void DoExecuteReg()
     {
         var folder = GetGamePackFolder(GameId);
         var reg = Path.Combine(folder, GameId.ToString() + ".reg").Replace('/', Path.DirectorySeparatorChar);
@@ -329,7 +329,7 @@ public class UsbUpdateGame : MonoBehaviour
         }
     }
 
-    void DoUnzipFile(string zipFilePath, string outputFile, EventHandler onExit)
+    void DoUnzipFile(string zipFilePath, string outputFolder, EventHandler onExit)
     {
         var path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
         var info = new ProcessStartInfo()
@@ -340,7 +340,7 @@ public class UsbUpdateGame : MonoBehaviour
             CreateNoWindow = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFile)
+            Arguments = string.Format("x \"{0}\" \"-o{1}/\" -y -bb0 -bsp1 -aoa -pgamecenter-standin", zipFilePath, outputFolder)
         };
 
         zipProcess = new Process();

@@ -105,13 +105,13 @@ public class UpdateUtil
     /// <param name="version"></param>
     /// <param name="rootUrl"></param>
     /// <param name="updateFileList"></param>
-    public static void DoUpdateVersion(string version,string rootUrl, List<UpdateFileConfig> updateFileList, bool useStandalongUpdater)
+    public static void DoUpdateVersion(string version,string rootUrl, List<UpdateFileConfig> updateFileList, bool useStandaloneUpdater)
     {
         LoadWaitingFiles.Clear();
         LoadingFiles.Clear();
         LoadedFiles.Clear();
         newVersion = version;
-        enabldStandalongUpdater = useStandalongUpdater;
+        enableStandaloneUpdater = useStandaloneUpdater;
 
         foreach (var f in updateFileList)
         {
@@ -262,20 +262,19 @@ public class UpdateUtil
         {
             for (int i = 0; i < LoadingFiles.Count; i++)
             {
-                var p = LoadingFiles[i];
-                p.Update();
-                if (p.isDone)
+                var downloadFile = LoadingFiles[i];
+                downloadFile.Update();
+                if (downloadFile.isDone)
                 {
                     LoadingFiles.RemoveAt(i--);
-                    LoadedFiles.Add(p);
+                    LoadedFiles.Add(downloadFile);
                 }
-                else if (p.isError)
+                else if (downloadFile.isError)
                 {
                     // 重试
-                    bool retryOk = p.Retry();
-                    if (!retryOk)
+                    if (!downloadFile.Retry())
                     {
-                        Error = p.Error;
+                        Error = downloadFile.Error;
                         InvokeUpdateError(Error);
                     }
                 }
@@ -312,7 +311,7 @@ public class UpdateUtil
         {
             bytes += f.DownloadedBytes;
         }
-        float progress = (float)(bytes * 1.0f / DownloadTotalBytes);
+        float progress = bytes * 1.0f / DownloadTotalBytes;
         if (progress != DownloadProgress)
         {
             DownloadProgress = progress;
@@ -409,11 +408,11 @@ public class UpdateUtil
     {
         for (int i = 0; i < LoadedFiles.Count; i++)
         {
-            var p = LoadedFiles[i];
-            if (p.config.zip)
+            var downloadFile = LoadedFiles[i];
+            if (downloadFile.config.zip)
             {
                 //解压缩
-                DoUnzipFile(GetDownloadFileLocalPath(p.config));
+                DoUnzipFile(GetDownloadFileLocalPath(downloadFile.config));
                 if (UnzipCurrentState == UnzipState.error)
                     return;
             }
@@ -423,7 +422,7 @@ public class UpdateUtil
         Error = null;
         try
         {
-            if (enabldStandalongUpdater)
+            if (enableStandaloneUpdater)
             {
                 ReplaceFilesWithExternal();
             }
@@ -527,7 +526,7 @@ public class UpdateUtil
     /// <summary>
     /// 是否使用外部更新程序替换文件
     /// </summary>
-    private static bool enabldStandalongUpdater;
+    private static bool enableStandaloneUpdater;
     private static void ReplaceFilesWithExternal()
     {
         string workDir = UpdateWorkingDirectory;
@@ -626,7 +625,7 @@ public class UpdateUtil
             updateProcess.OutputDataReceived += OnUpdateProcessOutput;
             updateProcess.BeginOutputReadLine();
             updateProcess.EnableRaisingEvents = true;//启用Exited事件
-            updateProcess.Exited += OnUpdteProcessExited;
+            updateProcess.Exited += OnUpdateProcessExited;
         }
         else {
             Error = "GameCenterUpdate.exe Not Exists";
@@ -636,14 +635,14 @@ public class UpdateUtil
         }
     }
 
-    private static void OnUpdteProcessExited(object sender, EventArgs e)
+    private static void OnUpdateProcessExited(object sender, EventArgs e)
     {
         var p = sender as Process;
         Log.Instance.Info("更新程序已退出=> " + p?.ExitCode);
         if (p != null)
         {
             p.OutputDataReceived -= OnUpdateProcessOutput;
-            p.Exited -= OnUpdteProcessExited;
+            p.Exited -= OnUpdateProcessExited;
         }
 
         Error = "更新程序意外退出";
