@@ -288,7 +288,7 @@ public class CommonModel : ModelBase
     public void Start()
     {
         IsStarted = true;
-        gettime = Time.time;
+        gameStartTime = Time.time;
         UpdateModel(EventName.GAME_START);
     }
     /// <summary>
@@ -299,7 +299,7 @@ public class CommonModel : ModelBase
         IsStarted = false;
         IsEnded = false;
         score = 0;
-        gettime = 0;
+        gameStartTime = 0;
     }
 
 
@@ -788,7 +788,7 @@ public class CommonModel : ModelBase
     /// <summary>
     /// 游戏时间
     /// </summary>
-    private float gettime = 0f;
+    private float gameStartTime = 0f;
 
     /// <summary>
     /// 总的游戏时间
@@ -807,11 +807,11 @@ public class CommonModel : ModelBase
     {
         get
         {
-            if (gettime == 0)
+            if (gameStartTime == 0)
             {
                 return TotalTime;
             }
-            return Mathf.Max(0, Mathf.Round(TotalTime - (Time.time - gettime)));
+            return Mathf.Max(0, Mathf.Round(TotalTime - (Time.time - gameStartTime)));
         }
     }
     /// <summary>
@@ -821,11 +821,11 @@ public class CommonModel : ModelBase
     {
         get
         {
-            if (gettime == 0)
+            if (gameStartTime == 0)
             {
                 return 0;
             }
-            return Mathf.Round(Time.time - gettime);
+            return Mathf.Round(Time.time - gameStartTime);
         }
     }
     #endregion
