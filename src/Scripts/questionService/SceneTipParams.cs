@@ -10,11 +10,11 @@ public class SceneTipParams
 
 	public int id { get; private set;}
 
-	private static int flag_id;
+	private static int lastId;
 
 	public SceneTipParams(string path, int priority = 0, float duration = 1f)
 	{
-		this.id = flag_id += 1;
+		this.id = lastId += 1;
         this.path = path;
         this.priority = priority;
         this.duration = duration;

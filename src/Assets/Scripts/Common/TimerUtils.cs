@@ -77,7 +77,7 @@ namespace common
         {
             if (!this.delayCallDict.ContainsKey(callHandler))
             {
-                this.delayCallDict.Add(callHandler, CountdownOption.getFlag);
+                this.delayCallDict.Add(callHandler, CountdownOption.newId);
             }
         }
 
@@ -107,14 +107,14 @@ namespace common
                     option.updateTime = Mathf.Round((option.updateTime + interval) * 1000) * 0.001f;
                     if (option.updateTime >= option.updateInterval)
                     {
-                        float _lastTime = Mathf.Max(option.seconds - option.time, 0);
+                        float remainSeconds = Mathf.Max(option.seconds - option.time, 0);
                         if (option.updateRepeated > 1)
                         {
                             int _repeated = option.updateRepeated;
                             while (option.isNeedUpdateCall && option.updateTime >= option.updateInterval && _repeated > 0)
                             {
                                 option.updateTime -= option.updateInterval;
-                                option.updateHandler(_lastTime);
+                                option.updateHandler(remainSeconds);
                                 _repeated--;
                             }
                             option.updateTime %= option.updateInterval;
@@ -122,7 +122,7 @@ namespace common
                         else
                         {
                             option.updateTime %= option.updateInterval;
-                            option.updateHandler(_lastTime);
+                            option.updateHandler(remainSeconds);
                         }
                     }
                 }
@@ -167,13 +167,13 @@ namespace common
     class CountdownOption
     {
         public int id { get; private set; }
-        private static int flag = 1;
+        private static int nextId = 1;
 
-        internal static int getFlag
+        internal static int newId
         {
             get
             {
-                return flag++;
+                return nextId++;
             }
         }
 
@@ -200,7 +200,7 @@ namespace common
         public CountdownOption(float seconds, CountdownOverHandler overHandler, CountdownUpdateHandler updateHandler,
             float updateInterval, int updateRepeated)
         {
-            id = getFlag;
+            id = newId;
             this.seconds = seconds;
             if (overHandler != null)
             {

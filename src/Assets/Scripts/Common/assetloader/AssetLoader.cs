@@ -18,7 +18,7 @@ namespace common
     /// </summary>
     public class AssetLoader
     {
-        private static int flag;
+        private static int lastId;
 
         public int id { get; private set; }
 
@@ -54,7 +54,7 @@ namespace common
 
         public AssetLoader(AssetLoaderOption option)
         {
-            id = ++flag;
+            id = ++lastId;
             loaderOption = option;
         }
 
