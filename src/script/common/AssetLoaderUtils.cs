@@ -114,8 +114,8 @@ namespace common
             }
 
             AssetLoader loader = new AssetLoader(option);
-            loader.onAssetLoadComplete += assetBundleLoadCompleteHandler;
-            loader.onAssetLoadError += assetBundleLoadErrorHandler;
+            loader.onAssetLoadComplete += assetLoadCompleteHandler;
+            loader.onAssetLoadError += assetLoadErrorHandler;
             if (onAssetLoadComplete != null)
             {
                 loader.onAssetLoadComplete += onAssetLoadComplete;
@@ -203,7 +203,7 @@ namespace common
                     {
                         if (loader.onAssetLoadComplete != null)
                         {
-                            loader.onAssetLoadComplete = assetBundleLoadCompleteHandler;
+                            loader.onAssetLoadComplete = assetLoadCompleteHandler;
                         }
                         if (loader.onAssetLoadProgress != null)
                         {
@@ -211,7 +211,7 @@ namespace common
                         }
                         if (loader.onAssetLoadError != null)
                         {
-                            loader.onAssetLoadError = assetBundleLoadErrorHandler;
+                            loader.onAssetLoadError = assetLoadErrorHandler;
                         }
                         return;
                     }
@@ -225,7 +225,7 @@ namespace common
                     {
                         if (loader.onAssetLoadComplete != null)
                         {
-                            loader.onAssetLoadComplete = assetBundleLoadCompleteHandler;
+                            loader.onAssetLoadComplete = assetLoadCompleteHandler;
                         }
                         if (loader.onAssetLoadProgress != null)
                         {
@@ -233,7 +233,7 @@ namespace common
                         }
                         if (loader.onAssetLoadError != null)
                         {
-                            loader.onAssetLoadError = assetBundleLoadErrorHandler;
+                            loader.onAssetLoadError = assetLoadErrorHandler;
                         }
                         return;
                     }
@@ -395,7 +395,7 @@ namespace common
             }
         }
 
-        private void assetBundleLoadErrorHandler(AssetLoaderOption loaderOption, string error)
+        private void assetLoadErrorHandler(AssetLoaderOption loaderOption, string error)
         {
             foreach (var loader in loadingList)
             {
@@ -415,14 +415,14 @@ namespace common
             }
         }
 
-        private void assetBundleLoadCompleteHandler(AssetLoaderOption loaderOption, object assetBundle)
+        private void assetLoadCompleteHandler(AssetLoaderOption loaderOption, object assetObject)
         {
             foreach (var loader in loadingList)
             {
                 if (loader.loaderOption == loaderOption)
                 {
                     AssetResouce resouce = new AssetResouce();
-                    resouce.assetObject = assetBundle;
+                    resouce.assetObject = assetObject;
                     resouce.path = loaderOption.path;
                     resouce.useTime = resouce.loadTime = Time.time;
                     resouce.loader = loader;
