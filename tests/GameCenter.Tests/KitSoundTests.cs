@@ -49,7 +49,7 @@ public class KitSoundTests
         Assert.True(fx.isPlaying);
         StandInHost.RunSeconds(1.1f, 0.1f);
         Assert.False(fx.isPlaying);
-        audio.playSound2(sound, true);
+        audio.playSound(sound, true);
         StandInHost.RunSeconds(2f, 0.1f);
         Assert.True(fx.isPlaying && fx.loop);
         audio.stopLoopSound();

@@ -275,7 +275,7 @@ namespace common
             }
         }
 
-        public void playSound2(string path, bool loop = false, float time = 0)
+        public void playSound(string path, bool loop = false, float time = 0)
         {
             if (volumnSound <= 0)
             {
