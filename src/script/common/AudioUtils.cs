@@ -362,7 +362,7 @@ namespace common
 
         public void playMultiSound(string[] paths, MultiSoundCompleteCallback callback = null)
         {
-            MultiSound ms = new MultiSound(paths, callback);
+            new MultiSound(paths, callback);
         }
 
         private AudioClip getAudioClip(string path)
