@@ -11,7 +11,7 @@ public class TipView : ModelMessageCarer
 	//淡入时间
     const float FADE_DURATION = 0.3f;
 
-    private float DURATION = 2f;
+    private float showDuration = 2f;
 
 	private enum State
 	{
@@ -123,8 +123,8 @@ public class TipView : ModelMessageCarer
 		{
 			duration = 0.5f;
 		}
-		this.DURATION = duration;
-		this.delayFrame = duration > 0 ? (int)Mathf.Max(Mathf.Ceil(DURATION / Time.fixedDeltaTime), 1) : -1;
+		this.showDuration = duration;
+		this.delayFrame = duration > 0 ? (int)Mathf.Max(Mathf.Ceil(showDuration / Time.fixedDeltaTime), 1) : -1;
 
 		if (this.currentState == State.hiding)
 		{
