@@ -145,7 +145,7 @@ namespace common
 
                 if (assetTarget != null)
                 {
-                    var go = GameObject.Instantiate(assetTarget as GameObject, Vector3.zero, Quaternion.identity) as GameObject;
+                    var go = GameObject.Instantiate(assetTarget as GameObject, Vector3.zero, Quaternion.identity);
                     options.gameObject = go;
                     LayerManager.getInstance().addChild(go.transform, options.layerType);
                 }

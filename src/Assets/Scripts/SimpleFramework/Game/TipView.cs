@@ -143,7 +143,7 @@ public class TipView : ModelMessageCarer
 
 		if (view == null) {
 			GameObject prefab = Resources.Load<GameObject> ("TipView");
-			GameObject obj = GameObject.Instantiate (prefab, new Vector3 (0, 30f, 0), Quaternion.identity) as GameObject;
+			GameObject obj = GameObject.Instantiate (prefab, new Vector3 (0, 30f, 0), Quaternion.identity);
 			LayerManager.getInstance ().addChild (obj.transform, LayerType.LAYER_TIP);
 			view = obj.GetComponent<TipView> ();
 		}

@@ -248,7 +248,7 @@ public class LayerManager
 			}
 			else
 			{
-				MultiLoaderUtils.getInstance().loadMulti(paths, option.prefab, new OnMultiLoadComplete(onPreloadComplete), (IMultiLoaderProxy)MultiLoaderProxyView.getInstance());
+				MultiLoaderUtils.getInstance().loadMulti(paths, option.prefab, new OnMultiLoadComplete(onPreloadComplete), MultiLoaderProxyView.getInstance());
 			}
 		}
 
@@ -330,7 +330,7 @@ public class LayerManager
 		if (openOption.preloads != null && openOption.preloads.Length != 0 && !option.isLoaded)
 		{
 			option.cancelCreateAfterPreloaded = true;
-			MultiLoaderUtils.getInstance().loadMulti(openOption.preloads, openOption.prefabName, new OnMultiLoadComplete(onPreloadComplete), (OnMultiLoadUpdate)null, (OnMultiLoadProgress)null);
+			MultiLoaderUtils.getInstance().loadMulti(openOption.preloads, openOption.prefabName, new OnMultiLoadComplete(onPreloadComplete), null, null);
 		}
 
 		if (option.gameObject)
