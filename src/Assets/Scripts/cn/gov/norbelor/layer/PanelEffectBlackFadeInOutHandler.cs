@@ -44,8 +44,7 @@ public class PanelEffectBlackFadeInOutHandler : IPanelEffectHandler
     private Hashtable wrapTweenParams(float from, float to)
     {
         float time = 0.2f;
-        Hashtable paramHashtable = iTween.Hash("from", from, "to", to, "time", time, "easetype", iTween.EaseType.easeOutCubic);
-        return paramHashtable;
+        return iTween.Hash("from", from, "to", to, "time", time, "easetype", iTween.EaseType.easeOutCubic);
     }
 
     private void setAlpha(float value)
