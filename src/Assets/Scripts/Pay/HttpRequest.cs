@@ -120,11 +120,11 @@ public class HttpRequest : MonoBehaviour
             yield break;
         }
 
-        string machineId;
+        string ts;
         long timestamp = DateUtil.getTimeStampFromLocalTime(DateTime.Now);
-        machineId = timestamp.ToString();
+        ts = timestamp.ToString();
 
-        var request = UnityWebRequest.Get(String.Format(URL_BASE + METHOD_GET_QRCODE, url, UpdateUtil.CurrentVersion, machineId));
+        var request = UnityWebRequest.Get(String.Format(URL_BASE + METHOD_GET_QRCODE, url, UpdateUtil.CurrentVersion, ts));
         LogRequest(request.url);
         yield return request.SendWebRequest();
 
