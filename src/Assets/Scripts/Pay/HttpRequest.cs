@@ -853,7 +853,7 @@ public class HttpRequest : MonoBehaviour
             GameSaveName game = gameList[0];
             gameList.RemoveAt(0);
 
-            string gameSaveFolder = Path.Combine(Application.persistentDataPath, "Game");
+            string gameSaveFolder = Path.Combine(Application.persistentDataPath, GameModel.SAVE_GAME_BASE_FOLDER_NAME);
             string dataPath = Path.Combine(gameSaveFolder, game.saveName);
 
             Log.Instance.Info("预先下载存档文件:" + game.saveName);
@@ -866,7 +866,7 @@ public class HttpRequest : MonoBehaviour
                 string baseSaveName = game.saveName;
 
                 string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
-                string relativePath = Path.Combine("Game", subUrl, game.openId);
+                string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subUrl, game.openId);
 
                 string baseLoadUrl = Path.Combine(CheckUpdate.Instance.BaseHttpUrl, relativePath, baseSaveName);
                 string tempPath = Path.GetTempFileName();
@@ -988,7 +988,7 @@ public class HttpRequest : MonoBehaviour
         string crcStr = StringUtils.bytesToHexString(System.BitConverter.GetBytes(crc), "").ToLower();
         string saveName = gameId.ToString() + "_" + crcStr;
 
-        string gameSaveFolder = Path.Combine(Application.persistentDataPath, "Game");
+        string gameSaveFolder = Path.Combine(Application.persistentDataPath, GameModel.SAVE_GAME_BASE_FOLDER_NAME);
         string dataPath = Path.Combine(gameSaveFolder, saveName);
         if (saveGame != null && saveGame.saveName == saveName)
         {
@@ -1003,7 +1003,7 @@ public class HttpRequest : MonoBehaviour
         File.Copy(gameSaveLocalPath, dataPath, true);
 
         string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(openId);
-        string relativePath = Path.Combine("Game", subUrl, openId);
+        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subUrl, openId);
         string remotePath = Path.Combine(CheckUpdate.Instance.BaseFtpUrl, relativePath, saveName);
         GameModel.getInstance().UpdateSaveGame(openId, gameId, saveName, false);
 
@@ -1140,7 +1140,7 @@ public class HttpRequest : MonoBehaviour
     }
     IEnumerator DoRequestLoadSaveGame(GameSaveName game)
     {
-        string gameSaveFolder = Path.Combine(Application.persistentDataPath, "Game");
+        string gameSaveFolder = Path.Combine(Application.persistentDataPath, GameModel.SAVE_GAME_BASE_FOLDER_NAME);
         string dataPath = Path.Combine(gameSaveFolder, game.saveName);
 
         Log.Instance.Info("下载存档文件:" + game.saveName);
@@ -1153,7 +1153,7 @@ public class HttpRequest : MonoBehaviour
         string baseSaveName = game.saveName;
 
         string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
-        string relativePath = Path.Combine("Game", subUrl, game.openId);
+        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subUrl, game.openId);
 
         string baseLoadUrl = Path.Combine(CheckUpdate.Instance.BaseHttpUrl, relativePath, baseSaveName);
         string tempPath = Path.GetTempFileName();
