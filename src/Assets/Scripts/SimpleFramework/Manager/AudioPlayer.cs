@@ -272,11 +272,11 @@ public class AudioPlayer : MonoBehaviour
         
         if (bgAudio == null)
         {
-            AudioSource a = audioObject.AddComponent<AudioSource>();
-            a.playOnAwake = true;
-            a.loop = true;
-            a.volume = this._volumnBg;
-            bgAudio = a;
+            AudioSource source = audioObject.AddComponent<AudioSource>();
+            source.playOnAwake = true;
+            source.loop = true;
+            source.volume = this._volumnBg;
+            bgAudio = source;
         }
     }
 
@@ -289,11 +289,11 @@ public class AudioPlayer : MonoBehaviour
 
         if (soundAudio == null)
         {
-            AudioSource a = audioObject.AddComponent<AudioSource>();
-            a.playOnAwake = true;
-            a.loop = false;
-            a.volume = this._volumnSound;
-            soundAudio = a;
+            AudioSource source = audioObject.AddComponent<AudioSource>();
+            source.playOnAwake = true;
+            source.loop = false;
+            source.volume = this._volumnSound;
+            soundAudio = source;
         }
     }
     Dictionary<string, AudioClip> AudioDict = new Dictionary<string, AudioClip>();
@@ -334,9 +334,9 @@ public class AudioPlayer : MonoBehaviour
 	void UpdateVolumn(float volumn)
 	{
 		AudioSource[] sources = FindObjectsOfType<AudioSource>();
-		foreach (AudioSource a in sources)
+		foreach (AudioSource source in sources)
 		{
-			a.volume = volumn;
+			source.volume = volumn;
 		}
 	}
 
