@@ -297,7 +297,7 @@ public class UiFrameworkTests
         Assert.True(proxy != null);
         Assert.Same(proxy, MultiLoaderProxyView.getInstance());
 
-        lm.addChildWithPrefabAsnyc(new PanelOpenOption(Panel, new[] { "ui/tip/tip_bg", "ui/alert/alert_bg", "ui/alert/btn_bg" }));
+        lm.addChildWithPrefabAsync(new PanelOpenOption(Panel, new[] { "ui/tip/tip_bg", "ui/alert/alert_bg", "ui/alert/btn_bg" }));
         Assert.Null(lm.getChildByPrefab(Panel));
         Assert.True(StandInHost.RunUntil(() => lm.isPopup("MultiLoaderProxyView"), 1f));
         Assert.Matches("正在读取资源 \\d+%", FindText(proxy, "text_info").text);
@@ -317,7 +317,7 @@ public class UiFrameworkTests
         AssetLoaderUtils loader = AssetLoaderUtils.getInstance();
         Assert.IsType<GameObject>(loader.load("TipView"));
         object cached = null;
-        Assert.Equal(-2, loader.loadAsnyc("TipView", (o, asset) => cached = asset));
+        Assert.Equal(-2, loader.loadAsync("TipView", (o, asset) => cached = asset));
         Assert.Same(loader.load("TipView"), cached);
 
         var done = new Dictionary<string, float>();

@@ -44,7 +44,7 @@ namespace common
                     return resource.assetObject;
                 }
             }
-            loadAsnyc(path, onAssetLoadComplete);
+            loadAsync(path, onAssetLoadComplete);
             return null;
         }
 
@@ -78,31 +78,31 @@ namespace common
         {
             AssetLoaderOption option = new AssetLoaderOption(path, AssetLoaderOption.DataType.texture);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
         public int loadAudio(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
         {
             AssetLoaderOption option = new AssetLoaderOption(path, AssetLoaderOption.DataType.audio);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
         public int loadText(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
         {
             AssetLoaderOption option = new AssetLoaderOption(path, AssetLoaderOption.DataType.text);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
-        public int loadAsnyc(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
+        public int loadAsync(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
         {
             AssetLoaderOption option = new AssetLoaderOption(path);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
-        public int loadAsnyc(AssetLoaderOption option, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null)
+        public int loadAsync(AssetLoaderOption option, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null)
         {
             if (option.useCache)
             {
@@ -265,7 +265,7 @@ namespace common
             }
             else if (loaderType == AssetLoaderOption.LoaderType.www || loaderType == AssetLoaderOption.LoaderType.wwwBundle)
             {
-                loadAsnyc(path, null);
+                loadAsync(path, null);
                 return null;
             }
 

@@ -182,12 +182,12 @@ namespace common
             if (option.onMultiLoadProgress != null ||
                 option.loaderProxy != null)
             {
-                AssetLoaderUtils.getInstance().loadAsnyc(assetOption,
+                AssetLoaderUtils.getInstance().loadAsync(assetOption,
                     onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
             }
             else
             {
-                AssetLoaderUtils.getInstance().loadAsnyc(assetOption,
+                AssetLoaderUtils.getInstance().loadAsync(assetOption,
                     onAssetLoadComplete, null, onAssetLoadError);
             }
         }

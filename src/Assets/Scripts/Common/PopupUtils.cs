@@ -79,7 +79,7 @@ namespace common
                     }
                 }
             
-                AssetLoaderUtils.getInstance().loadAsnyc(name,
+                AssetLoaderUtils.getInstance().loadAsync(name,
                     onAssetLoadComplete, null, onAssetLoadError, loaderProxy);
             }
         }

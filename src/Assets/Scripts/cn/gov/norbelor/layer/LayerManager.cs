@@ -205,7 +205,7 @@ public class LayerManager
 		}		
 	}
 
-	public void addChildWithPrefabAsnyc(PanelOpenOption openOption, string[] closePrefabsWhenAdded = null, LayerType layer = LayerType.LAYER_BASE)
+	public void addChildWithPrefabAsync(PanelOpenOption openOption, string[] closePrefabsWhenAdded = null, LayerType layer = LayerType.LAYER_BASE)
 	{
 		ResourceLoadOption option = null;
 		if (panelDict.ContainsKey(openOption.prefabName))
