@@ -865,8 +865,8 @@ public class HttpRequest : MonoBehaviour
             {
                 string baseSaveName = game.saveName;
 
-                string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
-                string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subUrl, game.openId);
+                string subFolder = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
+                string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subFolder, game.openId);
 
                 string baseLoadUrl = Path.Combine(CheckUpdate.Instance.BaseHttpUrl, relativePath, baseSaveName);
                 string tempPath = Path.GetTempFileName();
@@ -1002,8 +1002,8 @@ public class HttpRequest : MonoBehaviour
         }
         File.Copy(gameSaveLocalPath, dataPath, true);
 
-        string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(openId);
-        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subUrl, openId);
+        string subFolder = GameModel.getInstance().GetGameSaveSubFolderName(openId);
+        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subFolder, openId);
         string remotePath = Path.Combine(CheckUpdate.Instance.BaseFtpUrl, relativePath, saveName);
         GameModel.getInstance().UpdateSaveGame(openId, gameId, saveName, false);
 
@@ -1152,8 +1152,8 @@ public class HttpRequest : MonoBehaviour
 
         string baseSaveName = game.saveName;
 
-        string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
-        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subUrl, game.openId);
+        string subFolder = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
+        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subFolder, game.openId);
 
         string baseLoadUrl = Path.Combine(CheckUpdate.Instance.BaseHttpUrl, relativePath, baseSaveName);
         string tempPath = Path.GetTempFileName();
