@@ -17,17 +17,17 @@ namespace common
 
         public float duration
         {
-            get { return Time.realtimeSinceStartup - time; }
+            get { return Time.realtimeSinceStartup - startTime; }
         }
         
-        private float time;
+        private float startTime;
 
         public MultiLoaderOption(string[] paths, string name)
         {
             this.assetOptions = new AssetLoaderOption[paths.Length];
             this.name = name;
             
-            time = Time.realtimeSinceStartup;
+            startTime = Time.realtimeSinceStartup;
                 
             for (var i = 0; i < paths.Length; i++)
             {
@@ -39,7 +39,7 @@ namespace common
         {
             this.assetOptions = assetOptions;
             this.name = name;
-            time = Time.realtimeSinceStartup;
+            startTime = Time.realtimeSinceStartup;
         }
         
     }
