@@ -259,13 +259,13 @@ public class CommonModel : ModelBase
         if (ids == null) { ids = new List<int>(); }
         if (gameIds.Count == ids.Count)
         {
-            Boolean change = true;
+            Boolean unchanged = true;
             for (int i = 0; i < gameIds.Count; i++)
             {
-                if (gameIds[i] != ids[i]) { change = false; break; }
+                if (gameIds[i] != ids[i]) { unchanged = false; break; }
 
             }
-            if (change) { return; }
+            if (unchanged) { return; }
         }
         PlayerRefUtils.SetHideGames(gameIds);
         UpdateModel(EventName.HIDE_GAME);
