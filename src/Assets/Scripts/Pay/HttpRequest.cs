@@ -35,15 +35,15 @@ public class HttpRequest : MonoBehaviour
 
     void LogRequest(string url)
     {
-        int httpIndex = url.IndexOf("?");
+        int queryIndex = url.IndexOf("?");
         int index = -1;
-        if (httpIndex > -1)
+        if (queryIndex > -1)
         {
-            index = url.LastIndexOf("/", httpIndex);
+            index = url.LastIndexOf("/", queryIndex);
         }
         if (index > -1)
         {
-            url = url.Substring(index + 1, httpIndex - index - 1);
+            url = url.Substring(index + 1, queryIndex - index - 1);
         }
 
         Log.Instance.Info("请求:" + url);
