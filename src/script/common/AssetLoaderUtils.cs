@@ -44,7 +44,7 @@ namespace common
                     return resource.assetObject;
                 }
             }
-            loadAsnyc(path, onAssetLoadComplete);
+            loadAsync(path, onAssetLoadComplete);
             return null;
         }
 
@@ -78,31 +78,31 @@ namespace common
         {
             AssetLoaderOption option = new AssetLoaderOption(path, AssetLoaderOption.DataType.texture);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
         public int loadAudio(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
         {
             AssetLoaderOption option = new AssetLoaderOption(path, AssetLoaderOption.DataType.audio);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
         public int loadText(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
         {
             AssetLoaderOption option = new AssetLoaderOption(path, AssetLoaderOption.DataType.text);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
-        public int loadAsnyc(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
+        public int loadAsync(string path, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null, IAssetLoaderProxy loaderProxy = null)
         {
             AssetLoaderOption option = new AssetLoaderOption(path);
             option.loaderProxy = loaderProxy;
-            return loadAsnyc(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
+            return loadAsync(option, onAssetLoadComplete, onAssetLoadProgress, onAssetLoadError);
         }
 
-        public int loadAsnyc(AssetLoaderOption option, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null)
+        public int loadAsync(AssetLoaderOption option, OnAssetLoadComplete onAssetLoadComplete, OnAssetLoadProgress onAssetLoadProgress = null, OnAssetLoadError onAssetLoadError = null)
         {
             if (option.useCache)
             {
@@ -114,8 +114,8 @@ namespace common
             }
 
             AssetLoader loader = new AssetLoader(option);
-            loader.onAssetLoadComplete += assetBundleLoadCompleteHandler;
-            loader.onAssetLoadError += assetBundleLoadErrorHandler;
+            loader.onAssetLoadComplete += assetLoadCompleteHandler;
+            loader.onAssetLoadError += assetLoadErrorHandler;
             if (onAssetLoadComplete != null)
             {
                 loader.onAssetLoadComplete += onAssetLoadComplete;
@@ -203,7 +203,7 @@ namespace common
                     {
                         if (loader.onAssetLoadComplete != null)
                         {
-                            loader.onAssetLoadComplete = assetBundleLoadCompleteHandler;
+                            loader.onAssetLoadComplete = assetLoadCompleteHandler;
                         }
                         if (loader.onAssetLoadProgress != null)
                         {
@@ -211,7 +211,7 @@ namespace common
                         }
                         if (loader.onAssetLoadError != null)
                         {
-                            loader.onAssetLoadError = assetBundleLoadErrorHandler;
+                            loader.onAssetLoadError = assetLoadErrorHandler;
                         }
                         return;
                     }
@@ -225,7 +225,7 @@ namespace common
                     {
                         if (loader.onAssetLoadComplete != null)
                         {
-                            loader.onAssetLoadComplete = assetBundleLoadCompleteHandler;
+                            loader.onAssetLoadComplete = assetLoadCompleteHandler;
                         }
                         if (loader.onAssetLoadProgress != null)
                         {
@@ -233,7 +233,7 @@ namespace common
                         }
                         if (loader.onAssetLoadError != null)
                         {
-                            loader.onAssetLoadError = assetBundleLoadErrorHandler;
+                            loader.onAssetLoadError = assetLoadErrorHandler;
                         }
                         return;
                     }
@@ -265,7 +265,7 @@ namespace common
             }
             else if (loaderType == AssetLoaderOption.LoaderType.www || loaderType == AssetLoaderOption.LoaderType.wwwBundle)
             {
-                loadAsnyc(path, null);
+                loadAsync(path, null);
                 return null;
             }
 
@@ -395,7 +395,7 @@ namespace common
             }
         }
 
-        private void assetBundleLoadErrorHandler(AssetLoaderOption loaderOption, string error)
+        private void assetLoadErrorHandler(AssetLoaderOption loaderOption, string error)
         {
             foreach (var loader in loadingList)
             {
@@ -415,14 +415,14 @@ namespace common
             }
         }
 
-        private void assetBundleLoadCompleteHandler(AssetLoaderOption loaderOption, object assetBundle)
+        private void assetLoadCompleteHandler(AssetLoaderOption loaderOption, object assetObject)
         {
             foreach (var loader in loadingList)
             {
                 if (loader.loaderOption == loaderOption)
                 {
                     AssetResouce resouce = new AssetResouce();
-                    resouce.assetObject = assetBundle;
+                    resouce.assetObject = assetObject;
                     resouce.path = loaderOption.path;
                     resouce.useTime = resouce.loadTime = Time.time;
                     resouce.loader = loader;

@@ -275,7 +275,7 @@ namespace common
             }
         }
 
-        public void playSound2(string path, bool loop = false, float time = 0)
+        public void playSound(string path, bool loop = false, float time = 0)
         {
             if (volumnSound <= 0)
             {
@@ -362,7 +362,7 @@ namespace common
 
         public void playMultiSound(string[] paths, MultiSoundCompleteCallback callback = null)
         {
-            MultiSound ms = new MultiSound(paths, callback);
+            new MultiSound(paths, callback);
         }
 
         private AudioClip getAudioClip(string path)

@@ -35,15 +35,15 @@ public class HttpRequest : MonoBehaviour
 
     void LogRequest(string url)
     {
-        int httpIndex = url.IndexOf("?");
+        int queryIndex = url.IndexOf("?");
         int index = -1;
-        if (httpIndex > -1)
+        if (queryIndex > -1)
         {
-            index = url.LastIndexOf("/", httpIndex);
+            index = url.LastIndexOf("/", queryIndex);
         }
         if (index > -1)
         {
-            url = url.Substring(index + 1, httpIndex - index - 1);
+            url = url.Substring(index + 1, queryIndex - index - 1);
         }
 
         Log.Instance.Info("请求:" + url);
@@ -120,11 +120,11 @@ public class HttpRequest : MonoBehaviour
             yield break;
         }
 
-        string machineId;
+        string ts;
         long timestamp = DateUtil.getTimeStampFromLocalTime(DateTime.Now);
-        machineId = timestamp.ToString();
+        ts = timestamp.ToString();
 
-        var request = UnityWebRequest.Get(String.Format(URL_BASE + METHOD_GET_QRCODE, url, UpdateUtil.CurrentVersion, machineId));
+        var request = UnityWebRequest.Get(String.Format(URL_BASE + METHOD_GET_QRCODE, url, UpdateUtil.CurrentVersion, ts));
         LogRequest(request.url);
         yield return request.SendWebRequest();
 
@@ -853,7 +853,7 @@ public class HttpRequest : MonoBehaviour
             GameSaveName game = gameList[0];
             gameList.RemoveAt(0);
 
-            string gameSaveFolder = Path.Combine(Application.persistentDataPath, "Game");
+            string gameSaveFolder = Path.Combine(Application.persistentDataPath, GameModel.SAVE_GAME_BASE_FOLDER_NAME);
             string dataPath = Path.Combine(gameSaveFolder, game.saveName);
 
             Log.Instance.Info("预先下载存档文件:" + game.saveName);
@@ -865,8 +865,8 @@ public class HttpRequest : MonoBehaviour
             {
                 string baseSaveName = game.saveName;
 
-                string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
-                string relativePath = Path.Combine("Game", subUrl, game.openId);
+                string subFolder = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
+                string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subFolder, game.openId);
 
                 string baseLoadUrl = Path.Combine(CheckUpdate.Instance.BaseHttpUrl, relativePath, baseSaveName);
                 string tempPath = Path.GetTempFileName();
@@ -988,7 +988,7 @@ public class HttpRequest : MonoBehaviour
         string crcStr = StringUtils.bytesToHexString(System.BitConverter.GetBytes(crc), "").ToLower();
         string saveName = gameId.ToString() + "_" + crcStr;
 
-        string gameSaveFolder = Path.Combine(Application.persistentDataPath, "Game");
+        string gameSaveFolder = Path.Combine(Application.persistentDataPath, GameModel.SAVE_GAME_BASE_FOLDER_NAME);
         string dataPath = Path.Combine(gameSaveFolder, saveName);
         if (saveGame != null && saveGame.saveName == saveName)
         {
@@ -1002,8 +1002,8 @@ public class HttpRequest : MonoBehaviour
         }
         File.Copy(gameSaveLocalPath, dataPath, true);
 
-        string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(openId);
-        string relativePath = Path.Combine("Game", subUrl, openId);
+        string subFolder = GameModel.getInstance().GetGameSaveSubFolderName(openId);
+        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subFolder, openId);
         string remotePath = Path.Combine(CheckUpdate.Instance.BaseFtpUrl, relativePath, saveName);
         GameModel.getInstance().UpdateSaveGame(openId, gameId, saveName, false);
 
@@ -1140,7 +1140,7 @@ public class HttpRequest : MonoBehaviour
     }
     IEnumerator DoRequestLoadSaveGame(GameSaveName game)
     {
-        string gameSaveFolder = Path.Combine(Application.persistentDataPath, "Game");
+        string gameSaveFolder = Path.Combine(Application.persistentDataPath, GameModel.SAVE_GAME_BASE_FOLDER_NAME);
         string dataPath = Path.Combine(gameSaveFolder, game.saveName);
 
         Log.Instance.Info("下载存档文件:" + game.saveName);
@@ -1152,8 +1152,8 @@ public class HttpRequest : MonoBehaviour
 
         string baseSaveName = game.saveName;
 
-        string subUrl = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
-        string relativePath = Path.Combine("Game", subUrl, game.openId);
+        string subFolder = GameModel.getInstance().GetGameSaveSubFolderName(game.openId);
+        string relativePath = Path.Combine(GameModel.SAVE_GAME_BASE_FOLDER_NAME, subFolder, game.openId);
 
         string baseLoadUrl = Path.Combine(CheckUpdate.Instance.BaseHttpUrl, relativePath, baseSaveName);
         string tempPath = Path.GetTempFileName();
