@@ -132,7 +132,7 @@ public class TcpHitTestConnection
 
             if(socketConnectedHandler != null)
             {
-                addPack(-1, true);
+                addPack(ON_CONNECT, true);
             }
         }     
         catch (Exception err)
@@ -453,7 +453,7 @@ public class TcpHitTestConnection
                 continue;
             }
             
-            switch (System.Convert.ToInt32(pk.cmd))
+            switch (pk.cmd)
             {
                 case 1:
                     latestRespondTime = Time.time;
