@@ -12,7 +12,7 @@ namespace module.serialport
         /// <summary>最近一次收到数据的时间</summary>
         public float HeartbeatTime { get; private set; }
 
-        public void Heatbeat()
+        public void Heartbeat()
         {
             HeartbeatTime = Time.realtimeSinceStartup;
         }

@@ -61,23 +61,22 @@ namespace module.serialport
 
         protected override void init()
         {
-            NotificationManager.getInstance().registNotification("SERIAL_PORT_RECEIVE_DATA", serialPortReceiveDataHandler);
+            NotificationManager.getInstance().registNotification(SerialPortUtils.RECEIVE_DATA, serialPortReceiveDataHandler);
         }
 
         public bool SerialportEnable { get; private set; }
 
         private void serialPortReceiveDataHandler(Notification notification)
         {
-            var  data = (byte[])notification.data;
-            ReveiceWeimaqiData((byte[])data);
-            SerialPortHitTest.Instance.Heatbeat();
+            ReceiveWeimaqiData((byte[])notification.data);
+            SerialPortHitTest.Instance.Heartbeat();
         }
 
         /// <summary>
         /// 处理微码器数据
         /// </summary>
         /// <param name="bytes"></param>
-        private void ReveiceWeimaqiData(byte[] bytes)
+        private void ReceiveWeimaqiData(byte[] bytes)
         {
             if (bytes[0] == 0xCC)
             {
@@ -343,7 +342,7 @@ namespace module.serialport
                     else if (bytes[2] == 0x0E)
                     {
                         Log.Instance.Info("远程启动下载新游戏");
-                        int gameid = (Int16)BitConverter.ToInt16(bytes, 3);
+                        int gameid = BitConverter.ToInt16(bytes, 3);
                         GameSetting game = null;
                         if (gameid > 0)
                         {
@@ -369,7 +368,7 @@ namespace module.serialport
                     else if (bytes[2] == 0x0F)
                     {
                         Log.Instance.Info("远程查询游戏");
-                        int gameid = (Int16)BitConverter.ToInt16(bytes, 3);
+                        int gameid = BitConverter.ToInt16(bytes, 3);
                         RespondCheckGameExist(gameid);
                     }
                     else
