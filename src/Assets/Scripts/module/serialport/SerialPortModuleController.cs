@@ -315,12 +315,12 @@ namespace module.serialport
                     {
                         Log.Instance.Info("远程下架");
 
-                        string domain = System.Text.Encoding.ASCII.GetString(bytes, 3, 30).Trim('\0');
+                        string deleteList = System.Text.Encoding.ASCII.GetString(bytes, 3, 30).Trim('\0');
                         List<int> deleteIds = null;
-                        if (!string.IsNullOrEmpty(domain) && domain.Length > 3)
+                        if (!string.IsNullOrEmpty(deleteList) && deleteList.Length > 3)
                         {
-                            Log.Instance.Info(string.Format("下架列表:{0}", domain));
-                            deleteIds = StringUtils.SplitIntStr(domain, ',');
+                            Log.Instance.Info(string.Format("下架列表:{0}", deleteList));
+                            deleteIds = StringUtils.SplitIntStr(deleteList, ',');
 
                             CommonModel.getInstance().DeleteGames(deleteIds);
                         }
@@ -843,10 +843,10 @@ namespace module.serialport
             string msg = gameId + ":" + ((gameSetting != null) ? "Yes" : "No");
             if (NewGameUpdateUtil.Updating)
             {
-                int dgameid;
+                int downloadGameId;
                 float progress;
-                NewGameUpdateUtil.GetDownloadProgress(out dgameid, out progress);
-                msg = string.Format("{0}:{1}%", dgameid, Mathf.Floor(progress * 100));
+                NewGameUpdateUtil.GetDownloadProgress(out downloadGameId, out progress);
+                msg = string.Format("{0}:{1}%", downloadGameId, Mathf.Floor(progress * 100));
             }
             else if (updateExist)
             {
