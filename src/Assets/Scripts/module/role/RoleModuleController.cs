@@ -20,7 +20,7 @@ public class RoleModuleController : ModuleBase{
 
 	private static RoleModuleController instance=null;
 
-	public RoleModuleController():base(11){
+	public RoleModuleController():base(ModuleType.ROLE){
 
 	}
 

@@ -7,7 +7,7 @@ public class ErrorCodeType
     public const int ERROR_ACT = 3;                 // 错误的操作
     public const int ERROR_REPEAT_LOGIN = 4;        // 重复登陆
     public const int ERROR_ROLE_DATA = 5;           // 玩家数据异常
-    public const int ERROR_ROLE_EXIT = 6;           // 玩家数据不存在
+    public const int ERROR_ROLE_NOT_EXIST = 6;      // 玩家数据不存在
     public const int ERROR_ITEM_USE = 7;            // 道具使用未冷却
     public const int ERROR_SCREAT = 8;              // 登录过期
     public const int ERROR_LOGIN_OTHER = 9;         // 在其他地方登录
@@ -23,7 +23,7 @@ public class ErrorCodeType
         info.Add(ERROR_ACT, "错误的操作");
         info.Add(ERROR_REPEAT_LOGIN, "重复登陆");
         info.Add(ERROR_ROLE_DATA, "玩家数据异常");
-        info.Add(ERROR_ROLE_EXIT, "玩家数据不存在");
+        info.Add(ERROR_ROLE_NOT_EXIST, "玩家数据不存在");
         info.Add(ERROR_ITEM_USE, "道具使用未冷却");
         info.Add(ERROR_SCREAT, "登陆过期");
         info.Add(ERROR_LOGIN_OTHER, "在其他地方登陆");
