@@ -46,8 +46,7 @@ public class TcpCameraHitTestInput : IHitTestInput
     }
     private void OnLogin()
     {
-        string msg = "登录成功,设置分辨率.";
-        OnHitTestMsg?.Invoke(msg);
+        OnHitTestMsg?.Invoke("登录成功,设置分辨率.");
         TcpHitTestConnection.getInstance().SetResolutionTos(screenWidth, screenHeight);
     }
 
@@ -71,8 +70,7 @@ public class TcpCameraHitTestInput : IHitTestInput
             {
                 inited = true;
             }
-            string msg = "连接成功,进行登录admin...";
-            OnHitTestMsg?.Invoke(msg);
+            OnHitTestMsg?.Invoke("连接成功,进行登录admin...");
 
             TcpHitTestConnection.getInstance().LoginTos("admin", "<password>");
             return;
