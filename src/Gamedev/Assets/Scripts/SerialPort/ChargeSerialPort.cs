@@ -104,10 +104,10 @@ public class ChargeSerialPort : MonoBehaviour
         {
             if (serialPort.isOpen)
             {
-                byte[] b;
-                if (serialPort.tryReadData(out b))
+                byte[] reply;
+                if (serialPort.tryReadData(out reply))
                 {
-                    packs.Enqueue(b);
+                    packs.Enqueue(reply);
                 }
                 else
                 {
