@@ -61,23 +61,22 @@ namespace module.serialport
 
         protected override void init()
         {
-            NotificationManager.getInstance().registNotification("SERIAL_PORT_RECEIVE_DATA", serialPortReceiveDataHandler);
+            NotificationManager.getInstance().registNotification(SerialPortUtils.RECEIVE_DATA, serialPortReceiveDataHandler);
         }
 
         public bool SerialportEnable { get; private set; }
 
         private void serialPortReceiveDataHandler(Notification notification)
         {
-            var  data = (byte[])notification.data;
-            ReveiceWeimaqiData((byte[])data);
-            SerialPortHitTest.Instance.Heatbeat();
+            ReceiveWeimaqiData((byte[])notification.data);
+            SerialPortHitTest.Instance.Heartbeat();
         }
 
         /// <summary>
         /// 处理微码器数据
         /// </summary>
         /// <param name="bytes"></param>
-        private void ReveiceWeimaqiData(byte[] bytes)
+        private void ReceiveWeimaqiData(byte[] bytes)
         {
             if (bytes[0] == 0xCC)
             {
@@ -316,12 +315,12 @@ namespace module.serialport
                     {
                         Log.Instance.Info("远程下架");
 
-                        string domain = System.Text.Encoding.ASCII.GetString(bytes, 3, 30).Trim('\0');
+                        string deleteList = System.Text.Encoding.ASCII.GetString(bytes, 3, 30).Trim('\0');
                         List<int> deleteIds = null;
-                        if (!string.IsNullOrEmpty(domain) && domain.Length > 3)
+                        if (!string.IsNullOrEmpty(deleteList) && deleteList.Length > 3)
                         {
-                            Log.Instance.Info(string.Format("下架列表:{0}", domain));
-                            deleteIds = StringUtils.SplitIntStr(domain, ',');
+                            Log.Instance.Info(string.Format("下架列表:{0}", deleteList));
+                            deleteIds = StringUtils.SplitIntStr(deleteList, ',');
 
                             CommonModel.getInstance().DeleteGames(deleteIds);
                         }
@@ -343,7 +342,7 @@ namespace module.serialport
                     else if (bytes[2] == 0x0E)
                     {
                         Log.Instance.Info("远程启动下载新游戏");
-                        int gameid = (Int16)BitConverter.ToInt16(bytes, 3);
+                        int gameid = BitConverter.ToInt16(bytes, 3);
                         GameSetting game = null;
                         if (gameid > 0)
                         {
@@ -369,7 +368,7 @@ namespace module.serialport
                     else if (bytes[2] == 0x0F)
                     {
                         Log.Instance.Info("远程查询游戏");
-                        int gameid = (Int16)BitConverter.ToInt16(bytes, 3);
+                        int gameid = BitConverter.ToInt16(bytes, 3);
                         RespondCheckGameExist(gameid);
                     }
                     else
@@ -844,10 +843,10 @@ namespace module.serialport
             string msg = gameId + ":" + ((gameSetting != null) ? "Yes" : "No");
             if (NewGameUpdateUtil.Updating)
             {
-                int dgameid;
+                int downloadGameId;
                 float progress;
-                NewGameUpdateUtil.GetDownloadProgress(out dgameid, out progress);
-                msg = string.Format("{0}:{1}%", dgameid, Mathf.Floor(progress * 100));
+                NewGameUpdateUtil.GetDownloadProgress(out downloadGameId, out progress);
+                msg = string.Format("{0}:{1}%", downloadGameId, Mathf.Floor(progress * 100));
             }
             else if (updateExist)
             {
