@@ -348,10 +348,10 @@ namespace component
 		/** 静态函数简易版，直接显示一个窗口 **/
 		public static Alert show (string tip, AlertCloseHandler closeHandler = null, int buttonFlags = OK | CANCEL ) 	
 		{
-			GameObject prent = GameObject.Instantiate (Resources.Load<GameObject> ("Alert"), Vector3.zero, Quaternion.identity) as GameObject;
-			Alert alert = prent.GetComponent<Alert> ();
+			GameObject alertObject = GameObject.Instantiate (Resources.Load<GameObject> ("Alert"), Vector3.zero, Quaternion.identity);
+			Alert alert = alertObject.GetComponent<Alert> ();
 
-			LayerManager.getInstance ().addChild (prent.transform, LayerType.LAYER_TIP);
+			LayerManager.getInstance ().addChild (alertObject.transform, LayerType.LAYER_TIP);
 			alert.showView(tip, closeHandler, buttonFlags);
 			return alert;
 		}

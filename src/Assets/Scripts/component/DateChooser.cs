@@ -110,10 +110,10 @@ namespace component
 			createClickEventTrigger(date1);
 			while(dateTexts.Count < FIELD_NUM) {
 				RectTransform ctl = Instantiate (date1);
-				IDateItemRenderer gp = ctl.GetComponent<IDateItemRenderer>();
+				IDateItemRenderer itemRenderer = ctl.GetComponent<IDateItemRenderer>();
 				ctl.transform.SetParent(this.transform, false);
 				ctl.transform.localPosition = date1.localPosition + lineXWidth * (dateTexts.Count % 7) - lineYHeight * (dateTexts.Count / 7);
-				dateTexts.Add(gp);
+				dateTexts.Add(itemRenderer);
 				createClickEventTrigger(ctl);
 			}
 			
@@ -385,8 +385,8 @@ namespace component
 			
 			for(int i = 0; i < 7; i++) {
 				Text label = dayTexts[i];
-				int d = ((int)(this.firstDayOfWeek + i)) % 7;
-				if(d==6 || d==0) {
+				int dayOfWeek = (this.firstDayOfWeek + i) % 7;
+				if(dayOfWeek==6 || dayOfWeek==0) {
 					if(label.color != Color.red) {
 						label.color = Color.red;
 					}

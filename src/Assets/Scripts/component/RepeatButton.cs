@@ -92,8 +92,7 @@ namespace component
 
             if (mouseDownIgnoreDuration > 0)
             {
-                float mousedonwTime = lastMousedownTime;
-                if (Time.time - mousedonwTime < mouseDownIgnoreDuration)
+                if (Time.time - lastMousedownTime < mouseDownIgnoreDuration)
                 {
                     return;
                 }

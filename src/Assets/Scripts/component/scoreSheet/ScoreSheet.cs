@@ -43,9 +43,9 @@ public class ScoreSheet : MonoBehaviour {
 
     public void ScaleToClean(float duration = 0.3f)
     {
-        Hashtable scaleUp = iTween.Hash("scale", Vector3.zero, "time", duration, "easetype", iTween.EaseType.easeInBack);
-        scaleUp.Add("oncomplete", new iTween.iTweenCallBack(OnScaleToCleanCompleted));
-        iTween.ScaleTo(gameObject, scaleUp);
+        Hashtable scaleDown = iTween.Hash("scale", Vector3.zero, "time", duration, "easetype", iTween.EaseType.easeInBack);
+        scaleDown.Add("oncomplete", new iTween.iTweenCallBack(OnScaleToCleanCompleted));
+        iTween.ScaleTo(gameObject, scaleDown);
     }
 
     private void OnScaleToCleanCompleted(GameObject gameObject, object param)
