@@ -17,7 +17,6 @@ public class PlatformUtils : IPlatformUtil
 
 	public PlatformUtils()
 	{
-		RuntimePlatform platform = Application.platform;
 		if (Application.platform == RuntimePlatform.Android)
 		{
 			this.platformUtil = AndroidUtil.getInstance();

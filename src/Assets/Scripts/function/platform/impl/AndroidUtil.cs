@@ -24,17 +24,17 @@ public class AndroidUtil : IPlatformUtil  {
 
 	public void callPhone(string phone)
 	{
-		bool flag = false;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		bool success = false;
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
 		{
-			AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+			AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
 			try {
-				flag = @static.Call<bool>("callPhone", new object[] { phone });
+				success = activity.Call<bool>("callPhone", new object[] { phone });
 			}catch(System.Exception ex) {
 			}
 			
 		}
-		if (!flag)
+		if (!success)
 		{
 			TipView.open("拨打电话失败", 2f);
 		}
@@ -42,17 +42,17 @@ public class AndroidUtil : IPlatformUtil  {
 
 	public void callQQ(string qq)
 	{
-		bool flag = false;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		bool success = false;
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
 		{
-			AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+			AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
 			try {
-				flag = @static.Call<bool>("callQQ", new object[] { qq });
+				success = activity.Call<bool>("callQQ", new object[] { qq });
 			}catch(System.Exception ex) {
 			}
 			
 		}
-		if (!flag)
+		if (!success)
 		{
 			TipView.open("打开QQ失败", 2f);
 		}
@@ -60,17 +60,17 @@ public class AndroidUtil : IPlatformUtil  {
 
 	public void callWebchat(string acount)
 	{
-		bool flag = false;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		bool success = false;
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
 		{
-			AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+			AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
 			try {
-				flag = @static.Call<bool>("callWebchat", new object[] { acount });
+				success = activity.Call<bool>("callWebchat", new object[] { acount });
 			}catch(System.Exception ex) {
 			}
 			
 		}
-		if (!flag)
+		if (!success)
 		{
 			TipView.open("打开微信失败", 2f);
 		}
@@ -93,13 +93,13 @@ public class AndroidUtil : IPlatformUtil  {
 
 	public void setClipboard(string text)
 	{
-		bool flag = false;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		bool success = false;
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
 		{
-			AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+			AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
 			try
 			{
-				flag = @static.Call<bool>("setClipboard", new object[] { text });
+				success = activity.Call<bool>("setClipboard", new object[] { text });
 			}
 			catch (Exception e)
 			{
@@ -108,7 +108,7 @@ public class AndroidUtil : IPlatformUtil  {
 			}
 		}
 		
-		if (flag)
+		if (success)
 		{
 			TipView.open("已复制", 2f);
 		}
@@ -125,12 +125,12 @@ public class AndroidUtil : IPlatformUtil  {
 
 	public void setVibrator()
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
 		{
-			AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+			AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
 			try
 			{
-				@static.Call("setVibrator");
+				activity.Call("setVibrator");
 			}
 			catch (Exception ex)
 			{
@@ -150,12 +150,12 @@ public class AndroidUtil : IPlatformUtil  {
 
     public void setWakelock(bool wake)
     {
-        using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
         {
-            AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
             try
             {
-                @static.Call("wakeLock", wake);
+                activity.Call("wakeLock", wake);
             }
             catch (Exception ex)
             {
@@ -165,20 +165,20 @@ public class AndroidUtil : IPlatformUtil  {
 
     public void callAlipay()
     {
-        bool flag = false;
-        using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        bool success = false;
+        using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
         {
-            AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
             try
             {
-                flag = @static.Call<bool>("callApp", new object[] { "com.eg.android.AlipayGphone" });
+                success = activity.Call<bool>("callApp", new object[] { "com.eg.android.AlipayGphone" });
             }
             catch (Exception ex)
             {
             }
            
         }
-        if (!flag)
+        if (!success)
         {
             TipView.open("打开失败", 2f);
         }
@@ -186,12 +186,12 @@ public class AndroidUtil : IPlatformUtil  {
 
     public void locate()
     {
-        using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(className))
         {
-            AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>(objectName);
             try
             {
-                @static.Call("locate");
+                activity.Call("locate");
             }
             catch (Exception ex)
             {

@@ -86,10 +86,10 @@ public class IOSUtil : IPlatformUtil
 
     public void setWakelock(bool wake) {
         if (wake) {
-            UnityEngine.Screen.sleepTimeout = (int)UnityEngine.SleepTimeout.NeverSleep;
+            UnityEngine.Screen.sleepTimeout = UnityEngine.SleepTimeout.NeverSleep;
         }
         else {
-            UnityEngine.Screen.sleepTimeout = (int)UnityEngine.SleepTimeout.SystemSetting;
+            UnityEngine.Screen.sleepTimeout = UnityEngine.SleepTimeout.SystemSetting;
         }
     }
 
