@@ -104,8 +104,7 @@ public class ObjectUtils
             {
                 break;
             }
-            T data = listdata[i];
-            list.Add(data);
+            list.Add(listdata[i]);
         }
         return list;
     }

@@ -233,8 +233,7 @@ public class PlayerRefUtils
 
     public static List<int> GetInvalidGames()
     {
-        var inValidIds = StringUtils.SplitIntStr(PlayerPrefs.GetString(PlayerRefType.INVALID_IDS), ',');
-        return inValidIds;
+        return StringUtils.SplitIntStr(PlayerPrefs.GetString(PlayerRefType.INVALID_IDS), ',');
     }
 
     public static void SetInvalidGames<T>(IEnumerable<T> values)
@@ -249,8 +248,7 @@ public class PlayerRefUtils
 
     public static List<int> GetHideGames()
     {
-        var inValidIds = StringUtils.SplitIntStr(PlayerPrefs.GetString(PlayerRefType.HIDE_IDS), ',');
-        return inValidIds;
+        return StringUtils.SplitIntStr(PlayerPrefs.GetString(PlayerRefType.HIDE_IDS), ',');
     }
 
     public static void SetHideGames<T>(IEnumerable<T> values)

@@ -93,8 +93,7 @@ public class ResourceUtils
         Sprite[] results = new Sprite[result.Length - zeroOffset];
         for (int i = zeroOffset; i < result.Length; i++)
         {
-            var sp = result[i] as Sprite;
-            results[i - zeroOffset] = sp;
+            results[i - zeroOffset] = result[i] as Sprite;
         }
 
         return results;

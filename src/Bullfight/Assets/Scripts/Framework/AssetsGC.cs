@@ -39,13 +39,13 @@ public class AssetsGC : ModelMessageCarer
     {
         get
         {
-            return new string[] { "GAME_GC" };
+            return new string[] { ModelMessageType.GAME_GC };
         }
     }
 
     public override void UpdateData(string type)
     {
-        if (type == "GAME_GC")
+        if (type == ModelMessageType.GAME_GC)
         {
             Gc();
         }

@@ -13,8 +13,7 @@ public class Config
     {
         get
         {
-            string g = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), APP_FOLDER, GAME_SETTING_FILE_NAME);
-            return g;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), APP_FOLDER, GAME_SETTING_FILE_NAME);
         }
     }
 
@@ -22,8 +21,7 @@ public class Config
     {
         get
         {
-            string p = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), APP_FOLDER, PLAY_CONFIG_FILE_NAME);
-            return p;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), APP_FOLDER, PLAY_CONFIG_FILE_NAME);
         }
     }
 
@@ -31,8 +29,7 @@ public class Config
     {
         get
         {
-            string p = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), APP_FOLDER, "log");
-            return p;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), APP_FOLDER, "log");
         }
 
     }
