@@ -53,9 +53,9 @@ public class CommonGameStart : ModelMessageCarer
         int Round = CommonModel.getInstance().CurrentGameIndex;
         if (Round > 0)
         {
-            Image c = Rounds[Rounds.Length - 1].GetComponent<Image>();
-            c.sprite = RoundIndexSprites[Round - 1];
-            c.SetNativeSize();
+            Image lastRound = Rounds[Rounds.Length - 1].GetComponent<Image>();
+            lastRound.sprite = RoundIndexSprites[Round - 1];
+            lastRound.SetNativeSize();
         }
     }
     void TweenRoundLeave()
