@@ -43,8 +43,8 @@ namespace module.serialport
             keyStates = new bool[num];
             for (int i = 0; i < num; i++)
             {
-                keyTimes[i] = (0);
-                keyStates[i] = (false);
+                keyTimes[i] = 0;
+                keyStates[i] = false;
             }
             serialPortKeyHandler = SerialPortKeyHandler.getInstance();
             appIdBytes.CopyTo(appIdWirteBytes, 3);
@@ -1032,13 +1032,13 @@ namespace module.serialport
                 int gkeyNum = index * 8 + i;
                 if (!state1 && state2)
                 {
-                    keydownDurations[gkeyNum] = (0.001f);
+                    keydownDurations[gkeyNum] = 0.001f;
                     model.serialport.SerialPortModel.getInstance().KeyDown(gkeyNum);
 
                 }
                 else if (state1 && !state2)
                 {
-                    keydownDurations[gkeyNum] = (0);
+                    keydownDurations[gkeyNum] = 0;
                     model.serialport.SerialPortModel.getInstance().KeyUp(gkeyNum);
                 }
             }
