@@ -79,30 +79,30 @@ namespace UnityEngine
 
     internal static class ImageHeader
     {
-        internal static bool TryReadSize(byte[] d, out int width, out int height)
+        internal static bool TryReadSize(byte[] data, out int width, out int height)
         {
             width = height = 0;
-            if (d == null) return false;
-            if (d.Length >= 24 && d[0] == 0x89 && d[1] == 0x50 && d[2] == 0x4E && d[3] == 0x47)
+            if (data == null) return false;
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
             {
-                width = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
-                height = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
+                width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+                height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
                 return true;
             }
-            if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
+            if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)
             {
                 int i = 2;
-                while (i + 9 < d.Length)
+                while (i + 9 < data.Length)
                 {
-                    if (d[i] != 0xFF) { i++; continue; }
-                    byte m = d[i + 1];
-                    if (m == 0xFF) { i++; continue; }
-                    if (m == 0xD8 || m == 0x01 || (m >= 0xD0 && m <= 0xD7)) { i += 2; continue; }
-                    int len = (d[i + 2] << 8) | d[i + 3];
-                    if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC)
+                    if (data[i] != 0xFF) { i++; continue; }
+                    byte marker = data[i + 1];
+                    if (marker == 0xFF) { i++; continue; }
+                    if (marker == 0xD8 || marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7)) { i += 2; continue; }
+                    int len = (data[i + 2] << 8) | data[i + 3];
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
                     {
-                        height = (d[i + 5] << 8) | d[i + 6];
-                        width = (d[i + 7] << 8) | d[i + 8];
+                        height = (data[i + 5] << 8) | data[i + 6];
+                        width = (data[i + 7] << 8) | data[i + 8];
                         return true;
                     }
                     i += 2 + len;
@@ -140,17 +140,17 @@ namespace UnityEngine
         }
 
         /// <summary>The length from a WAV header (data size / byte rate), else a default of 1 s.</summary>
-        internal static AudioClip FromFile(string name, byte[] d)
+        internal static AudioClip FromFile(string name, byte[] data)
         {
             float length = 1f;
-            if (d != null && d.Length >= 12 && d[0] == 'R' && d[1] == 'I' && d[2] == 'F' && d[3] == 'F' && d[8] == 'W' && d[9] == 'A')
+            if (data != null && data.Length >= 12 && data[0] == 'R' && data[1] == 'I' && data[2] == 'F' && data[3] == 'F' && data[8] == 'W' && data[9] == 'A')
             {
                 int byteRate = 0, i = 12;
-                while (i + 8 <= d.Length)
+                while (i + 8 <= data.Length)
                 {
-                    string id = System.Text.Encoding.ASCII.GetString(d, i, 4);
-                    int size = BitConverter.ToInt32(d, i + 4);
-                    if (id == "fmt " && i + 20 <= d.Length) byteRate = BitConverter.ToInt32(d, i + 16);
+                    string id = System.Text.Encoding.ASCII.GetString(data, i, 4);
+                    int size = BitConverter.ToInt32(data, i + 4);
+                    if (id == "fmt " && i + 20 <= data.Length) byteRate = BitConverter.ToInt32(data, i + 16);
                     if (id == "data" && byteRate > 0) { length = size / (float)byteRate; break; }
                     i += 8 + size + (size & 1);
                 }
