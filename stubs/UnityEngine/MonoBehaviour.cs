@@ -129,10 +129,10 @@ namespace UnityEngine
                     if (co.stack.Count == 0) { Finish(co); return; }
                     continue;
                 }
-                object y = top.Current;
-                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
-                co.waitingFor = y;
-                if (y is WaitForSeconds wait) co.resumeTime = Time.time + wait.seconds;
+                object yielded = top.Current;
+                if (yielded is IEnumerator nested) { co.stack.Push(nested); continue; }
+                co.waitingFor = yielded;
+                if (yielded is WaitForSeconds wait) co.resumeTime = Time.time + wait.seconds;
                 return;
             }
         }
