@@ -114,8 +114,7 @@ namespace UnityEngine
             }
             foreach (Transform child in src.transform.children)
             {
-                GameObject cc = CopyTree(child.gameObject, map);
-                go.transform.AttachChildQuiet(cc.transform);
+                go.transform.AttachChildQuiet(CopyTree(child.gameObject, map).transform);
             }
             return go;
         }
