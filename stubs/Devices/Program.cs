@@ -64,44 +64,44 @@ static class Devices
         return new Duplex(socat.StandardOutput.BaseStream, socat.StandardInput.BaseStream);
     }
 
-    static void Command(string[] a)
+    static void Command(string[] words)
     {
-        switch (a[0])
+        switch (words[0])
         {
-            case "status": SendBox(0x00, new byte[] { (byte)(a.Length > 1 ? int.Parse(a[1]) : 0) }.Concat(new byte[24]).ToArray()); break;
+            case "status": SendBox(0x00, new byte[] { (byte)(words.Length > 1 ? int.Parse(words[1]) : 0) }.Concat(new byte[24]).ToArray()); break;
             case "qr": SendBox(0x04, new byte[] { 0xFF }.Concat(Encoding.ASCII.GetBytes("https://pay.example/qr?device_name=" + name)).ToArray()); break;
             case "button": case "seat":
-                int index = int.Parse(a[1]); byte state = byte.Parse(a[2]);
-                (a[0] == "button" ? buttons : seats)[index] = state;
-                SendBox(0x09, new byte[] { (byte)(a[0] == "button" ? 1 : 3), (byte)index, state });
+                int index = int.Parse(words[1]); byte state = byte.Parse(words[2]);
+                (words[0] == "button" ? buttons : seats)[index] = state;
+                SendBox(0x09, new byte[] { (byte)(words[0] == "button" ? 1 : 3), (byte)index, state });
                 break;
             case "remote":
-                var data = a.Skip(1).TakeWhile(IsHex).Select(h => Convert.ToByte(h, 16)).ToList();
-                string text = string.Join(" ", a.Skip(1 + data.Count));
+                var data = words.Skip(1).TakeWhile(IsHex).Select(h => Convert.ToByte(h, 16)).ToList();
+                string text = string.Join(" ", words.Skip(1 + data.Count));
                 if (text.Length > 0) data.AddRange(Encoding.ASCII.GetBytes(text.PadRight(30, '\0')));
                 SendBox(0x04, data.ToArray());
                 break;
-            case "pay": SendBox(0x05, BitConverter.GetBytes(ushort.Parse(a[1]))); break;
-            case "name": name = a[1]; break;
-            case "key": key = a[1]; break;
-            case "echo": echo = a[1] == "on"; break;
-            default: Print("error unknown command " + a[0]); break;
+            case "pay": SendBox(0x05, BitConverter.GetBytes(ushort.Parse(words[1]))); break;
+            case "name": name = words[1]; break;
+            case "key": key = words[1]; break;
+            case "echo": echo = words[1] == "on"; break;
+            default: Print("error unknown command " + words[0]); break;
         }
     }
 
     static bool IsHex(string s) { return s.Length == 2 && s.All(Uri.IsHexDigit); }
 
     /// <summary>Answers the kiosk's datagrams as the box does.</summary>
-    static void BoxDatagram(byte[] d)
+    static void BoxDatagram(byte[] datagram)
     {
-        byte cmd = d[0];
-        if (cmd == 0x85 && BitConverter.ToUInt16(d, 2) > 0) SendBox(0x85, new byte[] { 0x01 }); //确认发货:代发币
-        else if (cmd == 0x84 && d[2] == 0xFF) Command(new[] { "qr" });
-        else if (cmd == 0x89 && (d[2] == 0x02 || d[2] == 0x04))
+        byte cmd = datagram[0];
+        if (cmd == 0x85 && BitConverter.ToUInt16(datagram, 2) > 0) SendBox(0x85, new byte[] { 0x01 }); //确认发货:代发币
+        else if (cmd == 0x84 && datagram[2] == 0xFF) Command(new[] { "qr" });
+        else if (cmd == 0x89 && (datagram[2] == 0x02 || datagram[2] == 0x04))
         {
-            var table = d[2] == 0x02 ? buttons : seats;
-            foreach (int i in d[3] == 0 ? table.Keys.ToList() : new List<int> { d[3] })
-                SendBox(0x09, new byte[] { d[2], (byte)i, table.TryGetValue(i, out byte s) ? s : (byte)0 });
+            var table = datagram[2] == 0x02 ? buttons : seats;
+            foreach (int i in datagram[3] == 0 ? table.Keys.ToList() : new List<int> { datagram[3] })
+                SendBox(0x09, new byte[] { datagram[2], (byte)i, table.TryGetValue(i, out byte s) ? s : (byte)0 });
         }
     }
 
@@ -146,18 +146,18 @@ static class Devices
         if (buf.Count < 2 || buf.Count < buf[1] + 5) return 0;
         int n = buf[1] + 5;
         if (buf[n - 1] != 0xAB) return 1;
-        byte[] d = Des(false, buf.Skip(2).Take(n - 5).ToArray());
-        Print("box< " + Hex(d));
-        BoxDatagram(d);
+        byte[] datagram = Des(false, buf.Skip(2).Take(n - 5).ToArray());
+        Print("box< " + Hex(datagram));
+        BoxDatagram(datagram);
         return n;
     }
 
     static int RelayCommands(List<byte> buf)
     {
         if (buf.Count < 4) return 0;
-        byte[] c = buf.Take(4).ToArray();
-        Print("relay< " + Hex(c));
-        if (echo) lock (relay) { relay.Write(c); relay.Flush(); }
+        byte[] command = buf.Take(4).ToArray();
+        Print("relay< " + Hex(command));
+        if (echo) lock (relay) { relay.Write(command); relay.Flush(); }
         return 4;
     }
 
