@@ -83,17 +83,17 @@ public class iTween : MonoBehaviour
     {
         if (target == null || args == null) return;
         // 键不分大小写（如 "isLocal"），数值可为 int / double / float
-        Hashtable a = new Hashtable();
+        Hashtable lowerArgs = new Hashtable();
         foreach (DictionaryEntry entry in args)
         {
-            a[entry.Key.ToString().ToLowerInvariant()] = entry.Value;
+            lowerArgs[entry.Key.ToString().ToLowerInvariant()] = entry.Value;
         }
         EaseType easeType = EaseType.easeOutCubic;
-        if (a["easetype"] is EaseType givenEase)
+        if (lowerArgs["easetype"] is EaseType givenEase)
         {
             easeType = givenEase;
         }
-        else if (a["easetype"] is string easeName && Enum.TryParse(easeName, true, out EaseType namedEase))
+        else if (lowerArgs["easetype"] is string easeName && Enum.TryParse(easeName, true, out EaseType namedEase))
         {
             easeType = namedEase;
         }
@@ -103,27 +103,27 @@ public class iTween : MonoBehaviour
         switch (kind)
         {
             case Kind.Move:
-                to = (Vector3)a["position"];
+                to = (Vector3)lowerArgs["position"];
                 break;
             case Kind.Scale:
-                to = (Vector3)a["scale"];
+                to = (Vector3)lowerArgs["scale"];
                 break;
             default:
-                isFloat = !(a["to"] is Vector3);
-                from = ToVector(a["from"]);
-                to = ToVector(a["to"]);
+                isFloat = !(lowerArgs["to"] is Vector3);
+                from = ToVector(lowerArgs["from"]);
+                to = ToVector(lowerArgs["to"]);
                 break;
         }
         iTween tween = target.AddComponent<iTween>();
         tween.kind = kind;
-        tween.time = a.ContainsKey("time") ? Convert.ToSingle(a["time"]) : 1f;
+        tween.time = lowerArgs.ContainsKey("time") ? Convert.ToSingle(lowerArgs["time"]) : 1f;
         tween.easeType = easeType;
-        tween.isLocal = a.ContainsKey("islocal") && Convert.ToBoolean(a["islocal"]);
+        tween.isLocal = lowerArgs.ContainsKey("islocal") && Convert.ToBoolean(lowerArgs["islocal"]);
         tween.isFloat = isFloat;
         tween.from = from;
         tween.to = to;
-        tween.onUpdate = a["onupdate"] as iTweenCallBack;
-        tween.onComplete = a["oncomplete"] as iTweenCallBack;
+        tween.onUpdate = lowerArgs["onupdate"] as iTweenCallBack;
+        tween.onComplete = lowerArgs["oncomplete"] as iTweenCallBack;
     }
 
     private static Vector3 ToVector(object value)
