@@ -8,7 +8,7 @@
 //   query (DLE EOT n: 10 04 n) with 0x12 (online, no error, paper present).
 // Commands on stdin: hit CAMERA x,y... [pad=N] (the JSON padded with blanks to N bytes),
 // heartbeat (one now), heartbeat on|off (the 3 s beat), quit. Events on stdout, one a line:
-// listening, login NAME, resolution JSON, heartbeat JSON, printer HEX.
+// listening, login JSON, resolution JSON, heartbeat JSON, printer HEX.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,10 +57,10 @@ static class Program
 
     static void Listen(int port, Action<TcpClient> serve)
     {
-        var l = new TcpListener(IPAddress.Loopback, port);
-        l.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-        l.Start();
-        new Thread(() => { while (true) { TcpClient c = l.AcceptTcpClient(); new Thread(() => { try { serve(c); } catch (Exception) { } c.Close(); }) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
+        var listener = new TcpListener(IPAddress.Loopback, port);
+        listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        listener.Start();
+        new Thread(() => { while (true) { TcpClient c = listener.AcceptTcpClient(); new Thread(() => { try { serve(c); } catch (Exception) { } c.Close(); }) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
     }
 
     static void Send(NetworkStream s, int cmd, string json)
