@@ -43,7 +43,7 @@ public class GameHall : IDisposable
     readonly Process ftp;
     readonly ConcurrentDictionary<string, Seat> seats = new ConcurrentDictionary<string, Seat>();
     readonly ConcurrentDictionary<string, Player> players = new ConcurrentDictionary<string, Player>();
-    readonly ConcurrentDictionary<string, string> realName = new ConcurrentDictionary<string, string>();
+    readonly ConcurrentDictionary<string, string> realNameCheck = new ConcurrentDictionary<string, string>();
 
     class Seat { public Player User; public bool Paid; public readonly ConcurrentQueue<string> Pushes = new ConcurrentQueue<string>(); }
     class Player
@@ -170,8 +170,8 @@ public class GameHall : IDisposable
                 seat.User = null;
                 return Json(new { errorCode = 0, saveTime = user?.saveTime ?? 0 });
             case "weixin/openRealNameCheck.action":
-                if (q["isOpen"] != "Q") realName[id] = q["isOpen"];
-                return Json(new { state = 1, isOpen = realName.GetValueOrDefault(id, "N") });
+                if (q["isOpen"] != "Q") realNameCheck[id] = q["isOpen"];
+                return Json(new { state = 1, isOpen = realNameCheck.GetValueOrDefault(id, "N") });
             case "gamesprogress/list.action":
                 Player owner = players.GetValueOrDefault(q["openId"].ToString());
                 return Json(new { status = 200, data = owner == null ? new object[0] : owner.Saves.Select(s => (object)new { openId = owner.openid, gameId = s.Key, saveName = s.Value }).ToArray() });
