@@ -80,7 +80,7 @@ public static class Host
         }
     }
 
-    /// <summary>Builds scene i as Unity would load it.</summary>
+    /// <summary>Builds the scene at index as Unity would load it.</summary>
     public static void BuildScene(int index)
     {
         GameCenterScene.Build();
