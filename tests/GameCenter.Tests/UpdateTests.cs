@@ -309,7 +309,7 @@ public class UpdateTests
         File.WriteAllBytes(Path.Combine(cache, "res", "1005.jpg"), new byte[] { 0xFF, 0xD8, 2 });
         File.WriteAllText(Path.Combine(usb, "raltedorgameupdate"), "");
         // U盘:把文件夹挂载为一个驱动器(Directory.GetLogicalDrives 列出的挂载点)
-        Assert.Equal(0, Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000) ? 0 : 1);
+        Assert.True(Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000));
         var (kiosk, lines) = Start(folder);
         try
         {
@@ -349,7 +349,7 @@ public class UpdateTests
         File.WriteAllBytes(Path.Combine(cache, "game", "game.7z.001"), game);
         File.WriteAllBytes(Path.Combine(usb, "Cache", "GameRes", "1005.jpg"), new byte[] { 0xFF, 0xD8, 3 });
         File.WriteAllText(Path.Combine(usb, "raltedorgameupdate"), "");
-        Assert.Equal(0, Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000) ? 0 : 1);
+        Assert.True(Process.Start("mount", new[] { "--bind", usb, drive }).WaitForExitAsync().Wait(5000));
         var (kiosk, lines) = Start(folder);
         try
         {
